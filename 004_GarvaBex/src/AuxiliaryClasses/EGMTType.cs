@@ -1,0 +1,9 @@
+namespace GarvaBex.src.AuxiliaryClasses
+{
+    public enum EGMTType
+    {
+        UNKNOWN = -1,
+        ASN = 0,
+        UVEOS = 1
+    }
+}

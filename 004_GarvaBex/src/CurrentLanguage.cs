@@ -1,0 +1,8 @@
+namespace GarvaBex
+{
+    public enum CurrentLanguage
+    {
+        Ru = 1,
+        En = 2
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace GarvaBex
+{
+    public enum DataType { Unsigned, Signed, Float, Double }
+}

@@ -1,0 +1,4 @@
+namespace GarvaBex
+{
+    public enum DiagnosticsType { None, UDS, OBD }
+}

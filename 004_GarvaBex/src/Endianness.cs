@@ -1,0 +1,4 @@
+namespace GarvaBex
+{
+    public enum Endianness { LittleEndian, BigEndian }
+}

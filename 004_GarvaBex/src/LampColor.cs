@@ -1,0 +1,4 @@
+namespace GarvaBex
+{
+    public enum LampColor { Grey, Red, Yellow, Green, GreyDark }
+}

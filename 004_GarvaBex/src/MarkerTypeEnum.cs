@@ -1,0 +1,11 @@
+namespace GarvaBex
+{
+    public enum MarkerTypeEnum {
+        Unknown,
+        Acceleration,
+        Slowdowning,
+        SideAcceleration,
+        Time,
+        Speed
+    }
+}

@@ -1,0 +1,4 @@
+namespace GarvaBex
+{
+    public enum OneWireMode { None=-1, NotUsed, RFIDmatrix, iButton, TempSensors }
+}

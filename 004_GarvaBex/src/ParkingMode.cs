@@ -1,0 +1,10 @@
+namespace GarvaBex
+{
+    public enum ParkingMode
+    {
+        None = -1,
+        NotDetect, 
+        Ignition, 
+        Accelerometer
+    }
+}

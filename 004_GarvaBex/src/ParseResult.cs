@@ -1,0 +1,7 @@
+using System.Windows.Forms;
+
+namespace GarvaBex
+{
+    public enum ParseResult { Success, MissingFile, ParsingError }
+
+}

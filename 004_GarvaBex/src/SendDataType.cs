@@ -1,0 +1,4 @@
+namespace GarvaBex
+{
+    public enum SendDataType { Last,Min,Max,Average }
+}

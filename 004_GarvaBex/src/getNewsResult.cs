@@ -1,0 +1,4 @@
+namespace GarvaBex
+{
+    public enum GetNewsResult { Success, IdIsMissing, NoNews, UnknownError };
+}

@@ -1,0 +1,8 @@
+public enum FWUpdateResult
+{
+    Success,
+    UnsupportedTerminal,
+    HwMismatch,
+    FormatError,
+    UnknownError
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace VelteVik
+{
+    public class Fort114EMType : FortType
+    {
+        public Fort114EMType()
+        {
+            this.hw = new List<string>() { "05.40" };
+            this.productName = "FORT-114 EM";
+            this.URL = "firmware.example/fw/114m";
+            this.terminalName = "FORT-114M";
+            this.rm = "РМ-31E";
+            this.microControllerOnBoardType = MicroControllerType.AT32F435VGT7;
+        }
+
+        public override int GetMaxPacketSize(double sw)
+        {
+            return 512;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace VelteVik
+{
+    public delegate void FortPacketReceivedEventHandler(FortPacket.BasePacket fortPacket);
+}

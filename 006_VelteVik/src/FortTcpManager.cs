@@ -1,0 +1,26 @@
+namespace VelteVik
+{
+    using ObvaTro;
+
+    /// <summary>
+    /// This class do a low level bytes operations with a Fort-terminal
+    /// using ethernet
+    /// </summary>
+    public class FortTcpManager : FortManager
+    {
+        public override int RequestTimeOut { get; } = 3000;
+        public override int RequestResendTimeOut { get; } = 100;
+        public override int RequestDelay { get; } = 10;
+
+        /// <summary>
+        /// Инициализирует новый экземпляр класса FortTcpManager
+        /// </summary>
+        /// <param name="fortDevice">
+        /// содержит информацию о подключенном терминале 
+        /// и других устройст интрефейса мониторинга
+        /// </param>
+        public FortTcpManager(FortDevice fortDevice) : base(fortDevice)
+        {
+        }
+    }
+}

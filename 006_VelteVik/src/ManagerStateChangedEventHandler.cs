@@ -1,0 +1,4 @@
+namespace VelteVik
+{
+    public delegate void ManagerStateChangedEventHandler(ManagerState newState, VarId varId, string descr);
+}
