@@ -48,7 +48,7 @@ namespace Updater
         {
             try
             {
-                string url = "https://updates.example/ConfiguratorUpdater/";
+                string url = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"];
                 string latestBuildPath = Path.Combine(url, "LatestBuild.zip");
                 string downloadPath = Path.Combine(ApplicationDirectory, "LatestBuild.zip");
 
@@ -129,7 +129,7 @@ namespace Updater
                 }
             }));
             ExtractZIP();
-            CurrentTask.Text = "Готово.";
+            this.BeginInvoke(new MethodInvoker(() => CurrentTask.Text = "Готово."));
             RunNewVersion();
 
         }
@@ -180,7 +180,7 @@ namespace Updater
         {
             var startInfo = new System.Diagnostics.ProcessStartInfo
             {
-                FileName = $"{ApplicationDirectory}\\GarvaBex.exe",
+                FileName = Path.Combine(ApplicationDirectory, "GarvaBex.exe"),
                 WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal,
                 CreateNoWindow = false
             };

@@ -26,7 +26,7 @@ namespace Updater4Updater
         {
             try
             {
-                string baseFrom = @"https://updates.example/ConfiguratorUpdater/";
+                string baseFrom = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"];
                 string from;
                 string to;
 
