@@ -216,7 +216,7 @@ namespace GarvaBex
                 return;
             }
 
-            if (mainForm.CurrentInterraction.ConfiguratorActivity != ConfiguratorActivity.AllRight)
+            if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
             {
                 System.Windows.Forms.MessageBox.Show("Программа занята, повторите попытку позже.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;

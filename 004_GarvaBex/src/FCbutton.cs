@@ -145,7 +145,7 @@ namespace GarvaBex
                             return;
                         }
 
-                        if (mainForm.CurrentInterraction.ConfiguratorActivity != ConfiguratorState.WaitingForUserAction)
+                        if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
                         {
                             MessageBox.Show("Программа занята, повторите попытку позже.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             return;
@@ -161,7 +161,7 @@ namespace GarvaBex
                 case VarId.CanScannerStart:
                     try
                     {
-                        if (mainForm.CurrentInterraction.ConfiguratorActivity != ConfiguratorState.WaitingForUserAction)
+                        if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
                         {
                             MessageBox.Show("Программа занята, повторите попытку позже.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             return;
@@ -190,7 +190,7 @@ namespace GarvaBex
                     ReadCANCFG();
                     break;
                 case VarId.OpenVinEditor:
-                    if (mainForm.CurrentInterraction.ConfiguratorActivity != ConfiguratorState.WaitingForUserAction)
+                    if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
                     {
                         MessageBox.Show("Программа занята, повторите попытку позже.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
@@ -437,7 +437,7 @@ namespace GarvaBex
         {
             try
             {
-                mainForm.MainTabControl.ClearGroupBoxes(TypeEnums.GroupBoxType.BluetoothScanner);
+                mainForm.MainTabControl.ClearGroupBoxes(TypeEnums.GroupBoxType.BluetoothScanner, false);
 
                 switch (mainForm.MainTabControl.RequestAndShowBluetoothParams())
                 {

@@ -141,7 +141,7 @@ namespace GarvaBex
                 {
                     this.PictureOrientationIndex = this.DefaultValue;
                     this.SetBackColor(FCtabItem.IncorrectReadedColor);
-                    this.mainForm.AddToLog(string.Concat(new string[]
+                    mainForm.AddToLog(string.Concat(new string[]
 					{
 						"Ошибка при присвоении значения переменной id=",
 						this.TrackerVarId,
@@ -161,7 +161,7 @@ namespace GarvaBex
             }
             catch (Exception ex)
             {
-                this.mainForm.AddToLog(string.Concat(new string[]
+                mainForm.AddToLog(string.Concat(new string[]
 				{
 					"Ошибка при присвоении значения переменной id=",
 					this.TrackerVarId,
@@ -182,7 +182,7 @@ namespace GarvaBex
             }
             catch (Exception ex)
             {
-                this.mainForm.AddToLog(string.Concat(new string[]
+                mainForm.AddToLog(string.Concat(new string[]
 				{
 					"Произошла ошибка при формировании переменной id=",
 					this.TrackerVarId,
@@ -199,11 +199,11 @@ namespace GarvaBex
         {
             try
             {
-                this.mainForm.CurrentInterraction.SetParamValue(this.GetValue(), true);
+                mainForm.CurrentInterraction.SetParamValue(this.GetValue(), true);
             }
             catch (Exception ex)
             {
-                this.mainForm.AddToLog(string.Concat(new string[]
+                mainForm.AddToLog(string.Concat(new string[]
 				{
 					"При записи в терминал единичной переменной ",
 					this.TrackerVarId,

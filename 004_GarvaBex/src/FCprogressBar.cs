@@ -30,7 +30,7 @@ namespace GarvaBex {
         /// <param name="min">Минимальное значение</param>
         /// <param name="max">Максимальное значение</param>
         /// <param name="val">Текущее значение</param>
-        public void SetMinMaxAndValue(int min, int max, int val) {
+        public void SetMinMaxAndValue(int min, int max, int val = 0) {
             try {
                 progressBar.Invoke(new MethodInvoker(() => { progressBar.Minimum = min; }));
                 progressBar.Invoke(new MethodInvoker(() => { progressBar.Maximum = max; }));

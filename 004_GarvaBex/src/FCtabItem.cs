@@ -628,7 +628,7 @@ namespace GarvaBex
         /// <param name="color"> Цвет.</param>
         public void SetBackColor(System.Drawing.Color color)
         {
-            if (!mainForm.CurrentInterraction.UnsavedChangesExists && mainForm.CurrentInterraction.FormReady && color == ChangedColor && mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.Idle)
+            if (!mainForm.CurrentInterraction.UnsavedChangesExists && mainForm.CurrentInterraction.FormReady && color == ChangedColor && mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.DoingNothing)
             {
                 mainForm.CurrentInterraction.UnsavedChangesExists = true;
             }
@@ -710,7 +710,7 @@ namespace GarvaBex
                     return;
                 }
 
-                if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.Idle)
+                if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
                 {
                     System.Windows.Forms.MessageBox.Show("Программа занята, повторите попытку позже.",
                         "Ошибка!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -839,7 +839,7 @@ namespace GarvaBex
                 return;
             }
 
-            if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.Idle)
+            if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
             {
                 System.Windows.Forms.MessageBox.Show("Программа занята, повторите попытку позже.",
                     "Ошибка!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);

@@ -340,7 +340,7 @@ namespace GarvaBex
             FortType fortType1 = (FortType)null;
             if (mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.CreateConfiguration)
                 fortType1 = FortType.GetFortTypeByHW(mainForm.CurrentInterraction.HardWareVersion.FileHWNumber);
-            if (mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.None && !mainForm.CurrentInterraction.DeviceConnected)
+            if (mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.DoingNothing && !mainForm.CurrentInterraction.DeviceConnected)
                 fortType1 = (FortType)new Fort114Type();
             if (mainForm.CurrentInterraction.DeviceConnected)
             {
@@ -360,7 +360,7 @@ namespace GarvaBex
             FortType fortType1 = (FortType)null;
             if (mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.CreateConfiguration)
                 fortType1 = FortType.GetFortTypeByHW(mainForm.CurrentInterraction.HardWareVersion.FileHWNumber);
-            if (mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.None && !mainForm.CurrentInterraction.DeviceConnected)
+            if (mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.DoingNothing && !mainForm.CurrentInterraction.DeviceConnected)
                 fortType1 = (FortType)new Fort114Type();
             if (mainForm.CurrentInterraction.DeviceConnected)
             {
@@ -377,7 +377,7 @@ namespace GarvaBex
 
         public System.Drawing.Image GetIcon() => this.pictureboxForIcon.Image;
 
-        public List<FCtabItem> GetProperTabItems(bool onlyVars)
+        public List<FCtabItem> GetProperTabItems(bool onlyVars = false)
         {
             List<FCtabItem> fcTabItemList = new List<FCtabItem>();
             foreach (FCtabItem fcTabItem in this.Items)

@@ -514,7 +514,7 @@ namespace GarvaBex
             this.BtnWriteToDevice.TabIndex = 1;
             this.BtnWriteToDevice.UseVisualStyleBackColor = true;
             this.BtnWriteToDevice.EnabledChanged += new System.EventHandler(this.BtnWriteToDevice_EnabledChanged);
-            this.BtnWriteToDevice.Click += new System.EventHandler(this.WriteAllParams_Click);
+            this.BtnWriteToDevice.Click += new System.EventHandler(this.BtnWriteToDevice_Click);
             // 
             // BtnReadFromDevice
             // 

@@ -1,5 +1,3 @@
-using GarvaBex.Geozone;
-using GarvaBex.Models;
 using GarvaBex.Properties;
 using FortProtocols;
 using ObvaTro;

@@ -72,10 +72,10 @@ namespace GarvaBex
             bool retVal = (GeofenceType.Equals(s2.GeofenceType) && Name.Equals(s2.Name) && Lat.ToString().Equals(s2.Lat.ToString()) && Lon.ToString().Equals(s2.Lon.ToString()) && Speed.Equals(s2.Speed));
             if (!retVal) { return retVal; }
 
-            if(this.GeofenceType == global::GeofenceType.CIRCLE)
+            if(this.GeofenceType == GeofenceType.CIRCLE)
                 retVal = retVal && ((Circle)this).Radius.Equals(((Circle)s2).Radius);
 
-            if (this.GeofenceType == global::GeofenceType.POLYGON)
+            if (this.GeofenceType == GeofenceType.POLYGON)
                 retVal = retVal && ((Polygon)this).Points.Equals(((Polygon)s2).Points);
 
             return retVal;

@@ -149,7 +149,9 @@ namespace GarvaBex
             /// <summary>
             /// показ времени последнего контакта
             /// </summary>
-            TimeAndState
+            TimeAndState,
+            RichTextBox,
+            Component
         }
     }
 
@@ -157,10 +159,8 @@ namespace GarvaBex
     /// Данные вкладок.
     /// В перечислении содержатся десятичные значения идентификаторов вкладок.
     /// </summary>
-    public class TabPages
+    public enum TabPages
     {
-        public enum Names
-        {
             Common = 0,
             State,
             Networks,
@@ -175,7 +175,6 @@ namespace GarvaBex
             Calculator,
             Update,
             BlackBox
-        }
     }
 
     public enum CurrentLanguage
@@ -195,20 +194,6 @@ namespace GarvaBex
     }
 
     /// <summary>
-    /// Типы геозон
-    /// </summary>
-    public enum GeofenceType
-    {
-        NOT_SET,
-        CIRCLE,
-        QUADRANGLE,
-        ROAD,
-        POLIGON,
-        DYNAMIC,
-        DEMO_POINT
-    }
-
-    /// <summary>
     /// Типы маркеров на графиках трасс
     /// </summary>
     public enum MarkerTypeEnum
@@ -218,7 +203,8 @@ namespace GarvaBex
         Slowdowning = 2,
         SideAcceleration = 3,
         Time = 4,
-        Speed = 5
+        Speed = 5,
+        Turning = 6
     };
 
     /// <summary>
@@ -227,6 +213,8 @@ namespace GarvaBex
     public enum AccUnits
     {
         Meters,
-        G
+        G,
+        Unknown,
+        None
     };
 }

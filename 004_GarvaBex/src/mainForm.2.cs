@@ -2,7 +2,6 @@ using GarvaBex.Properties;
 using FortProtocols;
 using ObvaTro;
 using VelteVik;
-using HtmlAgilityPack;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -19,7 +18,6 @@ using System.Security;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
-using XPTable.Models;
 
 namespace GarvaBex
 {

@@ -234,7 +234,7 @@ namespace GarvaBex
                         CurrentInterraction.ConfiguratorActivity = FCinterractionType.DoingNothing;
                         return;
                 }
-                    if (comp.ComponentType == FCcomponent.Type.CurveConstructor && CurrentInterraction.CANFiltersSupported) if (!comp.ReadAll(token)) return;
+                    if (comp.ComponentType == ComponentType.TerminalCAN && CurrentInterraction.CANFiltersSupported) if (!comp.ReadAll(token)) return;
                 }
             }
 

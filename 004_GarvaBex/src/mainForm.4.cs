@@ -8,7 +8,6 @@ using VelteVik;
 using System.Threading;
 using FortProtocols;
 using ObvaTro;
-using ZedGraph;
 
 namespace GarvaBex
 {
@@ -132,7 +131,7 @@ namespace GarvaBex
 									ReadBackgroundWorker.ReportProgress(i - 1);
 								}
 
-								await this.RequestAndShowParamAsync((VarId)(Convert.ToInt32(properTabItems[i].TrackerVarId)), false);
+								await RequestAndShowParamAsync((VarId)(Convert.ToInt32(properTabItems[i].TrackerVarId)), false);
 							}
 							break;
 					}
@@ -144,7 +143,7 @@ namespace GarvaBex
 				}
 				catch (Exception ex)
 				{
-					this.AddToLog(string.Format("В процессе чтения с терминала переменной {0} произошла ошибка: {1}", properTabItems[i].TrackerVarId, ex.ToString()));
+					AddToLog(string.Format("В процессе чтения с терминала переменной {0} произошла ошибка: {1}", properTabItems[i].TrackerVarId, ex.ToString()));
 					CurrentInterraction.ConfiguratorActivity = FCinterractionType.DoingNothing;
 				}
 			}
@@ -432,7 +431,7 @@ namespace GarvaBex
 					return;
 				}
 
-				if (component.ComponentType == FCcomponent.ComponentTypes.ItemControl)
+				if (component.ComponentType == ComponentType.TerminalCAN)
 				{
 					if (CurrentInterraction.CANFiltersSupported)
 					{
@@ -670,7 +669,7 @@ namespace GarvaBex
 					}
 					catch (Exception ex)
 					{
-						this.AddToLog(string.Format("При записи в терминал переменной {0} произошла ошибка: {1}", pair.Value.Id, ex.ToString()));
+						AddToLog(string.Format("При записи в терминал переменной {0} произошла ошибка: {1}", pair.Value.Id, ex.ToString()));
 					}
 				}
 

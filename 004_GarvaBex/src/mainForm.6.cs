@@ -13,22 +13,16 @@ using System.Windows.Forms;
 using ObvaTro;
 using VelteVik;
 using Microsoft.Win32;
-using InterTypes = FortProtocols.FortSpecific.InterTypes;
-using AdaptationTypes = FortProtocols.FortSpecific.AdaptationTypes;
 using Debug = GarvaBex.Debug;
 using GMap.NET;
 using GMap.NET.WindowsForms.ToolTips;
-using HtmlAgilityPack;
 using FortProtocols;
-using FortProtocols.FortSpecific;
 using System.Reflection;
 
 namespace GarvaBex
 {
     public partial class mainForm : Form
     {
-        private Label PacketSize;
-
         private string GetStringFromHex(List<byte> sumVal)
         {
             var result = new StringBuilder();
@@ -350,7 +344,7 @@ namespace GarvaBex
 
         private void BtnCANScanner_Click(object sender, EventArgs e)
         {
-            if (CurrentInterraction.ConfiguratorActivity != ConfiguratorActivity.Free)
+            if (CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
             {
                 MessageBox.Show("Программа занята, повторите попытку позже.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                 return;
@@ -540,7 +534,7 @@ namespace GarvaBex
         /// </summary>
         private void settingsBtn_Click(object sender, EventArgs e)
         {
-            if (CurrentInterraction.ConfiguratorActivity != ConfiguratorActivity.Free)
+            if (CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
             {
                 MessageBox.Show("Программа занята, повторите попытку позже.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                 return;

@@ -4,17 +4,13 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using VelteVik;
 using System.Threading;
-using XPTable.Models;
 using System.Threading.Tasks;
-using WinFormsLibrary;
-using LoginPanel.BusinessLogic;
 using System.Text;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Runtime;
 using System.Drawing.Text;
 using System.Globalization;
-using WindowsFormsLibrary;
 
 namespace GarvaBex
 {
@@ -128,7 +124,7 @@ namespace GarvaBex
             {
                 AuthRequest authForm = new AuthRequest();
                 authForm.ShowDialog();
-                CurrentInterraction.RequestAuthStatus(requestFromDevice: true);
+                CurrentInterraction.RequestAuthStatus(true);
 
                 if (CurrentInterraction.AuthRequired(AuthState.RW))
                 {

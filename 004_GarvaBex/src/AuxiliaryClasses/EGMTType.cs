@@ -1,4 +1,4 @@
-namespace GarvaBex.src.AuxiliaryClasses
+namespace GarvaBex
 {
     public enum EGMTType
     {

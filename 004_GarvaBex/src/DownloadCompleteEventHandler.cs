@@ -1,0 +1,4 @@
+namespace GarvaBex
+{
+    public delegate void DownloadCompleteEventHandler();
+}

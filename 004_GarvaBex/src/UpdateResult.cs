@@ -1,0 +1,4 @@
+namespace GarvaBex
+{
+    public enum UpdateResult { Undefined, UpdateInstalled, UpdateNotAvailable, UserCancelled, NoAdminRightsGranted, NotEnoughFreeSpace }
+}
