@@ -224,10 +224,26 @@ namespace GarvaBex
                 if (openConfigFileDialog.ShowDialog() != DialogResult.OK
                     || openConfigFileDialog.FileName == String.Empty)
                     return;
+            }
+            catch (Exception ex)
+            {
+                AddToLog("Ошибка! При выборе файла конфигурации произошла ошибка: " + ex.ToString());
+                return;
+            }
+            OpenConfigFile(openConfigFileDialog.FileName);
+        }
+
+        /// <summary>
+        /// Открывает файл конфигурации: по кнопке чтения из файла или переданный в командной строке
+        /// </summary>
+        private void OpenConfigFile(string fileName)
+        {
+            try
+            {
                 //Загружаем выбранный файл
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(openConfigFileDialog.FileName);
+                doc.Load(fileName);
                 XmlNodeList readedVars = doc.GetElementsByTagName("param");
                 CurrentInterraction.HardWareVersion.FileHWFull = string.Empty;
                 bool versionFound = false;
@@ -334,8 +350,8 @@ namespace GarvaBex
             }
             catch (Exception ex)
             {
-                AddToLog("Ошибка! При попытке загрузки файла " + openConfigFileDialog.FileName + " произошла ошибка: " + ex.ToString());
-                MessageBox.Show("При попытке загрузки файла " + openConfigFileDialog.FileName + " произошла ошибка."
+                AddToLog("Ошибка! При попытке загрузки файла " + fileName + " произошла ошибка: " + ex.ToString());
+                MessageBox.Show("При попытке загрузки файла " + fileName + " произошла ошибка."
                     , "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
                 AddToLog("CurrentInterraction.HWVersion = " + CurrentInterraction.HardWareVersion.TrackerHWFull);
             }

@@ -18,7 +18,7 @@ namespace GarvaBex
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new mainForm());
+            Application.Run(new mainForm(args));
         }
     }
 }

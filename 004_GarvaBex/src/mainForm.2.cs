@@ -58,6 +58,11 @@ namespace GarvaBex
             {
                 this.timerForFillingInterface.Start();
             }
+            else
+            {
+                FillInterface();
+                OpenConfigFile(configFileFromArgs);
+            }
 
         }
 
@@ -118,7 +123,7 @@ namespace GarvaBex
 
         private void GetAdobeProtectionStatus()
         {
-            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Adobe", true);
+            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true)?.OpenSubKey("Adobe", true);
             if (Adobe == null)
             {
                 return;
@@ -157,7 +162,7 @@ namespace GarvaBex
 
         private void SetAdobeProtectionStatus()
         {
-            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Adobe", true);
+            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true)?.OpenSubKey("Adobe", true);
             if (Adobe == null)
             {
                 return;
@@ -202,7 +207,7 @@ namespace GarvaBex
 
         private void DisableAdobeProtection()
         {
-            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Adobe", true);
+            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true)?.OpenSubKey("Adobe", true);
             if (Adobe == null)
             {
                 return;

@@ -841,7 +841,7 @@ namespace GarvaBex
 
         private RegistryKey GetFortConfRegistryKey()
         {
-            var software = Registry.CurrentUser.OpenSubKey("Software", true);
+            var software = Registry.CurrentUser.CreateSubKey("Software");
             var fort = software?.OpenSubKey("TalriVo");
             if (fort == null)
             {
@@ -866,7 +866,7 @@ namespace GarvaBex
 
         private void CreateRegistry()
         {
-            var software = Registry.CurrentUser.OpenSubKey("Software", true);
+            var software = Registry.CurrentUser.CreateSubKey("Software");
             software.CreateSubKey("TalriVo");
             var fort = software.OpenSubKey("TalriVo", true);
             fort.CreateSubKey("GarvaBex");

@@ -51,6 +51,7 @@ namespace GarvaBex
             MainProgressBar.SetValue(value - 1);
         });
         bool startsWithConfig;
+        string configFileFromArgs;
         int bProtectedMode;
         int bEnableProtectedModeAppContainer;
         private bool ClearingInterface;
@@ -113,60 +114,17 @@ namespace GarvaBex
         private Label label1;
         private Button TcpConnectButton;
 
-        public mainForm(string[] args)
+        public mainForm(string[] args) : this()
         {
             try
             {
-                InitializeComponent();
-                ToolTipsSettings();
-                FortWatcherSettings();
                 if (args.Length > 0)
                 {
+                    // без файла наблюдение за устройствами запускается после проверки новостей
+                    FortWatcherSettings();
                     startsWithConfig = true;
-                    // Если конфигуратор запущен с открытым конфигурационным файлом, то загружаем его значения
-                    var fileName = args[0];
-                    XmlDocument xmlDoc = new XmlDocument();
-                    xmlDoc.Load(fileName);
-                    XmlNodeList elemList = xmlDoc.GetElementsByTagName("param");
-                    CurrentInterraction.HardWareVersion.FileHWFull = string.Empty;
-                    foreach (XmlNode node in elemList)
-                    {
-                        if (node.Attributes["Id"].Value == ((int)VarId.HW_CODE).ToString())
-                        {
-                            CurrentInterraction.HardWareVersion.FileHWFull = node.Attributes["Value"].Value;
-                            break;
-                        }
-                    }
-                    if (CurrentInterraction.HardWareVersion.FileHWEmpty)
-                    {
-                        var userChoice = new FormAskHWversion(SupportedHWversions, "В файле с конфигурацией терминала не указана модель устройства." + Environment.NewLine + "Пожалуйста, выберите в из списка модель устройства, для которой" + Environment.NewLine + "предназначена данная конфигурация.");
-                        if (userChoice.ShowDialog() == DialogResult.OK)
-                        {
-                            CurrentInterraction.HardWareVersion.FileHWFull = userChoice.GetUserHWversion();
-                        }
-                        if (CurrentInterraction.HardWareVersion.FileHWEmpty)
-                        {
-                            MessageBox.Show("Не было указано, для какого устройства необходим просмотр конфигурации. Конфигурация не будет открыта.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
-                            return;
-                        }
-                        var hwV = new VarIdClass(VarId.HW_CODE);
-                        hwV.SetStringData(CurrentInterraction.HardWareVersion.FileHWFull);
-                        MainTabControl.SetValue(hwV, true);
-                    }
-                    if (!readFromFileBackgroundWorker.IsBusy)
-                    {
-                        CurrentInterraction.ConfiguratorActivity = FCinterractionType.ReadFromFile;
-                        Text = CurrentInterraction.GetMainFormHeadline();
-                        HideCANScanner();
-                        FillInterface();
-                        ClearInterface();
-
-                        var hwver = GetHWver();
-                        SetMaxPacketSize(hwver);
-                        SetInitialPacketSizeForEmptyConfig(hwver);
-                        MainProgressBar.SetMinMaxAndValue(0, elemList.Count);
-                        readFromFileBackgroundWorker.RunWorkerAsync(elemList);
-                    }
+                    // Если конфигуратор запущен с открытым конфигурационным файлом, то он откроется после построения интерфейса
+                    configFileFromArgs = args[0];
                 }
                 
             }
