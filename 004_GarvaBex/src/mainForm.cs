@@ -1,7 +1,6 @@
 using GarvaBex.Properties;
 using ObvaTro;
 using VelteVik;
-using VelteVik.CommandUtils.Fort114;
 using FP;
 using FP.CAN;
 using FP.Modbus;

@@ -4,5 +4,6 @@ public enum FWUpdateResult
     UnsupportedTerminal,
     HwMismatch,
     FormatError,
-    UnknownError
+    UnknownError,
+    Ok = Success, Unsupported = UnsupportedTerminal, HWMissmatch = HwMismatch, Format = FormatError
 }

@@ -12,6 +12,8 @@ namespace VelteVik
 
         [Description("Прошивка устройства")] FwUpdateProgress,
 
-        [Description("Запрос Debug состояния")] DebugStateRequest
+        [Description("Запрос Debug состояния")] DebugStateRequest,
+
+        Processing = FwUpdateProgress
     };
 }

@@ -113,15 +113,15 @@ namespace VelteVik
                     continue;
                 }
 
-                if (packet.Parameter.Id == VarId.RESET)
-                    break;
-
                 int counter = fortManager.RequestTimeOut / fortManager.RequestDelay;
 
                 while (result == null && counter-- > 0)
                 {
                     Thread.Sleep(fortManager.RequestDelay);
                 }
+
+                if (packet.Parameter.Id == VarId.RESET)
+                    break;
             }
 
             fortManager.UserPacketReceived -= handler;
@@ -156,15 +156,15 @@ namespace VelteVik
                     continue;
                 }
 
-                if (packet.Parameter.Id == VarId.RESET)
-                    break;
-
                 int counter = fortManager.RequestTimeOut / fortManager.RequestDelay;
 
                 while (result == null && counter-- > 0)
                 {
                     await Task.Delay(fortManager.RequestDelay);
                 }
+
+                if (packet.Parameter.Id == VarId.RESET)
+                    break;
             }
 
             fortManager.UserPacketReceived -= userPacketReceived;
