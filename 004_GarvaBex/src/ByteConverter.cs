@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.Text;
 
-namespace GarvaBex
+namespace FM.Digy
 {
     public class ByteConverter
     {
@@ -18,7 +18,7 @@ namespace GarvaBex
         }
 
         // Get two-byte int(LE) by conjogating data array from start index
-        public static ushort GetUshortFromLI(byte[] data, int start)
+        public static ushort getUshortFromLI(byte[] data, int start)
         {
             return (ushort)(data[start] + (ushort)((int)data[start + 1] << 8));
         }
@@ -29,7 +29,7 @@ namespace GarvaBex
         }
 
         // Get float(LE) by conjogating data array from start index
-        public static float GetFloatFromLI(byte[] data, int start)
+        public static float getFloatFromLI(byte[] data, int start)
         {
             return BitConverter.ToSingle(data, start);
         }
@@ -66,7 +66,7 @@ namespace GarvaBex
         }
 
         // Get double(LE) by conjogating data array from start index
-        public static double GetDoubleFromLI(byte[] data, int start)
+        public static double getDoubleFromLI(byte[] data, int start)
         {
             return BitConverter.ToDouble(data, start);
         }
@@ -126,7 +126,7 @@ namespace GarvaBex
         }
 
         // Get short(LE) by conjogating data array from start index
-        public static short GetShortFromLI(byte[] data, int start)
+        public static short getShortFromLI(byte[] data, int start)
         {
             return (short)(data[start] + ((int)data[start + 1] << 8));
         }
@@ -137,7 +137,7 @@ namespace GarvaBex
         }
 
         // Get ushort(BE) by conjogating data array from start index
-        public static ushort GetUshortFromBI(byte[] data, int start)
+        public static ushort getUshortFromBI(byte[] data, int start)
         {
             return (ushort)(((int)data[start] << 8) + data[start + 1]);
         }
@@ -148,7 +148,7 @@ namespace GarvaBex
         }
 
         // Get four-byte UInt(LE) by conjogating data array from start index
-        public static uint GetUintFromLI(byte[] data, int start)
+        public static uint getUintFromLI(byte[] data, int start)
         {
             return (uint)data[start] + ((uint)data[start + 1] << 8) + ((uint)data[start + 2] << 16) + ((uint)data[start + 3] << 24);
         }
@@ -171,7 +171,7 @@ namespace GarvaBex
 
 
         // Get four-byte Int(LE) by conjogating data array from start index
-        public static int GetIntFromLI(byte[] data, int start)
+        public static int getIntFromLI(byte[] data, int start)
         {
             return (int)data[start] + (data[start + 1] << 8) + (data[start + 2] << 16) + (data[start + 3] << 24);
         }
@@ -205,7 +205,7 @@ namespace GarvaBex
                 + ((ulong)data[start + 4] << 24) + ((ulong)data[start + 5] << 16) + ((ulong)data[start + 6] << 8) + (ulong)data[start + 7];
         }
         // Get eight-byte UInt(LE) by conjogating data array from start index
-        public static ulong GetUlongFromLI(byte[] data, int start)
+        public static ulong getUlongFromLI(byte[] data, int start)
         {
             return (ulong)data[start] + ((ulong)data[start + 1] << 8) + ((ulong)data[start + 2] << 16) + ((ulong)data[start + 3] << 24) +
                 ((ulong)data[start + 4] << 32) + ((ulong)data[start + 5] << 40) + ((ulong)data[start + 6] << 48) + ((ulong)data[start + 7] << 56);
@@ -229,7 +229,7 @@ namespace GarvaBex
                 + ((long)data[start + 4] << 24) + ((long)data[start + 5] << 16) + ((long)data[start + 6] << 8) + (long)data[start + 7];
         }
         // Get eight-byte Int(LE) by conjogating data array from start index
-        public static long GetLongFromLI(byte[] data, int start)
+        public static long getLongFromLI(byte[] data, int start)
         {
             return (long)data[start] + ((long)data[start + 1] << 8) + ((long)data[start + 2] << 16) + ((long)data[start + 3] << 24) +
                 ((long)data[start + 4] << 32) + ((long)data[start + 5] << 40) + ((long)data[start + 6] << 48) + ((long)data[start + 7] << 56);
@@ -243,7 +243,7 @@ namespace GarvaBex
 
 
         //получение одного бита в байте, нумерация с нуля
-        public static byte GetBit(byte b, int number)
+        public static byte getBit(byte b, int number)
         {
             if (number > 7 || number < 0) return 0;
             else
@@ -443,7 +443,7 @@ namespace GarvaBex
             return value;
         }
 
-        public static string GetStringAscii(byte[] data, int start, int count)
+        public static string getStringAscii(byte[] data, int start, int count)
         {
             return Encoding.ASCII.GetString(data, start, count);
         }

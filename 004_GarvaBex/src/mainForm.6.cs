@@ -13,14 +13,11 @@ using System.Windows.Forms;
 using ObvaTro;
 using VelteVik;
 using Microsoft.Win32;
-using InterTypes = FortProtocols.FortSpecific.InterTypes;
-using AdaptationTypes = FortProtocols.FortSpecific.AdaptationTypes;
 using Debug = GarvaBex.Debug;
 using GMap.NET;
 using GMap.NET.WindowsForms.ToolTips;
 using HtmlAgilityPack;
 using FortProtocols;
-using FortProtocols.FortSpecific;
 using System.Reflection;
 
 namespace GarvaBex

@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 namespace ObvaTro
 {
     public delegate void LogAddedEventHandler(string msg);
+    public delegate void UsbPacketReceivedEventHandler(UsbFortPacket packet);
+    public delegate void UsbDeviceConnectedEventHandler(FortDevice device);
 
     /// <summary>
     /// Класс устройства
@@ -126,8 +128,7 @@ namespace ObvaTro
 
         public virtual async Task<bool> SendPacketAsync(List<byte> data)
         {
-            await Task.Delay(10);
-            return false;
+            return await Task.Run(() => SendPacket(data));
         }
     }
 }

@@ -1,7 +1,6 @@
 using FM.Digy;
 using FortProtocols;
 using ObvaTro;
-using ObvaTro.HexParse;
 using Protocols;
 using System;
 using System.Collections.Generic;
