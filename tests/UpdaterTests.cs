@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using LanviTor;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Runs the built update programs from out/ against an HTTP server on 127.0.0.1.</summary>
+    public class UpdaterTests
+    {
+        static readonly string OutDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out"));
+
+        static string TempDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "fort-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>Serves the given files (name → bytes) until disposed; answers 404 for any other name.</summary>
+        sealed class FileServer : IDisposable
+        {
+            readonly HttpListener listener = new HttpListener();
+            public readonly string Url;
+
+            public FileServer(System.Collections.Generic.Dictionary<string, byte[]> files)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = $"http://127.0.0.1:{port}/";
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                new Thread(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        HttpListenerContext ctx;
+                        try { ctx = listener.GetContext(); } catch { return; }
+                        var name = ctx.Request.Url.AbsolutePath.TrimStart('/');
+                        if (files.TryGetValue(name, out var data))
+                        {
+                            ctx.Response.ContentLength64 = data.Length;
+                            ctx.Response.OutputStream.Write(data, 0, data.Length);
+                        }
+                        else ctx.Response.StatusCode = 404;
+                        ctx.Response.Close();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
+        /// <summary>Copies a program from out/ with a .config whose UpdateServer points at url, runs it with mono, returns its exit code.</summary>
+        static int Run(string exe, string url, string args)
+        {
+            var bin = TempDir();
+            File.Copy(Path.Combine(OutDir, exe), Path.Combine(bin, exe));
+            var config = File.ReadAllText(Path.Combine(OutDir, exe + ".config")).Replace("https://updates.example/ConfiguratorUpdater/", url);
+            File.WriteAllText(Path.Combine(bin, exe + ".config"), config);
+            var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(bin, exe)}\" {args}") { UseShellExecute = false });
+            Assert.True(p.WaitForExit(60000), exe + " did not exit");
+            return p.ExitCode;
+        }
+
+        [Fact]
+        public void UpdaterDownloadsAndUnpacksLatestBuildIntoAppDir()
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                foreach (var name in new[] { "one.txt", "two.txt" })
+                    using (var w = new StreamWriter(archive.CreateEntry(name).Open())) w.Write(name);
+                // a console program that exits at once stands for the new GarvaBex.exe that the updater starts last
+                archive.CreateEntryFromFile(Path.Combine(OutDir, "Update.exe"), "GarvaBex.exe");
+            }
+            var app = TempDir();
+            using (var server = new FileServer(new System.Collections.Generic.Dictionary<string, byte[]> { ["LatestBuild.zip"] = zip.ToArray() }))
+                Assert.Equal(0, Run("Updater.exe", server.Url, $"\"{app}\""));
+            Assert.Equal("one.txt", File.ReadAllText(Path.Combine(app, "one.txt")));
+            Assert.Equal("two.txt", File.ReadAllText(Path.Combine(app, "two.txt")));
+            Assert.False(File.Exists(Path.Combine(app, "LatestBuild.zip")));
+            Assert.False(Directory.Exists(Path.Combine(app, "temp")));
+        }
+
+        [Fact]
+        public void UpdateDownloadsReleaseUpdaterAndIgnoresAMissingOne()
+        {
+            var app = TempDir();
+            var updater = new byte[] { 1, 2, 3 };
+            using (var server = new FileServer(new System.Collections.Generic.Dictionary<string, byte[]> { ["Updater.exe"] = updater }))
+            {
+                Assert.Equal(0, Run("Update.exe", server.Url, $"\"{app}\" Release"));
+                Assert.Equal(updater, File.ReadAllBytes(Path.Combine(app, "Updater.exe")));
+                // without Release it asks for UpdaterDebug.exe, which the server lacks: nothing is left and the exit code stays 0
+                Assert.Equal(0, Run("Update.exe", server.Url, $"\"{app}\""));
+                Assert.False(File.Exists(Path.Combine(app, "UpdaterDebug.exe")));
+            }
+        }
+
+        [Fact]
+        public void TranslatorAnswersTheKeyWithoutLocalesAndTheRussianTextAfterSetLocale()
+        {
+            Assert.Equal("Device has initialized", Translator.GetTranslate("Device has initialized"));
+            var dir = Path.Combine(Path.GetDirectoryName(typeof(Translator).Assembly.Location), "Locales");
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllLines(Path.Combine(dir, "locale.ru.txt"), new[] { "Device has initialized=Устройство готово" });
+                Translator.SetLocale(Locale.Russian);
+                Assert.Equal("Устройство готово", Translator.GetTranslate("Device has initialized"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+                Translator.SetLocale(Locale.English);
+            }
+        }
+    }
+}
