@@ -1,0 +1,191 @@
+// Stand-in for a Fort terminal (the device itself), so that the configurator's jobs that talk to a terminal can run
+// here. It keeps parameter values in memory (from a file or defaults), answers USER reads with the stored value,
+// stores writes of the parameters it holds and acknowledges them (0 = done, 1 = rejected: a parameter it does not
+// hold), and closes the connection after a RESET write. Frames are the USER frames of 006 UserPacket / 005 framing.
+// Listen mode serves the configurator's TCP client (TcpTedixDevice); client mode logs in to the configurator's
+// TCP server (FortWatcher) with a FORT-111 login frame carrying its IMEI, waits for "CONNECT" and then serves.
+// Usage: Terminal [--listen PORT | --connect HOST:PORT] [--imei IMEI] [--params FILE]
+//   FILE lines: <VarId name or number> <s|w|l|f|h> <value>  (string, word, long, float, hex bytes); # comments.
+using ObvaTro;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using VelteVik;
+using VelteVik.FortPacket;
+
+namespace Terminal
+{
+    public class FortTerminal
+    {
+        public readonly Dictionary<int, List<byte>> Values = new Dictionary<int, List<byte>>();
+        public string Imei = "861230040000017";
+        public Action<string> Log = Console.WriteLine;
+
+        public FortTerminal()
+        {
+            Set("VAR_IMEI", "s", Imei);
+            Set("PARAM_IP", "s", "127.0.0.1");
+            Set("NT_MAIN_TIMEOUT", "w", "60");
+            Set("POINT_BACKLOG_SIZE", "l", "100000");
+        }
+
+        public void Set(string id, string kind, string value)
+        {
+            VarIdClass v = new VarIdClass((VarId)Enum.Parse(typeof(VarId), id));
+            switch (kind)
+            {
+                case "s": v.SetStringData(value); break;
+                case "w": v.SetUShortData(ushort.Parse(value)); break;
+                case "l": v.SetUIntData(uint.Parse(value)); break;
+                case "f": v.SetFloatData(float.Parse(value, System.Globalization.CultureInfo.InvariantCulture)); break;
+                case "h": v.SetByteArrayData(Enumerable.Range(0, value.Length / 2).Select(i => Convert.ToByte(value.Substring(i * 2, 2), 16)).ToList()); break;
+                default: throw new ArgumentException("kind " + kind);
+            }
+            Values[v.IdNum] = v.GetBytes();
+        }
+
+        public void Load(string file)
+        {
+            foreach (string line in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l != "" && !l.StartsWith("#")))
+            {
+                string[] parts = line.Split(new[] { ' ', '\t' }, 3, StringSplitOptions.RemoveEmptyEntries);
+                Set(parts[0], parts[1], parts.Length > 2 ? parts[2] : "");
+            }
+        }
+
+        /// <summary>Serves the configurator on one connection until it closes or a RESET comes.</summary>
+        public void Serve(Stream stream)
+        {
+            UsbFortPacketManager framer = new UsbFortPacketManager();
+            byte[] buffer = new byte[1024];
+            int count;
+            while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    UsbFortPacket packet;
+                    try { packet = framer.ProcessNextByte(buffer[i]); }
+                    catch (Exception e) { Log(e.Message); continue; }
+                    if (packet != null && !Answer(packet, stream))
+                    {
+                        return;
+                    }
+                }
+            }
+        }
+
+        // Answers one frame; false when the terminal goes to reset.
+        bool Answer(UsbFortPacket packet, Stream stream)
+        {
+            if (packet.PacketType != UsbFortPacketTypes.USER)
+            {
+                Log("not served: " + packet);
+                return true;
+            }
+            UserPacket request = new UserPacket(packet);
+            int id = request.Parameter.IdNum;
+            bool reset = request.IsWrite && request.Parameter.Id == VarId.RESET;
+            VarIdClass answer = new VarIdClass(request.Parameter.Id);
+            List<byte> value;
+            if (!Values.TryGetValue(id, out value))
+            {
+                value = new List<byte>();
+            }
+            if (request.IsWrite)
+            {
+                bool held = reset || Values.ContainsKey(id);
+                if (held && !reset)
+                {
+                    Values[id] = value = request.Parameter.GetBytes();
+                }
+                answer.SetByteArrayData(new List<byte> { (byte)(held ? 0 : 1) });
+            }
+            Log($"{(request.IsWrite ? "write" : "read")} {id} {request.Parameter.Id}: {BitConverter.ToString(value.ToArray())}");
+
+            List<byte> frame = UserPacket.GetRequestPacket(answer, request.IsWrite, value).GetBytes();
+            frame.Add(CRC.Calculate(frame));
+            stream.Write(frame.ToArray(), 0, frame.Count);
+            return !reset;
+        }
+
+        /// <summary>Listen mode: serves one configurator connection after another until the listener stops.</summary>
+        public void Listen(TcpListener listener)
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = listener.AcceptTcpClient(); }
+                catch (Exception) { return; }
+                using (client)
+                {
+                    try { Serve(client.GetStream()); }
+                    catch (IOException e) { Log(e.Message); }
+                }
+                Log("connection closed");
+            }
+        }
+
+        /// <summary>Client mode: logs in to FortWatcher, waits for "CONNECT", then serves.</summary>
+        public void Login(string host, int port)
+        {
+            using (TcpClient client = new TcpClient(host, port))
+            {
+                NetworkStream stream = client.GetStream();
+                byte[] login = LoginFrame(Imei);
+                stream.Write(login, 0, login.Length);
+                byte[] connect = new byte[7];
+                for (int got = 0, n; got < connect.Length; got += n)
+                {
+                    if ((n = stream.Read(connect, got, connect.Length - got)) == 0)
+                    {
+                        return;
+                    }
+                }
+                if (Encoding.ASCII.GetString(connect) != "CONNECT")
+                {
+                    Log("no CONNECT: " + BitConverter.ToString(connect));
+                    return;
+                }
+                Serve(stream);
+            }
+        }
+
+        // FORT-111 login: DA 02 0B lenH lenL 5A <"0" + 15-digit IMEI as 8 BCD bytes> AA 55 <packet number>.
+        public static byte[] LoginFrame(string imei)
+        {
+            string digits = ("0" + imei).PadRight(16, '0');
+            List<byte> frame = new List<byte> { 0xDA, 0x02, 0x0B, 0x00, 0x11, 0x5A };
+            frame.AddRange(Enumerable.Range(0, 8).Select(i => Convert.ToByte(digits.Substring(i * 2, 2), 16)));
+            frame.AddRange(new byte[] { 0xAA, 0x55, 0x01 });
+            return frame.ToArray();
+        }
+
+        static void Main(string[] args)
+        {
+            FortTerminal terminal = new FortTerminal();
+            string option(string name) { int i = Array.IndexOf(args, name); return i >= 0 && i + 1 < args.Length ? args[i + 1] : null; }
+            if (option("--imei") != null)
+            {
+                terminal.Set("VAR_IMEI", "s", terminal.Imei = option("--imei"));
+            }
+            if (option("--params") != null)
+            {
+                terminal.Load(option("--params"));
+            }
+            if (option("--connect") != null)
+            {
+                string[] hostPort = option("--connect").Split(':');
+                terminal.Login(hostPort[0], int.Parse(hostPort[1]));
+                return;
+            }
+            TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(option("--listen") ?? "0"));
+            listener.Start();
+            Console.WriteLine("listening on " + ((IPEndPoint)listener.LocalEndpoint).Port);
+            terminal.Listen(listener);
+        }
+    }
+}
