@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ObvaTro;
+using VelteVik;
+using VelteVik.FortPacket;
+using Xunit;
+
+namespace Tests
+{
+    // Issue 4, job 5: the rules the parameter jobs rest on.
+    public class PacketTests
+    {
+        static byte[] Hex(string s) => s.Split(' ').Select(b => Convert.ToByte(b, 16)).ToArray();
+
+        static UsbFortPacket Frame(string hex, bool addCrc = false)
+        {
+            var bytes = Hex(hex).ToList();
+            if (addCrc) bytes.Add(CRC.Calculate(bytes));
+            var framer = new UsbFortPacketManager();
+            return bytes.Select(framer.ProcessNextByte).Last(p => p != null);
+        }
+
+        [Theory]
+        [InlineData(5, false, "", "7E 01 00 03 05 2A")]
+        [InlineData(635, false, "", "7E 01 00 04 42 7B 0A")]
+        [InlineData(261, true, "csft", "7E 01 00 09 C1 05 63 73 66 74 00 1C")]
+        public void UserPacketEncodesShortAndLongIdsAndTheWriteFlag(int id, bool write, string text, string frame)
+        {
+            var p = new VarIdClass(id.ToString());
+            if (write) p.SetStringData(text);
+            List<byte> bytes = UserPacket.GetRequestPacket(p, write).GetBytes();
+            bytes.Add(CRC.Calculate(bytes));
+            Assert.Equal(Hex(frame), bytes);
+        }
+
+        [Theory]
+        [InlineData("7E 01 00 06 42 7B 34 12", 635, false, false, "34 12")]
+        [InlineData("7E 01 00 04 95 00", 21, true, false, "00")]
+        [InlineData("7E 01 00 05 C1 05 01", 261, true, true, "01")]
+        public void UserPacketDecodesAnswers(string head, int id, bool write, bool error, string data)
+        {
+            var p = new UserPacket(Frame(head, true));
+            Assert.Equal((id, write, error), (p.Parameter.IdNum, p.IsWrite, p.isError));
+            Assert.Equal(Hex(data), p.Parameter.GetBytes());
+        }
+
+        [Theory]
+        [InlineData(VarId.GSM_ROAM_UPDATE_PERIOD, "3C 00", 60u)] // 24: the table's conflict entry would be a byte array
+        [InlineData(VarId.NT_MAIN_TIMEOUT, "3C 00", 60u)]       // 16: the table's CMD_LED would be a byte array
+        [InlineData(VarId.PASS_AUTH1, "B2 90", 37042u)]
+        [InlineData(VarId.GET_TIME, "01 02 03 04", 0x04030201u)]
+        public void TypedGettersKnowTheConfiguratorsIds(VarId id, string data, uint value)
+        {
+            var v = new VarIdClass(id);
+            v.SetByteArrayData(Hex(data).ToList());
+            Assert.Equal(value, v.GetUIntData());
+            Assert.Equal(value.ToString(), v.GetTextViewOfData());
+            Assert.Throws<ArgumentOutOfRangeException>(() => new VarIdClass(VarId.NT_MAIN_TIMEOUT).SetUIntValue(70000));
+        }
+
+        [Fact]
+        public void DebugPacketDecodesATextFrame()
+        {
+            var p = new DebugPacket(Frame("7E 02 11 00 18 01 13 43 46 47 20 55 50 44 41 54 45 20 43 4F 4D 50 4C 45 54 45 30 75"));
+            Assert.Equal((DebugTaskId.MASTER, "CFG UPDATE COMPLETE", "0"), (p.TaskId, p.Comment, p.Message));
+        }
+    }
+}
