@@ -22,12 +22,12 @@ namespace Terminal
     public class FortTerminal
     {
         public readonly Dictionary<int, List<byte>> Values = new Dictionary<int, List<byte>>();
-        public string Imei = "861230040000017";
+        public string Imei => Encoding.ASCII.GetString(Values[(int)VarId.VAR_IMEI].TakeWhile(b => b != 0).ToArray());
         public Action<string> Log = Console.WriteLine;
 
         public FortTerminal()
         {
-            Set("VAR_IMEI", "s", Imei);
+            Set("VAR_IMEI", "s", "861230040000017");
             Set("PARAM_IP", "s", "127.0.0.1");
             Set("NT_MAIN_TIMEOUT", "w", "60");
             Set("POINT_BACKLOG_SIZE", "l", "100000");
@@ -168,13 +168,13 @@ namespace Terminal
         {
             FortTerminal terminal = new FortTerminal();
             string option(string name) { int i = Array.IndexOf(args, name); return i >= 0 && i + 1 < args.Length ? args[i + 1] : null; }
-            if (option("--imei") != null)
-            {
-                terminal.Set("VAR_IMEI", "s", terminal.Imei = option("--imei"));
-            }
             if (option("--params") != null)
             {
                 terminal.Load(option("--params"));
+            }
+            if (option("--imei") != null)
+            {
+                terminal.Set("VAR_IMEI", "s", option("--imei"));
             }
             if (option("--connect") != null)
             {
