@@ -33,7 +33,7 @@ namespace GarvaBex
         {
             try
             {
-                string VersionFilePath = "https://updates.example/ConfiguratorUpdater/ConfiguratorVersion.txt";
+                string VersionFilePath = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "ConfiguratorVersion.txt";
 
                 using (WebClient client = new WebClient())
                     ConfiguratorVerOnServer = new ApplicationVersion(await client.DownloadStringTaskAsync(VersionFilePath));
@@ -73,7 +73,7 @@ namespace GarvaBex
         {
             try
             {
-                string VersionFilePath = "https://updates.example/ConfiguratorUpdater/UpdaterVersion.txt";
+                string VersionFilePath = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "UpdaterVersion.txt";
 
                 using (WebClient client = new WebClient())
                     UpdaterVerOnServer = new ApplicationVersion(await client.DownloadStringTaskAsync(VersionFilePath));
