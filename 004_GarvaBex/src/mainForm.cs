@@ -138,9 +138,9 @@ namespace GarvaBex
         {
             try
             {
+                CreateLogDirectories();
                 InitializeComponent();
                 ToolTipsSettings();
-                CreateLogDirectories();
                 MainFormObj = this;
             }
             catch (Exception ex)
