@@ -74,8 +74,9 @@ namespace ObvaTro
 
         public void StopTCPListen()
         {
-            listener?.Stop();
+            var server = listener;
             listener = null;
+            server?.Stop();
         }
 
         private void AcceptNext(TcpListener server)

@@ -46,7 +46,6 @@ namespace LibUsbDotNet
     {
         public event EventHandler<EndpointDataEventArgs> DataReceived;
         public bool DataReceivedEnabled { get; set; }
-        protected void OnDataReceived(EndpointDataEventArgs e) { DataReceived?.Invoke(this, e); }
     }
 
     public abstract class UsbEndpointWriter : UsbEndpointBase
