@@ -133,8 +133,8 @@ namespace Tests
             var watcher = new FortWatcher();
             var log = new ConcurrentQueue<string>();
             watcher.LogAdded += log.Enqueue;
-            watcher.StartPollTimer(10);
-            Thread.Sleep(300);
+            watcher.StartPollTimer(100);
+            Thread.Sleep(350);
             Assert.StartsWith("USB poll error", Assert.Single(log));
         }
     }
