@@ -2,7 +2,6 @@ using GarvaBex.Properties;
 using FortProtocols;
 using ObvaTro;
 using VelteVik;
-using HtmlAgilityPack;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -19,7 +18,6 @@ using System.Security;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
-using XPTable.Models;
 
 namespace GarvaBex
 {
@@ -59,6 +57,11 @@ namespace GarvaBex
             if (!startsWithConfig)
             {
                 this.timerForFillingInterface.Start();
+            }
+            else
+            {
+                FillInterface();
+                OpenConfigFile(configFileFromArgs);
             }
 
         }
@@ -120,7 +123,7 @@ namespace GarvaBex
 
         private void GetAdobeProtectionStatus()
         {
-            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Adobe", true);
+            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true)?.OpenSubKey("Adobe", true);
             if (Adobe == null)
             {
                 return;
@@ -159,7 +162,7 @@ namespace GarvaBex
 
         private void SetAdobeProtectionStatus()
         {
-            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Adobe", true);
+            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true)?.OpenSubKey("Adobe", true);
             if (Adobe == null)
             {
                 return;
@@ -204,7 +207,7 @@ namespace GarvaBex
 
         private void DisableAdobeProtection()
         {
-            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Adobe", true);
+            RegistryKey Adobe = Registry.CurrentUser.OpenSubKey("Software", true)?.OpenSubKey("Adobe", true);
             if (Adobe == null)
             {
                 return;

@@ -16,7 +16,6 @@ using Microsoft.Win32;
 using Debug = GarvaBex.Debug;
 using GMap.NET;
 using GMap.NET.WindowsForms.ToolTips;
-using HtmlAgilityPack;
 using FortProtocols;
 using System.Reflection;
 
@@ -24,8 +23,6 @@ namespace GarvaBex
 {
     public partial class mainForm : Form
     {
-        private Label PacketSize;
-
         private string GetStringFromHex(List<byte> sumVal)
         {
             var result = new StringBuilder();
@@ -347,7 +344,7 @@ namespace GarvaBex
 
         private void BtnCANScanner_Click(object sender, EventArgs e)
         {
-            if (CurrentInterraction.ConfiguratorActivity != ConfiguratorActivity.Free)
+            if (CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
             {
                 MessageBox.Show("Программа занята, повторите попытку позже.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                 return;
@@ -537,7 +534,7 @@ namespace GarvaBex
         /// </summary>
         private void settingsBtn_Click(object sender, EventArgs e)
         {
-            if (CurrentInterraction.ConfiguratorActivity != ConfiguratorActivity.Free)
+            if (CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
             {
                 MessageBox.Show("Программа занята, повторите попытку позже.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                 return;
@@ -844,7 +841,7 @@ namespace GarvaBex
 
         private RegistryKey GetFortConfRegistryKey()
         {
-            var software = Registry.CurrentUser.OpenSubKey("Software", true);
+            var software = Registry.CurrentUser.CreateSubKey("Software");
             var fort = software?.OpenSubKey("TalriVo");
             if (fort == null)
             {
@@ -869,7 +866,7 @@ namespace GarvaBex
 
         private void CreateRegistry()
         {
-            var software = Registry.CurrentUser.OpenSubKey("Software", true);
+            var software = Registry.CurrentUser.CreateSubKey("Software");
             software.CreateSubKey("TalriVo");
             var fort = software.OpenSubKey("TalriVo", true);
             fort.CreateSubKey("GarvaBex");
