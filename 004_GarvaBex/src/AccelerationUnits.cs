@@ -1,3 +1,5 @@
+using VelteVik;
+
 namespace GarvaBex
 {
     /// <summary>
@@ -19,7 +21,8 @@ namespace GarvaBex
         {
             if (remember)
                 mainForm.Units = units.Units;
-            if (mainForm.GetTabPage(TabPages.DrivingStyle) != null)
+            // единицы меняются у порогов ускорения (F_ID_MDM_SIZE) на вкладке стиля вождения; нет их - менять нечего
+            if (mainForm.GetTabPage(TabPages.DrivingStyle)?.GetProperTabItems().Exists(x => x.VarIdObject.Id == VarId.F_ID_MDM_SIZE) == true)
                 FCcomboBox.SetAccelerationUnits((int)units.Units);
         }
     }
