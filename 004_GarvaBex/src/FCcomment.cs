@@ -18,8 +18,9 @@ namespace GarvaBex
             TableLayoutPanel panel = base.GetControl(hideReadWriteButtons);
             if (TrackerVarLabel != null)
             {
-                TrackerVarLabel.Font = new Font(TrackerVarLabel.Font, FontStyle.Regular);
+                TrackerVarLabel.Font = Control.DefaultFont;
                 TrackerVarLabel.ForeColor = SystemColors.ControlText;
+                TrackerVarLabel.TextAlign = ContentAlignment.MiddleLeft;
             }
             return panel;
         }
