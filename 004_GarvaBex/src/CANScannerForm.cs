@@ -9,14 +9,14 @@ namespace GarvaBex
     /// </summary>
     public class CANScannerForm : Form
     {
-        public CanScannerTest canScannerTest1;
+        public CanScannerPanel canScannerTest1;
 
         public CANScannerForm(FortManager manager)
         {
             Text = "CAN Scanner";
             StartPosition = FormStartPosition.CenterParent;
             ClientSize = new Size(760, 480);
-            canScannerTest1 = new CanScannerTest(manager) { Dock = DockStyle.Fill };
+            canScannerTest1 = new CanScannerPanel(manager) { Dock = DockStyle.Fill };
             Controls.Add(canScannerTest1);
             FormClosing += (s, e) => canScannerTest1.ForceStop();
         }

@@ -10,7 +10,7 @@ namespace GarvaBex
     /// <summary>
     /// Сканер CAN-шины: показывает принятые терминалом CAN-сообщения и задаёт по выбранному сообщению CAN-маску
     /// </summary>
-    public class CanScannerTest : UserControl
+    public class CanScannerPanel : UserControl
     {
         private readonly FortManager manager;
         private readonly ListBox messages = new ListBox();
@@ -22,7 +22,7 @@ namespace GarvaBex
         private readonly CheckBox bigEndian = new CheckBox();
         private bool running;
 
-        public CanScannerTest(FortManager fortManager)
+        public CanScannerPanel(FortManager fortManager)
         {
             manager = fortManager;
 
