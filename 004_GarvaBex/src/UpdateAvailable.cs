@@ -34,10 +34,10 @@ namespace GarvaBex
             Controls.AddRange(new Control[] { label, skipVersion, update, later });
             AcceptButton = update;
             CancelButton = later;
-            FormClosed += UpdateAvailable_FormClosed;
+            FormClosing += UpdateAvailable_FormClosing;
         }
 
-        private void UpdateAvailable_FormClosed(object sender, FormClosedEventArgs e)
+        private void UpdateAvailable_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (DialogResult != DialogResult.Yes)
             {
