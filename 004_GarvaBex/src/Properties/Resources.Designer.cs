@@ -1,6 +1,6 @@
 //------------------------------------------------------------------------------
 // Strongly typed access to Properties/Resources.resx (in the form of the class ResXFileCodeGenerator writes).
-// The images are blank placeholders (Resources/blank.png).
+// The images are placeholders: a grey square for button images (Resources/button.png), a transparent one for the rest (Resources/blank.png).
 //------------------------------------------------------------------------------
 
 namespace GarvaBex.Properties {
