@@ -19,10 +19,10 @@ namespace VelteVik
                 VarId.GRPS_APN_2_2, VarId.GPRS_APN_LOGIN2, VarId.GRPS_APN_PASSW2, VarId.GRPS_APN_3_2, VarId.GPRS_APN_LOGIN3,
                 VarId.GRPS_APN_PASSW3, VarId.GRPS_APN_4_2, VarId.GPRS_APN_LOGIN4, VarId.GRPS_APN_PASSW4 })
                 possibleParameters[(int)id] = new VarIdClass(id, VarIdType.STRING, 0, 0, "last");
-            // the geofence table (GeofenceHelper): rows of 7 ids from 754, NAME s, ID w, TYPE w, LAT f, LON f, OPT1 l, OPT2 l
+            // the geofence table (GeofenceHelper): rows of 7 ids from 754 (1..50) and 1516 (51..100), NAME s, ID w, TYPE w, LAT f, LON f, OPT1 l, OPT2 l
             VarIdType[] geoFields = { VarIdType.STRING, VarIdType.WORD, VarIdType.WORD, VarIdType.FLOAT, VarIdType.FLOAT, VarIdType.LONG, VarIdType.LONG };
-            for (int id = 754; id <= 1103; id++)
-                possibleParameters[id] = new VarIdClass((VarId)id, geoFields[(id - 754) % 7], 0, 0, "last");
+            for (int i = 0; i < 700; i++)
+                possibleParameters[(i < 350 ? 754 : 1166) + i] = new VarIdClass((VarId)((i < 350 ? 754 : 1166) + i), geoFields[i % 7], 0, 0, "last");
         }
     }
 }
