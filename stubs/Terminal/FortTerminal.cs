@@ -2,6 +2,7 @@
 // here. It keeps parameter values in memory (from a file or defaults), answers USER reads with the stored value,
 // stores writes of the parameters it holds and acknowledges them (0 = done, 1 = rejected: a parameter it does not
 // hold), and closes the connection after a RESET write. Frames are the USER frames of 006 UserPacket / 005 framing.
+// It tells its firmware, HW and device info (IMEI) and keeps access control (password, lock, "RW"/"R-"/"--" status).
 // Listen mode serves the configurator's TCP client (TcpTedixDevice); client mode logs in to the configurator's
 // TCP server (FortWatcher) with a FORT-111 login frame carrying its IMEI, waits for "CONNECT" and then serves.
 // Usage: Terminal [--listen PORT | --connect HOST:PORT] [--imei IMEI] [--params FILE]
@@ -31,6 +32,47 @@ namespace Terminal
             Set("PARAM_IP", "s", "127.0.0.1");
             Set("NT_MAIN_TIMEOUT", "w", "60");
             Set("POINT_BACKLOG_SIZE", "l", "100000");
+            SetIdentity();
+        }
+
+        // What the configurator asks on connect: firmware version, HW version, device info (the IMEI), GNSS module;
+        // access control (FORT-114M/114+): on when VAR_AUTH_ON is 11235, password in VID_ASN_PASSWORD.
+        void SetIdentity()
+        {
+            Set("F_DEVICE_VERSION", "s", "1.70b30");
+            Set("F_CURRENT_HW_VERSION", "s", "05.20");
+            Set("VAR_GNSS_MODULE_TYPE", "w", "1");
+            Set("VAR_AUTH_ON", "w", "0");
+            Set("VAR_AUTH_READ_ENABLE", "w", "1");
+            Set("VID_ASN_PASSWORD", "s", "1234");
+            Set("BluetoothServiceData2", "s", "0");
+        }
+
+        bool unlocked;
+
+        // "RW" without access control or after the right password, else "R-" when reading is allowed, else "--"
+        string AuthStatus()
+        {
+            bool on = Values.TryGetValue((int)VarId.VAR_AUTH_ON, out var o) && o.Count >= 2 && BitConverter.ToUInt16(o.ToArray(), 0) == 11235;
+            bool read = Values.TryGetValue((int)VarId.VAR_AUTH_READ_ENABLE, out var r) && r.Any(b => b != 0);
+            return !on || unlocked ? "RW" : read ? "R-" : "--";
+        }
+
+        // A write the access control lets through (the password, the lock and, in RW, any); the password unlocks, the lock locks.
+        bool Authorize(UserPacket request)
+        {
+            string text = Encoding.ASCII.GetString(request.Parameter.GetBytes().TakeWhile(b => b != 0).ToArray());
+            switch (request.Parameter.Id)
+            {
+                case VarId.VAR_PASSWORD:
+                    unlocked = Values.TryGetValue((int)VarId.VID_ASN_PASSWORD, out var pass) && text == Encoding.ASCII.GetString(pass.TakeWhile(b => b != 0).ToArray());
+                    return true;
+                case VarId.BluetoothServiceData2 when text == "123456789012345":
+                    unlocked = false;
+                    return true;
+                default:
+                    return AuthStatus() == "RW";
+            }
         }
 
         public void Set(string id, string kind, string value)
@@ -46,6 +88,10 @@ namespace Terminal
                 default: throw new ArgumentException("kind " + kind);
             }
             Values[v.IdNum] = v.GetBytes();
+            if (v.Id == VarId.VAR_IMEI)
+            {
+                Values[(int)VarId.DEVICE_INFO] = v.GetBytes();
+            }
         }
 
         public void Load(string file)
@@ -90,6 +136,10 @@ namespace Terminal
             int id = request.Parameter.IdNum;
             bool reset = request.IsWrite && request.Parameter.Id == VarId.RESET;
             VarIdClass answer = new VarIdClass(request.Parameter.Id);
+            if (id == (int)VarId.VAR_AUTH_STATUS)
+            {
+                Set("VAR_AUTH_STATUS", "s", AuthStatus());
+            }
             List<byte> value;
             if (!Values.TryGetValue(id, out value))
             {
@@ -97,7 +147,7 @@ namespace Terminal
             }
             if (request.IsWrite)
             {
-                bool held = reset || Values.ContainsKey(id);
+                bool held = reset || (Values.ContainsKey(id) || id == (int)VarId.VAR_PASSWORD) && Authorize(request);
                 if (held && !reset)
                 {
                     Values[id] = value = request.Parameter.GetBytes();
