@@ -132,6 +132,12 @@ namespace ObvaTro
 
                 if (tcpClient != null && tcpClient.Connected)
                 {
+                    if (tcpClient.Client.Poll(0, SelectMode.SelectRead) && !tcpStream.DataAvailable)
+                    {
+                        AddToLog("TCP Disconnect");
+                        Disconnect();
+                        return;
+                    }
                     while (tcpStream != null && tcpStream.DataAvailable)
                     {
                         int bytes = await tcpStream.ReadAsync(buffer, 0, buffer.Length);
