@@ -410,7 +410,7 @@ namespace GarvaBex
         private void SetInitialPacketSizeForEmptyConfig(string hwver)
         {
             int initialSize = FortType.GetPacketSizeWithEmptyConfig(hwver);
-            ChangePacketSizeValue(initialSize);
+            ChangePacketSizeValue(initialSize, true);
         }
 
         private void SetInitialPacketSizeForDefaultConfig(string hwver)
