@@ -105,6 +105,7 @@ namespace Tests
             using (var form = BuiltForm())
             {
                 form.Show();                                                    // comboboxes take values once shown
+                ((Timer)typeof(mainForm).GetField("timerForFillingInterface", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Stop();   // no update check, news, watcher
                 // values as a .frtx or the terminal gives them: a circle in row 1, a triangle in rows 2-4
                 var rows = new[] { new[] { "Home", "1", "1", "58.5", "56.25", "500", "60" }, new[] { "Tri", "2", "4", "58", "56", "3", "0" },
                                    new[] { "Tri", "2", "4", "58", "57", "3", "0" }, new[] { "Tri", "2", "4", "59", "56", "3", "0" } };
