@@ -165,7 +165,8 @@ namespace ObvaTro
             }
             finally
             {
-                if (tcpClient != null && tcpClient.Connected)
+                var client = tcpClient; // Disconnect on another thread may clear it meanwhile
+                if (client != null && client.Connected)
                 {
                     tcpClientTimer.Change(tcpClientTimerIntervalMs, tcpClientTimerIntervalMs);
                 }
