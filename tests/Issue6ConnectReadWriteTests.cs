@@ -70,7 +70,9 @@ namespace Tests
             answered.Add(dialog);
             dialogs.Add(dialog.GetType().GetField("msgbox_text", Any)?.GetValue(dialog) as string ?? string.Join(" ", dialog.Controls.OfType<Label>().Select(l => l.Text).Prepend(dialog.Text)));
             fillDialog(dialog);
-            dialog.DialogResult = answers.Count > 0 ? answers.Dequeue() : DialogResult.No;
+            var result = answers.Count > 0 ? answers.Dequeue() : DialogResult.No;
+            if (result != DialogResult.None)                    // None: the dialog closes itself (TcpConnection, AuthRequest)
+                dialog.DialogResult = result;
         }
 
         static void Until(Func<bool> done, int seconds = 30)
@@ -350,12 +352,12 @@ namespace Tests
                 f.Controls.OfType<TextBox>().Single().Text = password;
                 f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
             };
-            answers.Enqueue(DialogResult.OK);
+            answers.Enqueue(DialogResult.None);
             Click("UnlockButton_Click");                         // a wrong password: still read-only
             Assert.Equal(AuthState.RnoW, Current.CurrentAuthState);
             Assert.True(Current.AuthRequired(AuthState.RW));
             password = "1234";
-            answers.Enqueue(DialogResult.OK);
+            answers.Enqueue(DialogResult.None);
             Click("UnlockButton_Click");
             Assert.Equal(AuthState.RW, Current.CurrentAuthState);
             Assert.Contains(served, l => l.StartsWith("write 11287 VAR_PASSWORD: 31-32-33-34"));
