@@ -20,7 +20,7 @@ namespace GarvaBex
         {
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create("http://www.gstatic.com/generate_204");
+                var request = (HttpWebRequest)WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["ConnectionCheckUrl"]);
                 request.KeepAlive = false;
                 request.Timeout = timeoutMs;
                 using (var response = (HttpWebResponse)request.GetResponse())
@@ -37,7 +37,7 @@ namespace GarvaBex
             try
             {
                 WebClient client = new WebClient();
-                string uri = $"https://news.example/ConfiguratorNews/version.txt";
+                string uri = System.Configuration.ConfigurationManager.AppSettings["NewsServer"] + "version.txt";
                 client.DownloadFile(uri, ApplicationDirectory + $"/version");
                 string data = File.ReadAllText(ApplicationDirectory + $"/version");
                 File.Delete(ApplicationDirectory + $"/version");
@@ -54,8 +54,8 @@ namespace GarvaBex
             try
             {
                 WebClient client = new WebClient();
-                string uri = $"https://news.example/ConfiguratorNews/news.pdf";
-                client.DownloadFile(uri, Path.Combine(mainForm.DocsDirectory, "Новости Northwind.pdf"));
+                string uri = System.Configuration.ConfigurationManager.AppSettings["NewsServer"] + "news.pdf";
+                client.DownloadFile(uri, Path.Combine(mainForm.DocsDirectory, "Новости TalriVo.pdf"));
                 if (Directory.Exists(ApplicationDirectory + "/images"))
                     Directory.Delete(ApplicationDirectory + "/images", true);
                 return true;
@@ -79,7 +79,7 @@ namespace GarvaBex
             try
             {
                 WebClient client = new WebClient();
-                string uri = $"https://news.example/ConfiguratorNews/news.html";
+                string uri = System.Configuration.ConfigurationManager.AppSettings["NewsServer"] + "news.html";
 
                 client.DownloadFile(uri, ApplicationDirectory + "/news.html");
                 if (!GetFileVersion())
@@ -147,7 +147,7 @@ namespace GarvaBex
 
                 WebClient client = new WebClient();
                 client.DownloadFileCompleted += Client_DownloadFileCompleted;
-                client.DownloadFileAsync(new Uri($"https://news.example/ConfiguratorNews/images/" + fileName),
+                client.DownloadFileAsync(new Uri(System.Configuration.ConfigurationManager.AppSettings["NewsServer"] + "images/" + fileName),
                                          ApplicationDirectory + "/images/" + fileName);
             }
         }
@@ -155,7 +155,7 @@ namespace GarvaBex
         static bool FilesAreEqual(string fileName)
         {
             FileInfo fi = new FileInfo(ApplicationDirectory + "/images/" + fileName);
-            return fi.Length == GetFileSize($"https://news.example/ConfiguratorNews/images/" + fileName);
+            return fi.Length == GetFileSize(System.Configuration.ConfigurationManager.AppSettings["NewsServer"] + "images/" + fileName);
         }
         
         public static long GetFileSize(string url)

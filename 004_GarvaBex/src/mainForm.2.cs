@@ -277,7 +277,7 @@ namespace GarvaBex
                         var info = new ProcessStartInfo
                         {
                             Arguments = "\"" + Path.GetDirectoryName(Application.ExecutablePath) + "\" " + "Release",
-                            FileName = Path.GetDirectoryName(Application.ExecutablePath) + "\\" + "Update.exe",
+                            FileName = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Update.exe"),
                             WindowStyle = ProcessWindowStyle.Hidden,
                             CreateNoWindow = true,
                             Verb = "runas" //Run as administrator
@@ -296,7 +296,7 @@ namespace GarvaBex
                     var startInfo = new ProcessStartInfo
                     {
                         Arguments = "\"" + Path.GetDirectoryName(Application.ExecutablePath) + "\"",
-                        FileName = Path.GetDirectoryName(Application.ExecutablePath) + "\\" + "Updater.exe",
+                        FileName = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Updater.exe"),
                         WindowStyle = ProcessWindowStyle.Normal,
                         CreateNoWindow = false,
                         Verb = alreadyAdmin ? "" : "runas" //Run as administrator
