@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using FortProtocols;
 
@@ -22,7 +23,7 @@ namespace GarvaBex
             if (mainForm.MainTabControl == null)
                 return;
 
-            foreach (FCtabItem item in mainForm.MainTabControl.GetProperTabsList())
+            foreach (FCtabItem item in mainForm.MainTabControl.TabPages.SelectMany(page => page.GetProperTabItems(false)))
             {
                 if (!string.IsNullOrEmpty(item.StateSensorName) && !string.IsNullOrEmpty(item.StateSensorName2Lamp))
                     item.SetStateValue(SensorText(state, item.StateSensorName), SensorText(state, item.StateSensorName2Lamp));

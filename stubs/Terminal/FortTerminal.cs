@@ -4,7 +4,9 @@
 // hold), and closes the connection after a RESET write. Frames are the USER frames of 006 UserPacket / 005 framing.
 // Listen mode serves the configurator's TCP client (TcpTedixDevice); client mode logs in to the configurator's
 // TCP server (FortWatcher) with a FORT-111 login frame carrying its IMEI, waits for "CONNECT" and then serves.
-// Usage: Terminal [--listen PORT | --connect HOST:PORT] [--imei IMEI] [--params FILE]
+// Actions: takes firmware frames (FWARE_FORMAT/FWARE_WRITE) and checks the image's length and CRC32, sets its clock from
+// AT "csettime=…", answers READ_STATE with a FORT-111 record of its clock, position, satellites and external power.
+// Usage: Terminal [--listen PORT | --connect HOST:PORT] [--imei IMEI] [--params FILE] [--clock-offset SECONDS]
 //   FILE lines: <VarId name or number> <s|w|l|f|h> <value>  (string, word, long, float, hex bytes); # comments.
 using ObvaTro;
 using System;
@@ -87,6 +89,10 @@ namespace Terminal
                 return true;
             }
             UserPacket request = new UserPacket(packet);
+            if (Act(request, stream))
+            {
+                return true;
+            }
             int id = request.Parameter.IdNum;
             bool reset = request.IsWrite && request.Parameter.Id == VarId.RESET;
             VarIdClass answer = new VarIdClass(request.Parameter.Id);
@@ -110,6 +116,89 @@ namespace Terminal
             frame.Add(CRC.Calculate(frame));
             stream.Write(frame.ToArray(), 0, frame.Count);
             return !reset;
+        }
+
+        // Issue 10, the terminal actions of the tab items: firmware frames, the clock, the state record.
+        public TimeSpan ClockOffset;                          // terminal clock = UTC + offset; AT "csettime=HH:mm:ss dd.MM.yy" sets it
+        public readonly List<byte> Firmware = new List<byte>(); // CRC32 + length header and image, as FWARE_WRITE frames bring it
+        public bool? FirmwareOk;                              // the received image matches its header's length and CRC32
+        public int GpsState = 3, Satellites = 8;              // the state record: GPS status, satellites, position, external power
+        public double Latitude = 55.752, Longitude = 37.617, ExternalPower = 12.34;
+
+        // Answers the requests the actions send; false for plain reads and writes.
+        bool Act(UserPacket request, Stream stream)
+        {
+            List<byte> data = new List<byte> { 0 };
+            switch (request.Parameter.Id)
+            {
+                case VarId.FWARE_FORMAT when request.IsWrite:
+                    Firmware.Clear();
+                    FirmwareOk = null;
+                    break;
+                case VarId.FWARE_WRITE when request.IsWrite:
+                    data = FirmwareFrame(request.Parameter.GetBytes());
+                    break;
+                case VarId.AT_CMD when request.IsWrite:
+                    string command = request.Parameter.GetStringData();
+                    if (command.StartsWith("csettime="))
+                    {
+                        ClockOffset = DateTime.ParseExact(command.Substring(9), "HH:mm:ss dd.MM.yy", System.Globalization.CultureInfo.InvariantCulture) - DateTime.UtcNow;
+                    }
+                    break;
+                case VarId.READ_STATE when !request.IsWrite:
+                    data = StateRecord();
+                    break;
+                default:
+                    return false;
+            }
+            Log($"{(request.IsWrite ? "write" : "read")} {request.Parameter.IdNum} {request.Parameter.Id}: answered {data.Count} bytes");
+            VarIdClass answer = new VarIdClass(request.Parameter.Id);
+            answer.SetByteArrayData(data);
+            List<byte> frame = UserPacket.GetRequestPacket(answer, request.IsWrite, data).GetBytes();
+            frame.Add(CRC.Calculate(frame));
+            stream.Write(frame.ToArray(), 0, frame.Count);
+            return true;
+        }
+
+        // A frame: offset (4 LE) + bytes ^ 0x55 (0xFF after the image). Answer: the offset + 0 (done); the last one checks the image.
+        List<byte> FirmwareFrame(List<byte> frame)
+        {
+            int offset = BitConverter.ToInt32(frame.ToArray(), 0);
+            for (int i = 4; i < frame.Count; i++)
+            {
+                int at = offset + i - 4;
+                while (Firmware.Count <= at) Firmware.Add(0xFF);
+                Firmware[at] = (byte)(frame[i] ^ 0x55);
+            }
+            int length = Firmware.Count >= 8 ? BitConverter.ToInt32(Firmware.ToArray(), 4) : int.MaxValue;
+            if (Firmware.Count >= 8 + (long)length)
+            {
+                Firmware.RemoveRange(8 + length, Firmware.Count - 8 - length);
+                Crc32 crc = new Crc32();
+                crc.ComputeHash(Firmware.Skip(8).ToArray());
+                FirmwareOk = crc.CrcValue == BitConverter.ToUInt32(Firmware.ToArray(), 0);
+                Log($"firmware of {length} bytes received, CRC32 {(FirmwareOk == true ? "ok" : "wrong")}");
+            }
+            List<byte> answer = BitConverter.GetBytes(offset).ToList();
+            answer.Add(0);
+            return answer;
+        }
+
+        // FORT-111 record (kind 0x02): section 2F = date, GPS status, position (ddmm.mmmm floats), satellites; 1F = external power (BCD).
+        public List<byte> StateRecord()
+        {
+            DateTime now = DateTime.UtcNow + ClockOffset;
+            byte bcd(int v) => (byte)(v / 10 * 16 + v % 10);
+            float fort(double degrees) => (float)(Math.Truncate(degrees) * 100 + (degrees - Math.Truncate(degrees)) * 60);
+            List<byte> record = new List<byte> { 0xDA, 0x02, 0x0B, 0, 0, 0x5A, 0x2F, 0x18, 0x16 };
+            record.AddRange(new[] { now.Day, now.Month, now.Year % 100, now.Hour, now.Minute, now.Second }.Select(bcd));
+            record.AddRange(new byte[] { (byte)(0x20 | GpsState), 0x42 });
+            record.AddRange(BitConverter.GetBytes(fort(Latitude)).Concat(BitConverter.GetBytes(fort(Longitude))));
+            record.AddRange(new byte[] { 0, 0, 0, 0, 0, 0, (byte)(0xE0 | Satellites), 0x1F, 0x03, 0x62 });
+            int power = (int)Math.Round(ExternalPower * 100);
+            record.AddRange(new[] { bcd(power / 100), bcd(power % 100), (byte)0xAA, (byte)0x55, (byte)0x01 });
+            record[4] = (byte)record.Count;
+            return record;
         }
 
         /// <summary>Listen mode: serves one configurator connection after another until the listener stops.</summary>
@@ -176,6 +265,7 @@ namespace Terminal
             {
                 terminal.Set("VAR_IMEI", "s", option("--imei"));
             }
+            terminal.ClockOffset = TimeSpan.FromSeconds(double.Parse(option("--clock-offset") ?? "0"));
             if (option("--connect") != null)
             {
                 string[] hostPort = option("--connect").Split(':');

@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using GarvaBex;
+using ObvaTro;
+using Terminal;
+using VelteVik;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Issue 10: the terminal actions of the tab items, against the stand-in terminal on 127.0.0.1.</summary>
+    public class Issue10TerminalActionsTests : IDisposable
+    {
+        readonly FortTerminal terminal = new FortTerminal { Log = s => { } };
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+
+        public Issue10TerminalActionsTests()
+        {
+            listener.Start();
+            Task.Run(() => terminal.Listen(listener));
+        }
+
+        public void Dispose() => listener.Stop();
+
+        FortManager Connect()
+        {
+            var m = new FortTcpManager(new TcpTedixDevice("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+            Assert.True(m.Connect());
+            return m;
+        }
+
+        /// <summary>Connects the program's Interraction as the TCP-client dialog does, on a window built for the terminal's HW.</summary>
+        mainForm ConnectedForm(string hw)
+        {
+            Directory.CreateDirectory(mainForm.LogsDirectory);
+            var form = new mainForm(new string[0]);
+            typeof(mainForm).GetMethod("FillInterface", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+            mainForm.CurrentInterraction = new Interraction();
+            mainForm.CurrentInterraction.CurrentDevice = new Device(new TcpTedixDevice("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+            mainForm.CurrentInterraction.ConnectDevice();
+            Assert.True(mainForm.CurrentInterraction.DeviceConnected);
+            mainForm.CurrentInterraction.HardWareVersion.TrackerHWFull = hw;   // as DisplayInterfaceForConnectedDevice sets them
+            mainForm.CurrentInterraction.SoftWareVersion = new SWVersion("1.70b40");
+            return form;
+        }
+
+        /// <summary>A firmware image of the STM32F407 kind: HW at bytes 393.392, bytes 0x1C-0x2B zero (not a secured file).</summary>
+        static byte[] FirmwareFile(byte hwMajor, byte hwMinor, int size)
+        {
+            byte[] file = Enumerable.Range(0, size).Select(i => (byte)(i * 7 + 3)).ToArray();
+            Array.Clear(file, 0x1C, 0x10);
+            if (size > 393) { file[393] = hwMajor; file[392] = hwMinor; }
+            return file;
+        }
+
+        [Theory]
+        [InlineData("06.00", 0x06, 1000, FWUpdateResult.Ok)]
+        [InlineData("06.00", 0x05, 1000, FWUpdateResult.HWMissmatch)]
+        [InlineData("99.99", 0x06, 1000, FWUpdateResult.Unsupported)]
+        [InlineData("06.00", 0x06, 100, FWUpdateResult.UnknownError)]   // a file too short to hold its HW version
+        public void FirmwareUploadSendsTheImageOnlyWhenTheHwMatches(string terminalHw, byte fileHw, int size, FWUpdateResult expected)
+        {
+            terminal.Set("HW_VERSION", "s", terminalHw);
+            terminal.Set("SW_VERSION", "s", "1.70b40");
+            byte[] file = FirmwareFile(fileHw, 0x00, size);
+            using (FortManager manager = Connect())
+            {
+                Assert.Equal(expected, manager.UploadFirmWare(file, "fw.bin"));
+            }
+            Assert.Equal(expected == FWUpdateResult.Ok, terminal.FirmwareOk == true);
+            if (expected == FWUpdateResult.Ok)
+            {
+                Assert.Equal(file, terminal.Firmware.Skip(8));
+            }
+        }
+
+        [Fact]
+        public void StateRequestPutsTheTerminalsSensorsAndClockIntoTheStateTab()
+        {
+            terminal.ClockOffset = TimeSpan.FromHours(-1);
+            terminal.Set("EXT_INFO", "h", "0001010101");
+            using (mainForm form = ConnectedForm("05.20"))
+            {
+                var mti = mainForm.CurrentInterraction.GetState();
+                Assert.InRange((DateTime.UtcNow.AddHours(-1) - mti.MTDate).TotalSeconds, -2, 2);
+                DeviceState.SetDeviceState(mti, mainForm.CurrentInterraction.GetExtendedState());
+
+                var state = mainForm.GetTabPage(TabPages.State);
+                string text(string sensor) => state.Items.Single(i => i.StateSensorName == sensor).ItemPanel.Controls.OfType<TextBox>().Single().Text;
+                Assert.Equal("12.34", text("extpwr"));
+                Assert.Equal("8", text("sat"));
+                string time = state.Items.Single(i => i.Type == TypeEnums.ItemType.TimeAndState).ItemPanel.Controls.OfType<TextBox>().First().Text;
+                Assert.Equal(mti.MTDate.ToLocalTime().ToString("dd.MM.yyyy HH:mm:ss"), time);
+                mainForm.CurrentInterraction.DisconnectDevice();
+            }
+        }
+    }
+}
