@@ -100,5 +100,32 @@ namespace Tests
                 mainForm.CurrentInterraction.DisconnectDevice();
             }
         }
+
+        /// <summary>Answers each message box the action shows with OK (a UI-thread timer runs inside the modal loop).</summary>
+        static Timer AnswerMessageBoxes()
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) f.DialogResult = DialogResult.OK; };
+            timer.Start();
+            return timer;
+        }
+
+        [Fact]
+        public void TimeSyncSetsTheTerminalClockToUtc()
+        {
+            terminal.ClockOffset = TimeSpan.FromHours(-1);
+            using (mainForm form = ConnectedForm("05.20"))
+            using (AnswerMessageBoxes())
+            {
+                // the stand-in is reachable over TCP only; Perform works on USB, so the device is marked USB here
+                typeof(FortDevice).GetField("channeltype", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(mainForm.CurrentInterraction.CurrentDevice.GetDevice(), FortChanneltype.USB);
+                Assert.True(TimeSync.IsAvailable());
+                TimeSync.Perform();
+                for (int i = 0; i < 40 && terminal.ClockOffset.TotalHours < -0.5; i++) System.Threading.Thread.Sleep(50);
+                Assert.InRange(terminal.ClockOffset.TotalSeconds, -2, 2);
+                mainForm.CurrentInterraction.DisconnectDevice();
+            }
+        }
     }
 }
