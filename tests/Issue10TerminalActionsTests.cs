@@ -127,5 +127,23 @@ namespace Tests
                 mainForm.CurrentInterraction.DisconnectDevice();
             }
         }
+
+        [Fact]
+        public void BleScanShowsTheDevicesTheTerminalFound()
+        {
+            string none = string.Concat(Enumerable.Repeat("FFFFFFFFFFFFFF", 6));
+            terminal.Set("635", "h", "AA01" + none + "FFFFFFFFFFFFFFFFFFFFFFFFFFFF");      // label, Bluetooth on, 8 empty tags
+            terminal.Set("PARAM_ERA_NOPOLIE_EVENT", "w", "0");
+            terminal.Set("636", "h", "AA00" + "A1B2C3D4E5F601" + "11223344556602" + none);  // the devices found
+            using (mainForm form = ConnectedForm("05.20"))
+            {
+                Assert.Equal(TypeEnums.BleScanRequestResult.Success, mainForm.MainTabControl.RequestAndShowBluetoothParams());
+                Assert.Equal(new byte[] { 1, 0 }, terminal.Values[312]);   // the search flag was written
+                var found = mainForm.GetTabPage(TabPages.State).GroupBoxes.Single(g => g.Type == TypeEnums.GroupBoxType.BluetoothScanner).Items
+                    .Select(i => i.ItemPanel.Controls.OfType<TextBox>().Single().Text);
+                Assert.Equal(new[] { "A1B2C3D4E5F6", "112233445566", "" }, found);
+                mainForm.CurrentInterraction.DisconnectDevice();
+            }
+        }
     }
 }
