@@ -101,13 +101,40 @@ namespace Tests
             }
         }
 
-        /// <summary>Answers each message box the action shows with OK (a UI-thread timer runs inside the modal loop).</summary>
+        /// <summary>Answers the topmost modal window as a user would: a message box with OK, a dialog with its first
+        /// button that is not Cancel (a UI-thread timer runs inside the modal loops).</summary>
         static Timer AnswerMessageBoxes()
         {
             var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) f.DialogResult = DialogResult.OK; };
+            timer.Tick += (s, e) =>
+            {
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (top is null) return;
+                if (top.GetType().Name == "MessageBoxForm") top.DialogResult = DialogResult.OK;
+                else top.BeginInvoke((Action)top.Controls.OfType<Button>().First(b => b != top.CancelButton).PerformClick);
+            };
             timer.Start();
             return timer;
+        }
+
+        [Theory]
+        [InlineData(VarId.FormatBB, null, "write 10224 FormatBB")]
+        [InlineData(VarId.ResetMAcc, null, "write 11108 DrStyleResetAcc")]
+        [InlineData(VarId.ApplyAccParams, null, "write 11107 DrStyleApplyAcc")]
+        [InlineData(VarId.Calibrate, "driving_style", "write 11043 CALIBRATE_GYRO")]   // through the Calibration dialog
+        public void TabButtonsSendTheirCommandsToTheTerminal(VarId id, string marker, string terminalGets)
+        {
+            var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            terminal.Log = log.Enqueue;
+            using (mainForm form = ConnectedForm("05.20"))
+            using (AnswerMessageBoxes())
+            {
+                FCbutton button = mainForm.MainTabControl.TabPages.SelectMany(p => p.GetProperTabItems(false)).OfType<FCbutton>()
+                    .First(b => b.VarIdObject.Id == id && (marker == null || (string)typeof(FCbutton).GetField("marker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(b) == marker));
+                typeof(FCbutton).GetMethod("ButtonClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { null, EventArgs.Empty });
+                Assert.Contains(log, line => line.StartsWith(terminalGets));
+                mainForm.CurrentInterraction.DisconnectDevice();
+            }
         }
 
         [Fact]

@@ -6,7 +6,8 @@
 // Listen mode serves the configurator's TCP client (TcpTedixDevice); client mode logs in to the configurator's
 // TCP server (FortWatcher) with a FORT-111 login frame carrying its IMEI, waits for "CONNECT" and then serves.
 // Actions: takes firmware frames (FWARE_FORMAT/FWARE_WRITE) and checks the image's length and CRC32, sets its clock from
-// AT "csettime=…", answers READ_STATE with a FORT-111 record of its clock, position, satellites and external power.
+// AT "csettime=…", answers READ_STATE with a FORT-111 record of its clock, position, satellites and external power,
+// takes the commands of the tab buttons (format black box, calibrations, driving-style resets) and measures its calibration.
 // Usage: Terminal [--listen PORT | --connect HOST:PORT] [--imei IMEI] [--params FILE] [--clock-offset SECONDS]
 //   FILE lines: <VarId name or number> <s|w|l|f|h> <value>  (string, word, long, float, hex bytes); # comments.
 using ObvaTro;
@@ -174,6 +175,7 @@ namespace Terminal
         public bool? FirmwareOk;                              // the received image matches its header's length and CRC32
         public int GpsState = 3, Satellites = 8;              // the state record: GPS status, satellites, position, external power
         public double Latitude = 55.752, Longitude = 37.617, ExternalPower = 12.34;
+        public int Gravity = 981, Roll = 2, Pitch = 358, Yaw = 0;   // what the road-accident calibration measures
 
         // Answers the requests the actions send; false for plain reads and writes.
         bool Act(UserPacket request, Stream stream)
@@ -197,6 +199,18 @@ namespace Terminal
                     break;
                 case VarId.READ_STATE when !request.IsWrite:
                     data = StateRecord();
+                    break;
+                case VarId.FormatBB when request.IsWrite:              // commands: done at once
+                case VarId.CALIBRATE_GYRO when request.IsWrite:
+                case VarId.DrStyleResetAcc when request.IsWrite:
+                case VarId.DrStyleApplyAcc when request.IsWrite:
+                case VarId.RdCalibrFlag when request.IsWrite:
+                    break;
+                case VarId.RoadAccidentCalibration when request.IsWrite:  // measures gravity (cm/s²) and its mounting angles
+                    foreach (var measured in new[] { ("RdCalibrFlag", Gravity), ("CalibratedRollAngle", Roll), ("CalibratedPitchAngle", Pitch), ("YawCalibratedValue", Yaw) })
+                    {
+                        Set(measured.Item1, "w", measured.Item2.ToString());
+                    }
                     break;
                 default:
                     return false;
