@@ -129,10 +129,27 @@ namespace Tests
             using (mainForm form = ConnectedForm("05.20"))
             using (AnswerMessageBoxes())
             {
-                FCbutton button = mainForm.MainTabControl.TabPages.SelectMany(p => p.GetProperTabItems(false)).OfType<FCbutton>()
-                    .First(b => b.VarIdObject.Id == id && (marker == null || (string)typeof(FCbutton).GetField("marker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(b) == marker));
-                typeof(FCbutton).GetMethod("ButtonClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { null, EventArgs.Empty });
+                Click(id, marker);
                 Assert.Contains(log, line => line.StartsWith(terminalGets));
+                mainForm.CurrentInterraction.DisconnectDevice();
+            }
+        }
+
+        /// <summary>Clicks the tab button of this id (and marker) as the user does.</summary>
+        static void Click(VarId id, string marker)
+        {
+            FCbutton button = mainForm.MainTabControl.TabPages.SelectMany(p => p.GetProperTabItems(false)).OfType<FCbutton>()
+                .First(b => b.VarIdObject.Id == id && (marker == null || (string)typeof(FCbutton).GetField("marker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(b) == marker));
+            typeof(FCbutton).GetMethod("ButtonClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { null, EventArgs.Empty });
+        }
+
+        [Fact]
+        public void OrientationButtonsStepThePicture()
+        {
+            using (mainForm form = ConnectedForm("05.20"))
+            {
+                foreach (string marker in new[] { "next", "next", "prev" }) Click(VarId.SwitchImage, marker);
+                Assert.Equal(1, mainForm.GetTabPage(TabPages.DrivingStyle).GetProperTabItems(false).OfType<FCorientationPicture>().Single().PictureOrientationIndex);
                 mainForm.CurrentInterraction.DisconnectDevice();
             }
         }

@@ -13,7 +13,7 @@ namespace VelteVik
                 VarId.PASS_AUTH0, VarId.PASS_AUTH1, VarId.KEY_AUTH_READ, VarId.VAR_AUTH_ON, VarId.VAR_FIRMWARE_TYPE,
                 VarId.VAR_GNSS_MODULE_TYPE, VarId.VAR_ECALL_STATE, VarId.VAR_VER_TABLE_MAIN_1, VarId.VAR_VER_TABLE_MAIN_2,
                 VarId.VAR_VER_TABLE_MAIN_3, VarId.VAR_VER_TABLE_MAIN_4, VarId.RdCalibrFlag, VarId.CalibratedRollAngle,
-                VarId.CalibratedPitchAngle, VarId.YawCalibratedValue, VarId.GSM_HOME_IP2, VarId.GSM_ROAM_IP2, VarId.TRANSPORT_PROTOCOL })
+                VarId.CalibratedPitchAngle, VarId.YawCalibratedValue, VarId.GSM_HOME_IP2, VarId.GSM_ROAM_IP2, VarId.TRANSPORT_PROTOCOL, VarId.SwitchImage })
                 possibleParameters[(int)id] = new VarIdClass(id, VarIdType.WORD, 0, 0, "last");
             foreach (VarId id in new[] { VarId.GSM_HOME_IP1, VarId.GSM_ROAM_IP1, VarId.GPRS_APN_LOGIN, VarId.GRPS_APN_PASSW,
                 VarId.GRPS_APN_2_2, VarId.GPRS_APN_LOGIN2, VarId.GRPS_APN_PASSW2, VarId.GRPS_APN_3_2, VarId.GPRS_APN_LOGIN3,
