@@ -281,7 +281,7 @@ namespace Tests
             var items = mainForm.MainTabControl.GetUniqueProperTabsList()
                 .Where(i => i.ShowPanel && terminal.Values.ContainsKey(i.VarIdObject.IdNum) && i.VarIdObject.IdNum >= 100)
                 .GroupBy(i => i.GetType()).Select(g => g.First()).ToList();
-            Assert.Equal(new[] { "FCcheckBox", "FCcheckedListBox", "FCcomboBox", "FCnumericUpDown", "FCrichTextBox", "FCtextEdit" },
+            Assert.Equal(new[] { "FCcheckBox", "FCcheckedListBox", "FCcomboBox", "FCnumericUpDown", "FCorientationPicture", "FCrichTextBox", "FCtextEdit" },
                 items.Select(i => i.GetType().Name).OrderBy(n => n, StringComparer.Ordinal));
             foreach (var item in items)
             {
