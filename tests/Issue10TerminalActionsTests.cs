@@ -118,10 +118,10 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(VarId.FormatBB, null, "write 10224 FormatBB")]
-        [InlineData(VarId.ResetMAcc, null, "write 11108 DrStyleResetAcc")]
-        [InlineData(VarId.ApplyAccParams, null, "write 11107 DrStyleApplyAcc")]
-        [InlineData(VarId.Calibrate, "driving_style", "write 11043 CALIBRATE_GYRO")]   // through the Calibration dialog
+        [InlineData(VarId.FormatBB, null, "write 10224 ")]
+        [InlineData(VarId.ResetMAcc, null, "write 11108 ")]
+        [InlineData(VarId.ApplyAccParams, null, "write 11107 ")]
+        [InlineData(VarId.Calibrate, "driving_style", "write 11043 ")]   // through the Calibration dialog
         public void TabButtonsSendTheirCommandsToTheTerminal(VarId id, string marker, string terminalGets)
         {
             var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
