@@ -14,6 +14,8 @@ namespace GarvaBex
         private readonly ListBox messages = new ListBox();
         private readonly TextBox command = new TextBox();
         private readonly CheckBox gnssToUsb = new CheckBox();
+        private readonly ComboBox task = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90 };
+        private readonly NumericUpDown level = new NumericUpDown { Maximum = 5, Width = 45 };
         private readonly FortManager manager;
 
         /// <summary>
@@ -43,6 +45,10 @@ namespace GarvaBex
                 button.Click += DebugCommand_Click;
                 top.Controls.Add(button);
             }
+            task.DataSource = Enum.GetValues(typeof(DebugTaskId));
+            var setLevel = new Button { Text = "Уровень отладки", AutoSize = true };
+            setLevel.Click += SetLevel_Click;
+            top.Controls.AddRange(new Control[] { task, level, setLevel });
             gnssToUsb.Text = "GNSS → USB";
             gnssToUsb.AutoSize = true;
             top.Controls.Add(gnssToUsb);
@@ -65,7 +71,7 @@ namespace GarvaBex
 
         private void Manager_DebugPacketReceived(DebugPacket debugPacket)
         {
-            AddLine(string.Format("{0} {1} {2} {3}", debugPacket.TaskId, debugPacket.MsgId, debugPacket.SigId, debugPacket.Message));
+            AddLine(string.Format("{0} {1} {2} {3} {4}", debugPacket.TaskId, debugPacket.MsgId, debugPacket.SigId, debugPacket.Comment, debugPacket.Message));
         }
 
         private void AddLine(string line)
@@ -114,6 +120,23 @@ namespace GarvaBex
             catch (Exception ex)
             {
                 mainForm.AddToLog("При отладочном запросе произошла ошибка: " + ex.ToString());
+            }
+        }
+
+        private void SetLevel_Click(object sender, EventArgs e)
+        {
+            if (manager == null)
+            {
+                return;
+            }
+            try
+            {
+                var debugTask = (DebugTaskId)task.SelectedItem;
+                AddLine(string.Format("{0} = {1}: {2}", debugTask, level.Value, manager.ChangeDebugLevel(debugTask, (byte)level.Value) ? "OK" : "нет ответа"));
+            }
+            catch (Exception ex)
+            {
+                mainForm.AddToLog("При установке уровня отладки произошла ошибка: " + ex.ToString());
             }
         }
 

@@ -19,6 +19,9 @@ namespace GarvaBex
         public double Increment = 1;
         public string algorithmixID = string.Empty;
         public Marker Marker = new Marker(string.Empty);
+        // bit_mask > 0: the value is the field (word/long >> tvar_offset) & bit_mask, counted from minval
+        public uint BitMask;
+        public int BitOffset;
 
         NumericUpDown numericUpDown = new NumericUpDown();
         bool built;
@@ -42,6 +45,8 @@ namespace GarvaBex
                     case "inc": Increment = ToDouble(attr.Value); break;
                     case "marker": Marker = new Marker(attr.Value.ToLower()); break;
                     case "algorithmix_id": algorithmixID = attr.Value; break;
+                    case "bit_mask": BitMask = Convert.ToUInt32(attr.Value); break;
+                    case "tvar_offset": BitOffset = Convert.ToInt32(attr.Value); break;
                     case "state":
                         switch (attr.Value.ToLower())
                         {
@@ -163,6 +168,8 @@ namespace GarvaBex
                         return;
                 }
 
+                if (BitMask > 0)
+                    value = ((uint)value >> BitOffset & BitMask) + MinValue;
                 decimal dec = (decimal)value;
                 if (dec < numericUpDown.Minimum || dec > numericUpDown.Maximum)
                 {
@@ -186,6 +193,8 @@ namespace GarvaBex
             {
                 VarIdObject = new VarIdClass(TrackerVarId);
                 double value = (double)numericUpDown.Value;
+                if (BitMask > 0)
+                    value = (uint)(value - MinValue) << BitOffset;
                 switch (TvarDataType)
                 {
                     case "word": VarIdObject.SetUShortData((ushort)value); break;
@@ -217,6 +226,16 @@ namespace GarvaBex
                         return;
                     device.SetByteArrayData(toWrite.ToList());
                     current = device;
+                }
+                if (BitMask > 0)
+                {
+                    // в одной переменной лежат поля нескольких элементов: меняем только свои биты
+                    VarIdClass device = mainForm.CurrentInterraction.RequestParamValue(current.Id, true, true);
+                    if (device == null)
+                        return;
+                    uint mask = BitMask << BitOffset;
+                    uint merged = device.GetUIntData() & ~mask | current.GetUIntData() & mask;
+                    if (TvarDataType == "word") current.SetUShortData((ushort)merged); else current.SetUIntData(merged);
                 }
                 mainForm.CurrentInterraction.SetParamValue(current, true);
             }

@@ -1,3 +1,5 @@
+using System;
+
 namespace VelteVik
 {
     // The other half of VarFiller: the types of the ids the configurator itself reads or writes with the typed
@@ -19,6 +21,9 @@ namespace VelteVik
                 VarId.GRPS_APN_2_2, VarId.GPRS_APN_LOGIN2, VarId.GRPS_APN_PASSW2, VarId.GRPS_APN_3_2, VarId.GPRS_APN_LOGIN3,
                 VarId.GRPS_APN_PASSW3, VarId.GRPS_APN_4_2, VarId.GPRS_APN_LOGIN4, VarId.GRPS_APN_PASSW4 })
                 possibleParameters[(int)id] = new VarIdClass(id, VarIdType.STRING, 0, 0, "last");
+            foreach (VarId id in Enum.GetValues(typeof(VarId)))
+                if (id.ToString().StartsWith("CAN_Mask_"))
+                    possibleParameters[(int)id] = new VarIdClass(id, VarIdType.LONG, 0, 0, "last");
         }
     }
 }

@@ -20,7 +20,7 @@ using VelteVik.FortPacket;
 
 namespace Terminal
 {
-    public class FortTerminal
+    public partial class FortTerminal
     {
         public readonly Dictionary<int, List<byte>> Values = new Dictionary<int, List<byte>>();
         public string Imei => Encoding.ASCII.GetString(Values[(int)VarId.VAR_IMEI].TakeWhile(b => b != 0).ToArray());
@@ -114,7 +114,7 @@ namespace Terminal
                 for (int i = 0; i < count; i++)
                 {
                     UsbFortPacket packet;
-                    try { packet = framer.ProcessNextByte(buffer[i]); }
+                    try { packet = Frame(ref framer, buffer[i], stream); }
                     catch (Exception e) { Log(e.Message); continue; }
                     if (packet != null && !Answer(packet, stream))
                     {
@@ -133,6 +133,7 @@ namespace Terminal
                 return true;
             }
             UserPacket request = new UserPacket(packet);
+            BeforeAnswer(request);
             int id = request.Parameter.IdNum;
             bool reset = request.IsWrite && request.Parameter.Id == VarId.RESET;
             VarIdClass answer = new VarIdClass(request.Parameter.Id);
@@ -158,7 +159,8 @@ namespace Terminal
 
             List<byte> frame = UserPacket.GetRequestPacket(answer, request.IsWrite, value).GetBytes();
             frame.Add(CRC.Calculate(frame));
-            stream.Write(frame.ToArray(), 0, frame.Count);
+            lock (stream) stream.Write(frame.ToArray(), 0, frame.Count);
+            AfterAnswer(request, stream);
             return !reset;
         }
 
