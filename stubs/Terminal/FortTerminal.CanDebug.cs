@@ -78,10 +78,10 @@ namespace Terminal
             }
         }
 
-        // Parameters the debug side reads: HW_VERSION tells the HW the terminal reports, AT_CMD takes AT commands.
+        // Parameters the debug side reads: HW_VERSION (unless set) tells the HW the terminal reports, AT_CMD takes AT commands.
         void BeforeAnswer(UserPacket request)
         {
-            if (Values.TryGetValue((int)VarId.F_CURRENT_HW_VERSION, out List<byte> hw))
+            if (!Values.ContainsKey((int)VarId.HW_VERSION) && Values.TryGetValue((int)VarId.F_CURRENT_HW_VERSION, out List<byte> hw))
             {
                 Values[(int)VarId.HW_VERSION] = hw;
             }
