@@ -100,7 +100,7 @@ namespace Tests
                 scanner.Close();
             }
             Assert.Equal(1, terminal.DebugLevels[(int)DebugTaskId.IO]);
-            Assert.Equal((false, "00FFFF00", "0CF00400", 24m, 16m, false, false), MaskLine(2));
+            Assert.Equal((true, "00FFFF00", "0CF00400", 24m, 16m, false, false), MaskLine(2));   // active: its number in the protocol is 2
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace GarvaBex
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(1020, 560);
 
-            var top = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 34 };
+            var top = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 64 };
             command.Width = 300;
             var send = new Button { Text = "AT-команда", AutoSize = true };
             send.Click += Send_Click;

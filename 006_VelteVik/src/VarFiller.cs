@@ -23,7 +23,7 @@ namespace VelteVik
                 possibleParameters[(int)id] = new VarIdClass(id, VarIdType.STRING, 0, 0, "last");
             foreach (VarId id in Enum.GetValues(typeof(VarId)))
                 if (id.ToString().StartsWith("CAN_Mask_"))
-                    possibleParameters[(int)id] = new VarIdClass(id, VarIdType.LONG, 0, 0, "last");
+                    possibleParameters[(int)id] = new VarIdClass(id, id.ToString().EndsWith("_Offset") ? VarIdType.WORD : VarIdType.LONG, 0, 0, "last");
         }
     }
 }
