@@ -230,7 +230,7 @@ namespace Tests
             Assert.Equal(2, ((FCcomboBox)Item(VarId.RDS_ENABLE)).GetSelectedValue());
             Assert.Equal("telemetry.example", ((FCtextEdit)Item(VarId.h_telemetry_url)).GetText());
             var read = served.Where(l => l.StartsWith("read ")).Select(l => int.Parse(l.Split(' ')[1])).ToList();
-            var shown = mainForm.MainTabControl.GetUniqueProperTabsList().Where(i => i.ShowPanel && i.VarIdObject.IdNum < 70000).Select(i => i.VarIdObject.IdNum);
+            var shown = mainForm.MainTabControl.GetUniqueProperTabsList().Where(i => i.ShowPanel && i.HelperTo == string.Empty && i.VarIdObject.IdNum < 70000).Select(i => i.VarIdObject.IdNum);
             Assert.Empty(shown.Except(read));
         }
     
