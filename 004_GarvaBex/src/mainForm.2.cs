@@ -416,7 +416,7 @@ namespace GarvaBex
         private void SetInitialPacketSizeForDefaultConfig(string hwver)
         {
             int initialSize = FortType.GetPacketSizeWithDefaultConfig(hwver);
-            ChangePacketSizeValue(initialSize);
+            ChangePacketSizeValue(initialSize, true);
         }
 
         private string GetHWver()

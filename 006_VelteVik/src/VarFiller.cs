@@ -1,3 +1,5 @@
+using System;
+
 namespace VelteVik
 {
     // The other half of VarFiller: the types of the ids the configurator itself reads or writes with the typed
@@ -23,6 +25,9 @@ namespace VelteVik
             VarIdType[] geoFields = { VarIdType.STRING, VarIdType.WORD, VarIdType.WORD, VarIdType.FLOAT, VarIdType.FLOAT, VarIdType.LONG, VarIdType.LONG };
             for (int i = 0; i < 700; i++)
                 possibleParameters[(i < 350 ? 754 : 1166) + i] = new VarIdClass((VarId)((i < 350 ? 754 : 1166) + i), geoFields[i % 7], 0, 0, "last");
+            foreach (VarId id in Enum.GetValues(typeof(VarId)))
+                if (id.ToString().StartsWith("CAN_Mask_"))
+                    possibleParameters[(int)id] = new VarIdClass(id, id.ToString().EndsWith("_Offset") ? VarIdType.WORD : VarIdType.LONG, 0, 0, "last");
         }
     }
 }

@@ -23,7 +23,7 @@ using VelteVik.FortPacket;
 
 namespace Terminal
 {
-    public class FortTerminal
+    public partial class FortTerminal
     {
         public readonly Dictionary<int, List<byte>> Values = new Dictionary<int, List<byte>>();
         public string Imei => Encoding.ASCII.GetString(Values[(int)VarId.VAR_IMEI].TakeWhile(b => b != 0).ToArray());
@@ -117,7 +117,7 @@ namespace Terminal
                 for (int i = 0; i < count; i++)
                 {
                     UsbFortPacket packet;
-                    try { packet = framer.ProcessNextByte(buffer[i]); }
+                    try { packet = Frame(ref framer, buffer[i], stream); }
                     catch (Exception e) { Log(e.Message); continue; }
                     if (packet != null && !Answer(packet, stream))
                     {
@@ -136,6 +136,7 @@ namespace Terminal
                 return true;
             }
             UserPacket request = new UserPacket(packet);
+            BeforeAnswer(request);
             if (Act(request, stream))
             {
                 return true;
@@ -165,7 +166,8 @@ namespace Terminal
 
             List<byte> frame = UserPacket.GetRequestPacket(answer, request.IsWrite, value).GetBytes();
             frame.Add(CRC.Calculate(frame));
-            stream.Write(frame.ToArray(), 0, frame.Count);
+            lock (stream) stream.Write(frame.ToArray(), 0, frame.Count);
+            AfterAnswer(request, stream);
             return !reset;
         }
 
