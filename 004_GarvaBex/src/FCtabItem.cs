@@ -234,6 +234,7 @@ namespace GarvaBex
                 resultItem.ParseItem(node); // Парсинг переменной.
                 resultItem.ParseStandartAttributes(node);
                 resultItem.IsNotVar = resultItem.CheckIfNotVar(resultItem);
+                VarFiller.AddType(resultItem.TrackerVarId, resultItem.TvarDataType);
                 return resultItem;
             }
             catch (Exception ex)

@@ -16,6 +16,7 @@ namespace GarvaBex
         private readonly CheckBox tooltips = new CheckBox();
         private readonly CheckBox showNews = new CheckBox();
         private readonly CheckBox deviceConnectedMessage = new CheckBox();
+        private readonly NumericUpDown tcpPort = new NumericUpDown { Maximum = 65535 };
 
         public Settings()
         {
@@ -24,22 +25,25 @@ namespace GarvaBex
             StartPosition = FormStartPosition.CenterParent;
             MaximizeBox = false;
             MinimizeBox = false;
-            ClientSize = new Size(400, 300);
+            ClientSize = new Size(400, 330);
 
-            var table = new TableLayoutPanel { Location = new Point(12, 12), Size = new Size(376, 210), ColumnCount = 2 };
+            var table = new TableLayoutPanel { Location = new Point(12, 12), Size = new Size(376, 240), ColumnCount = 2 };
             AddRow(table, "Язык интерфейса", language, new object[] { "Русский", "English" }, mainForm.Config.Language == CurrentLanguage.En ? 1 : 0);
             AddRow(table, "Единицы ускорения", units, new object[] { "м/с²", "g" }, (int)mainForm.Units);
             AddRow(table, "Карта", mapProvider, Enum.GetNames(typeof(MapProvider)), (int)mainForm.MapProvider);
+            tcpPort.Value = mainForm.Config.TcpPort;
+            table.Controls.Add(new Label { Text = "TCP-порт", AutoSize = true, Anchor = AnchorStyles.Left });
+            table.Controls.Add(tcpPort);
             AddCheck(table, mapCache, "Кэшировать карту", mainForm.EnableCache);
             AddCheck(table, tooltips, "Показывать подсказки", mainForm.ShowTooltips);
             AddCheck(table, showNews, "Показывать новости при запуске", mainForm.Config.ShowNews);
             AddCheck(table, deviceConnectedMessage, "Предлагать подключить обнаруженный терминал", mainForm.Config.ShowDeviceConnectedMessage);
 
-            var checkUpdates = new Button { Text = "Проверить обновления", Location = new Point(12, 230), AutoSize = true };
+            var checkUpdates = new Button { Text = "Проверить обновления", Location = new Point(12, 260), AutoSize = true };
             checkUpdates.Click += CheckUpdates_Click;
-            var ok = new Button { Text = "OK", Location = new Point(232, 265) };
+            var ok = new Button { Text = "OK", Location = new Point(232, 295) };
             ok.Click += Ok_Click;
-            var cancel = new Button { Text = "Отмена", DialogResult = DialogResult.Cancel, Location = new Point(313, 265) };
+            var cancel = new Button { Text = "Отмена", DialogResult = DialogResult.Cancel, Location = new Point(313, 295) };
             Controls.AddRange(new Control[] { table, checkUpdates, ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;
@@ -70,6 +74,7 @@ namespace GarvaBex
             mainForm.MapProvider = (MapProvider)mapProvider.SelectedIndex;
             mainForm.Config.ShowNews = showNews.Checked;
             mainForm.Config.ShowDeviceConnectedMessage = deviceConnectedMessage.Checked;
+            mainForm.Config.TcpPort = (int)tcpPort.Value;
 
             if ((AccUnits)units.SelectedIndex != mainForm.Units)
             {

@@ -410,13 +410,13 @@ namespace GarvaBex
         private void SetInitialPacketSizeForEmptyConfig(string hwver)
         {
             int initialSize = FortType.GetPacketSizeWithEmptyConfig(hwver);
-            ChangePacketSizeValue(initialSize);
+            ChangePacketSizeValue(initialSize, true);
         }
 
         private void SetInitialPacketSizeForDefaultConfig(string hwver)
         {
             int initialSize = FortType.GetPacketSizeWithDefaultConfig(hwver);
-            ChangePacketSizeValue(initialSize);
+            ChangePacketSizeValue(initialSize, true);
         }
 
         private string GetHWver()

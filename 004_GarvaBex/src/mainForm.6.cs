@@ -540,8 +540,10 @@ namespace GarvaBex
                 return;
             }
 
+            Config.TcpPort = (int)nUDportTCP.Value;
             var settingForm = new Settings();
             settingForm.ShowDialog(this);
+            nUDportTCP.Value = Config.TcpPort;
         }
 
         #region Save Configuration Outside Device

@@ -20,5 +20,13 @@ namespace VelteVik
                 VarId.GRPS_APN_PASSW3, VarId.GRPS_APN_4_2, VarId.GPRS_APN_LOGIN4, VarId.GRPS_APN_PASSW4 })
                 possibleParameters[(int)id] = new VarIdClass(id, VarIdType.STRING, 0, 0, "last");
         }
+
+        // The type the interface XML gives an id (tvar_type: string, word, long, float, byte_array) where the table has none,
+        // so that its value has a text form (GetTextViewOfData) in a configuration file
+        public static void AddType(string id, string tvarType)
+        {
+            if (int.TryParse(id, out int num) && GetVarId(num) == null && System.Enum.TryParse(tvarType, true, out VarIdType type))
+                possibleParameters[num] = new VarIdClass((VarId)num, type, 0, 0, "last");
+        }
     }
 }
