@@ -736,7 +736,7 @@ namespace GarvaBex
                 binConfiguration.Add(paramsCount[0]);
                 binConfiguration.Add(paramsCount[1]);
 
-                var fileName = ((string)e.Argument).Split(new string[] { @"\" }, StringSplitOptions.None).Last();
+                var fileName = ((string)e.Argument).Split(new string[] { @"\", "/" }, StringSplitOptions.None).Last();
                 binConfiguration.Add((byte)fileName.Length);    //Длина имени файла
 
                 binConfiguration.AddRange(Win1251.GetBytes(fileName));
