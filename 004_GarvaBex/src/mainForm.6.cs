@@ -759,8 +759,6 @@ namespace GarvaBex
                             continue;
                         }
 
-                        paramsWritten++;
-
                         var varId = BitConverter.GetBytes(Convert.ToUInt16(keyPair.Value.Id));
                         binConfiguration.Add(varId[0]);    //VarId
                         binConfiguration.Add(varId[1]);    //VarId
@@ -770,6 +768,7 @@ namespace GarvaBex
                         binConfiguration.Add(valueLength[0]);   //длина значения
                         binConfiguration.Add(valueLength[1]);   //длина значения
                         binConfiguration.AddRange(value);          //значение
+                        paramsWritten++;
 
                         index++;
                         writeBinFileWorker.ReportProgress(index);
