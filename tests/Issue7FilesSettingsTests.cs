@@ -49,8 +49,7 @@ namespace Tests
         static mainForm BuiltForm(params string[] args)
         {
             var form = new mainForm(args);
-            form.Handle.ToString();   // as when shown: the workers Invoke onto this window
-            Call(form, "mainForm_Load", form, EventArgs.Empty);
+            form.Show();   // Load: config.cfg, language, and a file given on the command line
             if (args.Length == 0)
             {
                 ((System.Windows.Forms.Timer)Get(form, "timerForFillingInterface")).Stop();
