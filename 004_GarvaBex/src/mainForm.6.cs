@@ -540,8 +540,10 @@ namespace GarvaBex
                 return;
             }
 
+            Config.TcpPort = (int)nUDportTCP.Value;
             var settingForm = new Settings();
             settingForm.ShowDialog(this);
+            nUDportTCP.Value = Config.TcpPort;
         }
 
         #region Save Configuration Outside Device
@@ -734,7 +736,7 @@ namespace GarvaBex
                 binConfiguration.Add(paramsCount[0]);
                 binConfiguration.Add(paramsCount[1]);
 
-                var fileName = ((string)e.Argument).Split(new string[] { @"\" }, StringSplitOptions.None).Last();
+                var fileName = ((string)e.Argument).Split(new string[] { @"\", "/" }, StringSplitOptions.None).Last();
                 binConfiguration.Add((byte)fileName.Length);    //Длина имени файла
 
                 binConfiguration.AddRange(Win1251.GetBytes(fileName));
@@ -757,8 +759,6 @@ namespace GarvaBex
                             continue;
                         }
 
-                        paramsWritten++;
-
                         var varId = BitConverter.GetBytes(Convert.ToUInt16(keyPair.Value.Id));
                         binConfiguration.Add(varId[0]);    //VarId
                         binConfiguration.Add(varId[1]);    //VarId
@@ -768,6 +768,7 @@ namespace GarvaBex
                         binConfiguration.Add(valueLength[0]);   //длина значения
                         binConfiguration.Add(valueLength[1]);   //длина значения
                         binConfiguration.AddRange(value);          //значение
+                        paramsWritten++;
 
                         index++;
                         writeBinFileWorker.ReportProgress(index);

@@ -29,5 +29,13 @@ namespace VelteVik
                 if (id.ToString().StartsWith("CAN_Mask_"))
                     possibleParameters[(int)id] = new VarIdClass(id, id.ToString().EndsWith("_Offset") ? VarIdType.WORD : VarIdType.LONG, 0, 0, "last");
         }
+
+        // The type the interface XML gives an id (tvar_type: string, word, long, float, byte_array) where the table has none,
+        // so that its value has a text form (GetTextViewOfData) in a configuration file
+        public static void AddType(string id, string tvarType)
+        {
+            if (int.TryParse(id, out int num) && GetVarId(num) == null && System.Enum.TryParse(tvarType, true, out VarIdType type))
+                possibleParameters[num] = new VarIdClass((VarId)num, type, 0, 0, "last");
+        }
     }
 }
