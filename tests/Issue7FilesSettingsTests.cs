@@ -48,6 +48,8 @@ namespace Tests
         /// <summary>The window as Program.Main makes it: Load (config.cfg, language), then the interface build its timer would start.</summary>
         static mainForm BuiltForm(params string[] args)
         {
+            // completions come back to the window's thread, as under Application.Run (xunit's own context would send them to the pool)
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var form = new mainForm(args);
             form.Show();   // Load: config.cfg, language, and a file given on the command line
             if (args.Length == 0)
