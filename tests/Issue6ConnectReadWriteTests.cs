@@ -36,8 +36,7 @@ namespace Tests
             terminal.Log = s => { lock (served) served.Add(s); };
             Directory.CreateDirectory(mainForm.LogsDirectory);
             mainForm.CurrentInterraction = new Interraction();
-            // continuations come back to the window's thread, as under Application.Run (xunit's own context would send them to the pool)
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            WindowThread.Use();   // completions come back to the window's thread, as under Application.Run
             form = new mainForm(new string[0]);
             form.Show();
             Field<System.Windows.Forms.Timer>("timerForFillingInterface").Stop();   // no update check or news here

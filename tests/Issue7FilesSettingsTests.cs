@@ -48,8 +48,7 @@ namespace Tests
         /// <summary>The window as Program.Main makes it: Load (config.cfg, language), then the interface build its timer would start.</summary>
         static mainForm BuiltForm(params string[] args)
         {
-            // completions come back to the window's thread, as under Application.Run (xunit's own context would send them to the pool)
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            WindowThread.Use();   // completions come back to the window's thread, as under Application.Run
             var form = new mainForm(args);
             form.Show();   // Load: config.cfg, language, and a file given on the command line
             if (args.Length == 0)
@@ -176,7 +175,7 @@ namespace Tests
             WaitFor(worker);
         }
 
-        [Fact(Skip = "passes alone, fails now and then in the full suite under Mono (the file worker stays busy): to mend next")]
+        [Fact]
         public void SavedFileHoldsEveryValueAndReadsBackTheSame()
         {
             string first = Path.Combine(dir, "first.frtx"), second = Path.Combine(dir, "second.frtx");
@@ -194,7 +193,7 @@ namespace Tests
             Assert.Equal(saved, Params(second));
         }
 
-        [Fact(Skip = "passes alone, fails now and then in the full suite under Mono (the file worker stays busy): to mend next")]
+        [Fact]
         public void BinaryConfigurationHasHeaderMaskCountNameRecordsAndCrc()
         {
             string path = Path.Combine(dir, "cfg.fbin");

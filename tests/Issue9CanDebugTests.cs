@@ -41,8 +41,7 @@ namespace Tests
         mainForm Form(bool connect = true)
         {
             Directory.CreateDirectory(mainForm.LogsDirectory);
-            // continuations come back to the window's thread, as under Application.Run (xunit's own context would send them to the pool)
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            WindowThread.Use();   // completions come back to the window's thread, as under Application.Run
             var form = new mainForm(new string[0]);
             typeof(mainForm).GetMethod("FillInterface", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
             mainForm.CurrentInterraction = new Interraction();
