@@ -1,7 +1,7 @@
 namespace GarvaBex
 {
     /// <summary>
-    /// Список предпочитаемых сетей (type="lpn"): строковая переменная, коды сетей через разделитель
+    /// Список предпочитаемых сетей (type="lpn"): текстовое поле, как FCtextEdit
     /// </summary>
     public class FClistOfPrefferedNetworks : FCtextEdit
     {
