@@ -31,13 +31,10 @@ namespace GarvaBex
                     item.SetStateValue(SensorText(state, item.StateSensorName));
             }
 
-            foreach (FCtabPage page in mainForm.MainTabControl.TabPages)
+            foreach (FCtabItem item in mainForm.MainTabControl.GetItemsForGroupBoxes(TypeEnums.GroupBoxType.State, false))
             {
-                foreach (FCtabItem item in page.GetItemsForGroupBoxes(TypeEnums.GroupBoxType.State, false))
-                {
-                    if (item.Type == TypeEnums.ItemType.TimeAndState)
-                        item.SetStateValue(state.MTDate.ToLocalTime().ToString("dd.MM.yyyy HH:mm:ss"), extended == null ? null : new ExtendedState(extended));
-                }
+                if (item.Type == TypeEnums.ItemType.TimeAndState)
+                    item.SetStateValue(state.MTDate.ToLocalTime().ToString("dd.MM.yyyy HH:mm:ss"), extended == null ? null : new ExtendedState(extended));
             }
         }
 
