@@ -24,15 +24,6 @@ namespace GarvaBex
         public int ReadParamsCount { get { return 1 + mainForm.CurrentInterraction.MaxCANFilters; } }
         public int WriteParamsCount { get { return 1 + filters.Count; } }
 
-        public override void ParseItem(XmlNode item)
-        {
-            foreach (XmlAttribute attr in item.Attributes)
-            {
-                if (attr.Name == "ru_name") RuName = attr.Value;
-                if (attr.Name == "en_name") EnName = attr.Value;
-            }
-        }
-
         public override TableLayoutPanel GetControl(bool hideReadWriteButtons)
         {
             TableLayoutPanel retPan = base.GetControl(true);
