@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
@@ -39,10 +38,10 @@ namespace GarvaBex
                     continue;
                 switch (attr.Name)
                 {
-                    case "defval": DefaultValue = ToDouble(attr.Value); break;
-                    case "minval": MinValue = ToDouble(attr.Value); break;
-                    case "maxval": MaxValue = ToDouble(attr.Value); break;
-                    case "inc": Increment = ToDouble(attr.Value); break;
+                    case "defval": DefaultValue = mainForm.StringToDouble(attr.Value); break;
+                    case "minval": MinValue = mainForm.StringToDouble(attr.Value); break;
+                    case "maxval": MaxValue = mainForm.StringToDouble(attr.Value); break;
+                    case "inc": Increment = mainForm.StringToDouble(attr.Value); break;
                     case "marker": Marker = new Marker(attr.Value.ToLower()); break;
                     case "algorithmix_id": algorithmixID = attr.Value; break;
                     case "bit_mask": BitMask = Convert.ToUInt32(attr.Value); break;
@@ -57,11 +56,6 @@ namespace GarvaBex
                         break;
                 }
             }
-        }
-
-        static double ToDouble(string s)
-        {
-            return Convert.ToDouble(s.Replace(',', '.'), CultureInfo.InvariantCulture);
         }
 
         public override TableLayoutPanel GetControl(bool hideReadWriteButtons)
