@@ -84,10 +84,7 @@ namespace GarvaBex
             var newLanguage = language.SelectedIndex == 1 ? CurrentLanguage.En : CurrentLanguage.Ru;
             if (newLanguage != mainForm.Config.Language)
             {
-                mainForm.Config.Language = newLanguage;
-                mainForm.MainFormObj?.SetLanguageForInterface();
-                mainForm.MainTabControl?.SetLanguage();
-                mainForm.MainTabControl?.CallDrawItem();
+                mainForm.MainFormObj.change_language_Click(this, EventArgs.Empty);
             }
 
             DialogResult = DialogResult.OK;

@@ -2,6 +2,7 @@ using GarvaBex.Properties;
 using FortProtocols;
 using ObvaTro;
 using VelteVik;
+using HtmlAgilityPack;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -535,7 +536,7 @@ namespace GarvaBex
             }
         }
 
-        private void change_language_Click(object sender, EventArgs e)
+        internal void change_language_Click(object sender, EventArgs e)
         {
             if (Config.Language == CurrentLanguage.Ru) Config.Language = CurrentLanguage.En;
             else Config.Language = CurrentLanguage.Ru;
