@@ -8,8 +8,8 @@ using VelteVik;
 namespace GarvaBex
 {
     /// <summary>
-    /// Выбор строковых параметров конфигурации, индивидуальных для каждого терминала: в бинарном файле они не пишутся
-    /// в общий список, а отмечаются маской (бит на параметр, не более 32) и переносятся в хвост данных по смещению VarOffset
+    /// Выбор строковых параметров конфигурации, индивидуальных для каждого терминала: в бинарный файл они не пишутся,
+    /// а отмечаются маской (бит на параметр, не более 32)
     /// </summary>
     public class SpecificDataMaskForm : Form
     {
@@ -83,12 +83,9 @@ namespace GarvaBex
         private void Ok_Click(object sender, EventArgs e)
         {
             SpecificParams.Clear();
-            int offset = 0;
             foreach (int index in paramsList.CheckedIndices)
             {
-                UniqueParam p = candidates[index];
-                SpecificParams.Add(new SpecificParam(p.SumValue.Id, offset));
-                offset += p.SumValue.GetBytes().Count;
+                SpecificParams.Add(new SpecificParam(candidates[index].SumValue.Id));
             }
             DialogResult = DialogResult.OK;
         }
