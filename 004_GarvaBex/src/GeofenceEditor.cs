@@ -116,18 +116,7 @@ namespace GarvaBex
 
         private static void AddToMap(Shape s)
         {
-            if (s is Circle c)
-            {
-                GeofenceHelper.CircleOverlay.Markers.Add(c.CreateGmapCircle());
-            }
-            else if (s is Polygon p)
-            {
-                GeofenceHelper.PolygonOverlay.Polygons.Add(p.GPolygon);
-            }
-            else
-            {
-                GeofenceHelper.MarkerOverlay.Markers.Add(((DemoPoint)s).CreateGoogleMarker(s.Name, GMarkerGoogleType.red));
-            }
+            GeofenceHelper.AddToMap(s);
             AddMarkers(s);
         }
 

@@ -181,18 +181,23 @@ namespace GarvaBex
         {
             foreach (KeyValuePair<int, Shape> s in CurrentGeofenceList)
             {
-                switch (s.Value.GeofenceType)
-                {
-                    case GeofenceType.CIRCLE:
-                        CircleOverlay.Markers.Add(((Circle)s.Value).CreateGmapCircle());
-                        break;
-                    case GeofenceType.DEMO_POINT:
-                        MarkerOverlay.Markers.Add(((DemoPoint)s.Value).CreateGoogleMarker(s.Value.Name, GMarkerGoogleType.red));
-                        break;
-                    case GeofenceType.POLYGON:
-                        PolygonOverlay.Polygons.Add(((Polygon)s.Value).GPolygon);
-                        break;
-                }
+                AddToMap(s.Value);
+            }
+        }
+
+        public static void AddToMap(Shape s)
+        {
+            switch (s.GeofenceType)
+            {
+                case GeofenceType.CIRCLE:
+                    CircleOverlay.Markers.Add(((Circle)s).CreateGmapCircle());
+                    break;
+                case GeofenceType.DEMO_POINT:
+                    MarkerOverlay.Markers.Add(((DemoPoint)s).CreateGoogleMarker(s.Name, GMarkerGoogleType.red));
+                    break;
+                case GeofenceType.POLYGON:
+                    PolygonOverlay.Polygons.Add(((Polygon)s).GPolygon);
+                    break;
             }
         }
 
