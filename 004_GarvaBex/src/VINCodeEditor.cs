@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace GarvaBex
@@ -17,8 +16,7 @@ namespace GarvaBex
 
         public VINCodeEditor()
         {
-            vinItem = FCtabControl.properTabItems.OfType<FCtextEdit>()
-                .FirstOrDefault(x => x.TvarName.IndexOf("VIN", StringComparison.OrdinalIgnoreCase) >= 0);
+            vinItem = mainForm.MainTabControl.FindItemInProperTabItems("637") as FCtextEdit;
 
             Text = "VIN-код";
             FormBorderStyle = FormBorderStyle.FixedDialog;
