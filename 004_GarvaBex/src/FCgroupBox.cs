@@ -16,7 +16,6 @@ namespace GarvaBex
         public TypeEnums.GroupBoxType Type = TypeEnums.GroupBoxType.Unknown;
         public string RuName = string.Empty;
         public string EnName = string.Empty;
-        public string TabId = string.Empty;
         public Point Location = new Point(0, 0);
         GroupBox groupBox;
 
@@ -30,7 +29,7 @@ namespace GarvaBex
         {
             try
             {
-                FCgroupBox result = new FCgroupBox { TabId = tabId };
+                FCgroupBox result = new FCgroupBox();
                 foreach (XmlAttribute attr in node.Attributes)
                 {
                     switch (attr.Name)
