@@ -24,7 +24,6 @@ namespace GarvaBex
         public bool GNSSToUSBActivated
         {
             get { return gnssToUsb.Checked; }
-            set { gnssToUsb.Checked = value; }
         }
 
         public Debug()
@@ -62,10 +61,7 @@ namespace GarvaBex
             Controls.Add(top);
 
             manager = mainForm.CurrentInterraction.fortTerminalManager;
-            if (manager != null)
-            {
-                manager.DebugPacketReceived += Manager_DebugPacketReceived;
-            }
+            manager.DebugPacketReceived += Manager_DebugPacketReceived;
             FormClosed += Debug_FormClosed;
         }
 
@@ -91,7 +87,7 @@ namespace GarvaBex
 
         private void Send_Click(object sender, EventArgs e)
         {
-            if (manager == null || string.IsNullOrWhiteSpace(command.Text))
+            if (string.IsNullOrWhiteSpace(command.Text))
             {
                 return;
             }
@@ -108,10 +104,6 @@ namespace GarvaBex
 
         private void DebugCommand_Click(object sender, EventArgs e)
         {
-            if (manager == null)
-            {
-                return;
-            }
             try
             {
                 var cmd = (DebugCommands)((Button)sender).Tag;
@@ -125,10 +117,6 @@ namespace GarvaBex
 
         private void SetLevel_Click(object sender, EventArgs e)
         {
-            if (manager == null)
-            {
-                return;
-            }
             try
             {
                 var debugTask = (DebugTaskId)task.SelectedItem;
@@ -142,10 +130,7 @@ namespace GarvaBex
 
         private void Debug_FormClosed(object sender, FormClosedEventArgs e)
         {
-            if (manager != null)
-            {
-                manager.DebugPacketReceived -= Manager_DebugPacketReceived;
-            }
+            manager.DebugPacketReceived -= Manager_DebugPacketReceived;
             mainForm.CurrentInterraction.DebugWindowOpened = false;
         }
     }
