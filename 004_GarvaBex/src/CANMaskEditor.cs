@@ -118,9 +118,9 @@ namespace GarvaBex
                 MessageBox.Show("Маска и PGN задаются 8 шестнадцатеричными символами.", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-            canString = new CANString(canString?.Type ?? CANMaskHelper.CurrentCANType, active.Checked, manufacturer.Text, model.Text, paramName.Text,
+            canString = new CANString(canString.Type, active.Checked, manufacturer.Text, model.Text, paramName.Text,
                 mask.Text, pgn.Text, offset.Value.ToString(), size.Value.ToString(), bigEndian.Checked, additionalPoint.Checked,
-                canString != null && canString.PassEnabled);
+                canString.PassEnabled);
             DialogResult = DialogResult.OK;
         }
     }
