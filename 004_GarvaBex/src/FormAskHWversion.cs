@@ -16,8 +16,7 @@ namespace GarvaBex
 
         public FormAskHWversion(string supportedHWversions, string prompt)
         {
-            hwVersions = (supportedHWversions ?? string.Empty)
-                .Split(new[] { ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().ToArray();
+            hwVersions = supportedHWversions.Split(';');
 
             Text = "Выбор модели терминала";
             FormBorderStyle = FormBorderStyle.FixedDialog;
