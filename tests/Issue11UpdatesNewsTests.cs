@@ -192,6 +192,7 @@ namespace Tests
             var key = Registry.CurrentUser.CreateSubKey(@"Software\TalriVo\GarvaBex");
             var before = key.GetValue("NewsWasShowed");
             key.SetValue("NewsWasShowed", 1, RegistryValueKind.DWord);
+            key.Flush();   // the program reads it in another AppDomain: under Mono a value reaches the disk on Flush
             try
             {
                 Assert.Equal("True|True|0", InDomain($"http://127.0.0.1:{FreePort()}/", job => job.StartUp()));
