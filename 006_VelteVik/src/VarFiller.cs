@@ -1,5 +1,3 @@
-using System;
-
 namespace VelteVik
 {
     // The other half of VarFiller: the types of the ids the configurator itself reads or writes with the typed
@@ -21,13 +19,9 @@ namespace VelteVik
                 VarId.GRPS_APN_2_2, VarId.GPRS_APN_LOGIN2, VarId.GRPS_APN_PASSW2, VarId.GRPS_APN_3_2, VarId.GPRS_APN_LOGIN3,
                 VarId.GRPS_APN_PASSW3, VarId.GRPS_APN_4_2, VarId.GPRS_APN_LOGIN4, VarId.GRPS_APN_PASSW4 })
                 possibleParameters[(int)id] = new VarIdClass(id, VarIdType.STRING, 0, 0, "last");
-            // the geofence table (GeofenceHelper): rows of 7 ids from 754 (1..50) and 1516 (51..100), NAME s, ID w, TYPE w, LAT f, LON f, OPT1 l, OPT2 l
-            VarIdType[] geoFields = { VarIdType.STRING, VarIdType.WORD, VarIdType.WORD, VarIdType.FLOAT, VarIdType.FLOAT, VarIdType.LONG, VarIdType.LONG };
-            for (int i = 0; i < 700; i++)
-                possibleParameters[(i < 350 ? 754 : 1166) + i] = new VarIdClass((VarId)((i < 350 ? 754 : 1166) + i), geoFields[i % 7], 0, 0, "last");
-            foreach (VarId id in Enum.GetValues(typeof(VarId)))
-                if (id.ToString().StartsWith("CAN_Mask_"))
-                    possibleParameters[(int)id] = new VarIdClass(id, id.ToString().EndsWith("_Offset") ? VarIdType.WORD : VarIdType.LONG, 0, 0, "last");
+            // geofence 36's LAT and LON (GeofenceHelper's table, floats in the interface) take keys of the table (AVG_CURRENT, GET_CSQ), which AddType keeps
+            foreach (int id in new[] { 1002, 1003 })
+                possibleParameters[id] = new VarIdClass((VarId)id, VarIdType.FLOAT, 0, 0, "last");
         }
 
         // The type the interface XML gives an id (tvar_type: string, word, long, float, byte_array) where the table has none,
