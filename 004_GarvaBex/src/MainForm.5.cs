@@ -727,6 +727,10 @@ namespace GarvaBex
                                 case VarId.FrameId2:
                                 case VarId.FrameId3:
                                 case VarId.FrameId4:
+                                case VarId.NT_MAIN_TIMEOUT:      // the ASN period the window holds whole (32 bits), a word on the terminal
+                                case VarId.SPEED_MAX_SAMPLING:
+                                case VarId.ACCEL_SAMPLING:
+                                case VarId.ACCEL_TRANSMIT:
                                     value.InnerText = GetStringFromListByte(item.Value.SumValue.GetBytes());
                                     break;
                                 case VarId.MoreReducedParams:
