@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.WebSockets;
 using System.Text;
-using System.Threading.Tasks;
 using XF;
 
 
@@ -174,35 +173,6 @@ namespace ObvaTro
             }
 
             return false;
-        }
-
-        public override Task<bool> SendPacketAsync(List<byte> data)
-        {
-            var sent = new TaskCompletionSource<bool>();
-            if (connection == null || !isConnect)
-            {
-                sent.SetResult(false);
-                return sent.Task;
-            }
-
-            try
-            {
-                connection.WriteAsync(data.ToArray(),
-                    new OperationCompleteDelegate((Int32 bytes, Object state) => sent.TrySetResult(bytes == data.Count)),
-                    new OperationFailureDelegate((int error, object state) =>
-                    {
-                        OperationTCPFailure(error, state);
-                        sent.TrySetResult(false);
-                    }),
-                    connection);
-            }
-            catch (Exception ex)
-            {
-                AddToLog("TCP SendPacket error: " + ex.Message);
-                sent.TrySetResult(false);
-            }
-
-            return sent.Task;
         }
     }
 }

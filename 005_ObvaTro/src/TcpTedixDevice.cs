@@ -230,25 +230,5 @@ namespace ObvaTro
 
             return false;
         }
-
-        public override async Task<bool> SendPacketAsync(List<byte> data)
-        {
-            if (tcpClient == null || !tcpClient.Connected || !isConnect || tcpStream == null)
-            {
-                return false;
-            }
-
-            try
-            {
-                await tcpStream.WriteAsync(data.ToArray(), 0, data.Count).ConfigureAwait(false);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                AddToLog("TCP SendPacket error: " + ex.Message);
-            }
-
-            return false;
-        }
     }
 }
