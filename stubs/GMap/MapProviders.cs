@@ -6,18 +6,16 @@ namespace GMap.NET.MapProviders
 {
     public static class GMapProviders
     {
-        public static readonly GMapProvider OpenStreetMap = new GMapProvider("OpenStreetMap", new MercatorProjection());
+        public static readonly GMapProvider OpenStreetMap = new GMapProvider(new MercatorProjection());
     }
 
     public class GMapProvider
     {
-        public GMapProvider(string name, MercatorProjection projection)
+        public GMapProvider(MercatorProjection projection)
         {
-            Name = name;
             Projection = projection;
         }
 
-        public string Name { get; }
         public MercatorProjection Projection { get; }
     }
 

@@ -2,16 +2,7 @@
 // (mainForm.6.cs); a namespace reaches a referenced assembly only with a type in it, hence this one small type.
 namespace GMap.NET.WindowsForms.ToolTips
 {
-    /// <summary>The tooltip of a marker: its text, when the mode shows it.</summary>
     public class GMapToolTip
     {
-        public GMapToolTip(GMapMarker marker)
-        {
-            Marker = marker;
-        }
-
-        public GMapMarker Marker { get; }
-
-        public string Text => Marker.ToolTipMode == MarkerTooltipMode.Never ? null : Marker.ToolTipText;
     }
 }
