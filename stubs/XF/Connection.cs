@@ -1,5 +1,6 @@
 // Stand-in for XF, an outside asynchronous connection library (IConnection and its callbacks) that no registry serves.
-// Written over System.Net.Sockets from TcpFortDevice's calls: reads and writes go to a real socket, callbacks run on the pool.
+// Written over System.Net.Sockets from the calls of TcpFortDevice and FortWatcher (which wraps an accepted socket in a
+// SocketConnection): reads and writes go to a real socket, callbacks run on the pool.
 using System;
 using System.Net.Sockets;
 using System.Threading;
