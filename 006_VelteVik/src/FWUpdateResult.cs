@@ -5,5 +5,8 @@ public enum FWUpdateResult
     HwMismatch,
     FormatError,
     UnknownError,
-    Ok = Success, Unsupported = UnsupportedTerminal, HWMissmatch = HwMismatch, Format = FormatError
+    Ok = Success,
+    Unsupported = UnsupportedTerminal,
+    HWMissmatch = HwMismatch,
+    Format = FormatError
 }
