@@ -133,16 +133,14 @@ namespace Tests
             /// whether it started, FormReady and how many windows other than the main one came up (each is closed).</summary>
             public string StartUp()
             {
-                var watcher = typeof(mainForm).GetField("fortWatcher", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-                var poll = watcher.GetType().GetField("pollTimer", BindingFlags.Instance | BindingFlags.NonPublic);
                 int dialogs = 0;
                 var close = new System.Windows.Forms.Timer { Interval = 50 };
                 close.Tick += (s, e) => { foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList()) { dialogs++; f.Close(); } };
                 close.Start();
                 Call(form, "timer1_Tick", null, EventArgs.Empty);
-                PumpUntil(() => poll.GetValue(watcher) != null);
+                PumpUntil(() => WindowThread.WatcherPoll(form) != null);
                 close.Stop();
-                var started = poll.GetValue(watcher) as IDisposable;
+                var started = WindowThread.WatcherPoll(form);
                 started?.Dispose();
                 form.Dispose();
                 return $"{started != null}|{mainForm.CurrentInterraction.FormReady}|{dialogs}";

@@ -52,6 +52,7 @@ namespace Tests
             if (Field<bool>("tcpListeningActive"))
                 Call("TcpServerConnection_Click", null, EventArgs.Empty);
             mainForm.CurrentInterraction.DisconnectDevice();
+            WindowThread.WatcherPoll(form)?.Dispose();            // FortWatcherSettings' USB poll
             dialogTimer.Dispose();
             form.Dispose();
         }

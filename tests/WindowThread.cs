@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -17,6 +18,13 @@ namespace Tests
             control.CreateControl();
             typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, control);
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        }
+
+        /// <summary>The window's FortWatcher USB poll (a System.Threading.Timer once FortWatcherSettings ran), for the test to stop.</summary>
+        public static IDisposable WatcherPoll(GarvaBex.mainForm form)
+        {
+            var watcher = typeof(GarvaBex.mainForm).GetField("fortWatcher", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            return (IDisposable)watcher.GetType().GetField("pollTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(watcher);
         }
     }
 }
