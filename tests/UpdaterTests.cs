@@ -11,16 +11,20 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Runs the built update programs from out/ against an HTTP server on 127.0.0.1.</summary>
-    public class UpdaterTests
+    public class UpdaterTests : IDisposable
     {
         static readonly string OutDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out"));
+        readonly System.Collections.Generic.List<string> dirs = new System.Collections.Generic.List<string>();
 
-        static string TempDir()
+        string TempDir()
         {
             var dir = Path.Combine(Path.GetTempPath(), "fort-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            dirs.Add(dir);
             return dir;
         }
+
+        public void Dispose() => dirs.ForEach(d => Directory.Delete(d, true));
 
         /// <summary>Serves the given files (name → bytes) until disposed; answers 404 for any other name.</summary>
         sealed class FileServer : IDisposable
@@ -59,15 +63,22 @@ namespace Tests
         }
 
         /// <summary>Copies a program from out/ with a .config whose UpdateServer points at url, runs it with mono, returns its exit code.</summary>
-        static int Run(string exe, string url, string args)
+        int Run(string exe, string url, string args)
         {
             var bin = TempDir();
             File.Copy(Path.Combine(OutDir, exe), Path.Combine(bin, exe));
             var config = File.ReadAllText(Path.Combine(OutDir, exe + ".config")).Replace("https://updates.example/ConfiguratorUpdater/", url);
             File.WriteAllText(Path.Combine(bin, exe + ".config"), config);
-            var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(bin, exe)}\" {args}") { UseShellExecute = false });
-            Assert.True(p.WaitForExit(60000), exe + " did not exit");
-            return p.ExitCode;
+            using (var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(bin, exe)}\" {args}") { UseShellExecute = false }))
+            {
+                if (!p.WaitForExit(60000))
+                {
+                    p.Kill();
+                    p.WaitForExit(10000);
+                    Assert.Fail(exe + " did not exit");
+                }
+                return p.ExitCode;
+            }
         }
 
         [Fact]
