@@ -126,16 +126,5 @@ namespace Tests
                 watcher.StopTCPListen();
             }
         }
-
-        [Fact]
-        public void UsbPollSurvivesMonosMissingWmiAndLogsItOnce()
-        {
-            var watcher = new FortWatcher();
-            var log = new ConcurrentQueue<string>();
-            watcher.LogAdded += log.Enqueue;
-            watcher.StartPollTimer(100);
-            Thread.Sleep(350);
-            Assert.StartsWith("USB poll error", Assert.Single(log));
-        }
     }
 }

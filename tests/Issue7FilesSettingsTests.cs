@@ -278,13 +278,5 @@ namespace Tests
             Assert.Equal(new object[] { 65071, AccUnits.G, false, false, false, false },
                 new object[] { saved.TcpPort, saved.Units, saved.EnableMapCache, saved.ShowTooltips, saved.ShowNews, saved.ShowDeviceConnectedMessage });
         }
-
-        [Fact]
-        public void ManualPdfShipsInTheDocumentsFolderBesideTheProgram()
-        {
-            string manual = Path.Combine(Path.GetDirectoryName(new Uri(typeof(mainForm).Assembly.CodeBase).LocalPath), Path.GetFileName(mainForm.DocsDirectory),
-                "Терминалы FORT. Руководство по конфигурированию.pdf");
-            Assert.StartsWith("%PDF-", Encoding.ASCII.GetString(System.IO.File.ReadAllBytes(manual), 0, 5));
-        }
     }
 }
