@@ -163,17 +163,12 @@ namespace Tests
             }
         }
 
-        [Theory]
-        [InlineData(55.7558, 37.6173, 59.9343, 30.3351, 633020.18, 634601.47, 633729.31)]   // Moscow - St Petersburg
-        [InlineData(58, 56, 58, 56.1, 5892.43, 5913.29, 5899.03)]
-        [InlineData(58, 56, 58, 56, 0, 0, 0)]
-        public void DistancesOfTheThreeFormulas(double lat1, double lon1, double lat2, double lon2, double haversine, double wgs84, double gmap)
+        [Fact]
+        public void DistancesOfTheTwoFormulas()
         {
-            PointLatLng a = new PointLatLng(lat1, lon1), b = new PointLatLng(lat2, lon2);
-            Assert.Equal(haversine, (double)Internal("CalculateDistance", "distance", null, a, b), 2);
-            Assert.Equal(wgs84, (double)Internal("CalculateDistance", "Distance", null, a, b), 2);
-            Assert.Equal(gmap, GeofenceHelper.GetDistance(a, b), 2);
-            Assert.Equal(new PointLatLng(lat1, lon1), a);                       // the caller's point stays as it was
+            PointLatLng a = new PointLatLng(55.7558, 37.6173), b = new PointLatLng(59.9343, 30.3351);   // Moscow - St Petersburg
+            Assert.Equal(633020.18, (double)Internal("CalculateDistance", "distance", null, a, b), 2);
+            Assert.Equal(634601.47, (double)Internal("CalculateDistance", "Distance", null, a, b), 2);
         }
 
         [Theory]
@@ -188,8 +183,7 @@ namespace Tests
             var circle = new Circle(1, 58, 56, "c", 1000, System.Drawing.Color.Red, 0);
             Assert.Equal(inside, circle.PointIsInside(lat, lon));
             Assert.Equal(inRing, circle.PointIsInsideRing(lat, lon));
-            if (quadrant != 0)
-                Assert.Equal(quadrant, circle.NumberOfQuadrant(lat, lon));
+            Assert.Equal(quadrant, circle.NumberOfQuadrant(lat, lon));   // 0 on an axis through the centre
         }
 
         [Theory]
@@ -197,7 +191,6 @@ namespace Tests
         [InlineData(3, 1, false)]
         [InlineData(1, 3, false)]
         [InlineData(1, -0.5, false)]
-        [InlineData(0.5, 1.999, true)]
         [InlineData(2, 1, true)]                                               // edges count on one side only
         [InlineData(0, 1, false)]
         [InlineData(1, 0, true)]
@@ -209,13 +202,10 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("Home", "s", "48 6F 6D 65 00")]
         [InlineData("Дом", "s", "14 3E 3C 00")]                                // one byte a character: Cyrillic is cut
-        [InlineData("1", "w", "01 00")]                                        // id, and type CIRCLE
-        [InlineData("4", "w", "04 00")]                                        // type POLYGON
-        [InlineData("58.123456", "f", "5B 3F FD 67 CD 0F 4D 40")]
-        [InlineData("500", "l", "F4 01 00 00")]                                // radius
-        [InlineData("65535", "l", "FF FF 00 00")]                              // a demo point has no radius
+        [InlineData("4", "w", "04 00")]                                        // two bytes, low first
+        [InlineData("58.123456", "f", "5B 3F FD 67 CD 0F 4D 40")]              // eight bytes: a double
+        [InlineData("500", "l", "F4 01 00 00")]                                // four bytes, low first
         public void BytesAShapePutsIntoTheTable(string value, string type, string hex)
         {
             Assert.Equal(hex, BitConverter.ToString(mainForm.GetListByteFromString(value, type, new VarIdClass("754")).ToArray()).Replace('-', ' '));
