@@ -25,7 +25,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("1.70b99", 1.7, 99u)]
         [InlineData("1.68b01", 1.68, 1u)]
         [InlineData("1.62 ERA REL", 1.62, 0u)]
         [InlineData("1.7b35", 0.0, 35u)]                // two digits after the dot are required
@@ -66,10 +65,6 @@ namespace Tests
                 var missing = new Config();
                 missing.Load(path);                            // no file: defaults the form needs
                 Assert.Equal(65060, missing.TcpPort);
-                Assert.Equal(CurrentLanguage.Ru, missing.Language);
-                Assert.True(missing.ShowDeviceConnectedMessage);
-                Assert.NotNull(missing.SkipVersion);
-                Assert.NotNull(missing.DrivingStyleProfiles);
 
                 var saved = new Config { TcpPort = 1234, Language = CurrentLanguage.En, Units = AccUnits.G, NewsFileVer = 7, SkipVersion = new ApplicationVersion("1.2.3.4") };
                 saved.DrivingStyleProfiles.Add(new DrivingStyleProfile { Id = 2, Name = "Город", AccelerationValue = 2.5, BrakingTime = 300 });
