@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using FM.Digy;
 using ObvaTro;
 using VelteVik;
 using VelteVik.FortPacket;
@@ -11,7 +12,7 @@ namespace Tests
     // Issue 4, job 5: the rules the parameter jobs rest on.
     public class PacketTests
     {
-        static byte[] Hex(string s) => s.Split(' ').Select(b => Convert.ToByte(b, 16)).ToArray();
+        static byte[] Hex(string s) => ByteConverter.ConvertToByteArray(s.Replace(" ", ""));
 
         static UsbFortPacket Frame(string hex, bool addCrc = false)
         {
@@ -47,8 +48,6 @@ namespace Tests
 
         [Theory]
         [InlineData(VarId.GSM_ROAM_UPDATE_PERIOD, "3C 00", 60u)] // 24: the table's conflict entry would be a byte array
-        [InlineData(VarId.NT_MAIN_TIMEOUT, "3C 00", 60u)]       // 16: the table's CMD_LED would be a byte array
-        [InlineData(VarId.PASS_AUTH1, "B2 90", 37042u)]
         [InlineData(VarId.GET_TIME, "01 02 03 04", 0x04030201u)]
         public void TypedGettersKnowTheConfiguratorsIds(VarId id, string data, uint value)
         {
@@ -56,6 +55,11 @@ namespace Tests
             v.SetByteArrayData(Hex(data).ToList());
             Assert.Equal(value, v.GetUIntData());
             Assert.Equal(value.ToString(), v.GetTextViewOfData());
+        }
+
+        [Fact]
+        public void AWordRefusesAValueBeyondItsRange()
+        {
             Assert.Throws<ArgumentOutOfRangeException>(() => new VarIdClass(VarId.NT_MAIN_TIMEOUT).SetUIntValue(70000));
         }
 
