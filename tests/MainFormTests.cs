@@ -70,6 +70,8 @@ namespace Tests
                 dominant.Checked = !whenChecked;
                 dominant.Checked = whenChecked;
                 Assert.Equal(bool.Parse(rule.Parts[4]), recessive.Enabled);
+                dominant.Checked = !whenChecked;                    // and back
+                Assert.Equal(!bool.Parse(rule.Parts[4]), recessive.Enabled);
             }
         }
     }
