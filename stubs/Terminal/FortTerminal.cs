@@ -164,9 +164,7 @@ namespace Terminal
             }
             Log($"{(request.IsWrite ? "write" : "read")} {id} {request.Parameter.Id}: {BitConverter.ToString(value.ToArray())}");
 
-            List<byte> frame = UserPacket.GetRequestPacket(answer, request.IsWrite, value).GetBytes();
-            frame.Add(CRC.Calculate(frame));
-            lock (stream) stream.Write(frame.ToArray(), 0, frame.Count);
+            Send(stream, UserPacket.GetRequestPacket(answer, request.IsWrite, value).GetBytes());
             AfterAnswer(request, stream);
             return !reset;
         }
@@ -217,12 +215,10 @@ namespace Terminal
                 default:
                     return false;
             }
-            Log($"{(request.IsWrite ? "write" : "read")} {request.Parameter.IdNum} {request.Parameter.Id}: answered {data.Count} bytes");
+            Log($"{(request.IsWrite ? "write" : "read")} {request.Parameter.IdNum} {request.Parameter.Id}: {BitConverter.ToString(request.Parameter.GetBytes().ToArray())}, answered {data.Count} bytes");
             VarIdClass answer = new VarIdClass(request.Parameter.Id);
             answer.SetByteArrayData(data);
-            List<byte> frame = UserPacket.GetRequestPacket(answer, request.IsWrite, data).GetBytes();
-            frame.Add(CRC.Calculate(frame));
-            stream.Write(frame.ToArray(), 0, frame.Count);
+            Send(stream, UserPacket.GetRequestPacket(answer, request.IsWrite, data).GetBytes());
             return true;
         }
 
@@ -289,24 +285,30 @@ namespace Terminal
         {
             using (TcpClient client = new TcpClient(host, port))
             {
-                NetworkStream stream = client.GetStream();
-                byte[] login = LoginFrame(Imei);
-                stream.Write(login, 0, login.Length);
-                byte[] connect = new byte[7];
-                for (int got = 0, n; got < connect.Length; got += n)
+                Login(client);
+            }
+        }
+
+        /// <summary>Client mode on a connection the caller made (and closes).</summary>
+        public void Login(TcpClient client)
+        {
+            NetworkStream stream = client.GetStream();
+            byte[] login = LoginFrame(Imei);
+            stream.Write(login, 0, login.Length);
+            byte[] connect = new byte[7];
+            for (int got = 0, n; got < connect.Length; got += n)
+            {
+                if ((n = stream.Read(connect, got, connect.Length - got)) == 0)
                 {
-                    if ((n = stream.Read(connect, got, connect.Length - got)) == 0)
-                    {
-                        return;
-                    }
-                }
-                if (Encoding.ASCII.GetString(connect) != "CONNECT")
-                {
-                    Log("no CONNECT: " + BitConverter.ToString(connect));
                     return;
                 }
-                Serve(stream);
             }
+            if (Encoding.ASCII.GetString(connect) != "CONNECT")
+            {
+                Log("no CONNECT: " + BitConverter.ToString(connect));
+                return;
+            }
+            Serve(stream);
         }
 
         // FORT-111 login: DA 02 0B lenH lenL 5A <"0" + 15-digit IMEI as 8 BCD bytes> AA 55 <packet number>.
