@@ -97,21 +97,11 @@ namespace Tests
             return port;
         }
 
-        // The terminal's side of FortTerminal.Login, on a connection the test can close.
+        // The terminal logs in (FortTerminal.Login) on a connection the test can close.
         void TerminalLogsIn(int port)
         {
-            link = new TcpClient("127.0.0.1", port);
-            var stream = link.GetStream();
-            var login = FortTerminal.LoginFrame(terminal.Imei);
-            stream.Write(login, 0, login.Length);
-            Task.Run(() =>
-            {
-                var connect = new byte[7];
-                for (int got = 0, n; got < connect.Length; got += n)
-                    if ((n = stream.Read(connect, got, connect.Length - got)) == 0)
-                        return;
-                try { terminal.Serve(stream); } catch (Exception) { }
-            });
+            var client = link = new TcpClient("127.0.0.1", port);
+            Task.Run(() => { try { terminal.Login(client); } catch (Exception) { } });
         }
 
         // Menu "TCP-сервер" on a free port, the terminal logs in, the offer to connect is answered Yes.
@@ -161,13 +151,13 @@ namespace Tests
             Until(() => !list.Items.Cast<string>().Contains(terminal.Imei));
 
             answers.Enqueue(DialogResult.Yes);
-            TerminalLogsIn(FreePortOfListener());              // it logs in again and is connected again
+            TerminalLogsIn(ServerPort());                      // it logs in again and is connected again
             Until(() => Current.DeviceConnected && Current.FormReady);
             link.Close();                                      // the terminal goes off
             Until(() => !Current.DeviceConnected && !list.Items.Cast<string>().Contains(terminal.Imei));
         }
 
-        int FreePortOfListener() => (int)Field<NumericUpDown>("nUDportTCP").Value;
+        int ServerPort() => (int)Field<NumericUpDown>("nUDportTCP").Value;
 
         [Fact]
         public void TcpClientDialogConnectsShowsAndTheTerminalsCloseDisconnects_ARefusedAddressFails()
@@ -321,7 +311,7 @@ namespace Tests
             answers.Enqueue(DialogResult.Yes);                  // connect it
             answers.Enqueue(DialogResult.Yes);                  // keep the data in the interface
             answers.Enqueue(DialogResult.Yes);                  // the read was interrupted: continue
-            TerminalLogsIn(FreePortOfListener());
+            TerminalLogsIn(ServerPort());
             Until(() => Current.DeviceConnected && !Current.ReadNotFinished && Current.ConfiguratorActivity == FCinterractionType.DoingNothing);
             Assert.Equal("Чтение было прервано. Продолжить?", dialogs.Last());
             Assert.True(Current.DeviceParametersWereReaded);
