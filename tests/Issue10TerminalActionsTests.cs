@@ -104,14 +104,18 @@ namespace Tests
 
         /// <summary>Answers the topmost modal window as a user would: a message box with OK, a dialog with its first
         /// button that is not Cancel (a UI-thread timer runs inside the modal loops).</summary>
-        static Timer AnswerMessageBoxes()
+        static Timer AnswerMessageBoxes(System.Collections.Generic.List<string> texts = null)
         {
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-                if (top is null) return;
-                if (top.GetType().Name == "MessageBoxForm") top.DialogResult = DialogResult.OK;
+                if (top is null || top.DialogResult != DialogResult.None) return;
+                if (top.GetType().Name == "MessageBoxForm")
+                {
+                    texts?.Add(top.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(top) as string);
+                    top.DialogResult = DialogResult.OK;
+                }
                 else top.BeginInvoke((Action)top.Controls.OfType<Button>().First(b => b != top.CancelButton).PerformClick);
             };
             timer.Start();
@@ -119,19 +123,21 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(VarId.FormatBB, null, "write 10224 ")]
-        [InlineData(VarId.ResetMAcc, null, "write 11108 ")]
-        [InlineData(VarId.ApplyAccParams, null, "write 11107 ")]
-        [InlineData(VarId.Calibrate, "driving_style", "write 11043 ")]   // through the Calibration dialog
-        public void TabButtonsSendTheirCommandsToTheTerminal(VarId id, string marker, string terminalGets)
+        [InlineData(VarId.FormatBB, null, 10224, "00-00-00-00")]
+        [InlineData(VarId.ResetMAcc, null, 11108, "07-00")]                 // DrStyleResetAcc
+        [InlineData(VarId.ApplyAccParams, null, 11107, "08-00")]            // DrStyleApplyAcc
+        [InlineData(VarId.Calibrate, "driving_style", 11043, "00-00")]      // CALIBRATE_GYRO, through the Calibration dialog
+        public void TabButtonsSendTheirCommandsToTheTerminal(VarId id, string marker, int written, string value)
         {
             var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var boxes = new System.Collections.Generic.List<string>();
             terminal.Log = log.Enqueue;
             using (mainForm form = ConnectedForm("05.20"))
-            using (AnswerMessageBoxes())
+            using (AnswerMessageBoxes(boxes))
             {
                 Click(id, marker);
-                Assert.Contains(log, line => line.StartsWith(terminalGets));
+                Assert.Contains(log, line => line.StartsWith($"write {written} ") && line.Contains($": {value}, "));
+                Assert.DoesNotContain(boxes, text => text.Contains("ошибка"));
                 mainForm.CurrentInterraction.DisconnectDevice();
             }
         }
