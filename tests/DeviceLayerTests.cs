@@ -86,10 +86,7 @@ namespace Tests
         [Fact]
         public async Task TcpServerChannelBringsTheTerminalByImeiAndPassesPacketsBothWays()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = WindowThread.FreePort();
             var watcher = new FortWatcher();
             var connected = new BlockingCollection<FortDevice>();
             var disconnected = new BlockingCollection<FortDevice>();

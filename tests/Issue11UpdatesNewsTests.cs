@@ -21,42 +21,6 @@ namespace Tests
     /// </summary>
     public class Issue11UpdatesNewsTests
     {
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        /// <summary>Answers the given paths (path → body) with 200 and any other with 404, until disposed.</summary>
-        sealed class Server : IDisposable
-        {
-            readonly HttpListener listener = new HttpListener();
-            public readonly string Url = $"http://127.0.0.1:{FreePort()}/";
-
-            public Server(Dictionary<string, byte[]> files)
-            {
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(() =>
-                {
-                    while (true)
-                    {
-                        HttpListenerContext ctx;
-                        try { ctx = listener.GetContext(); } catch { return; }
-                        if (files.TryGetValue(ctx.Request.Url.AbsolutePath, out var body))
-                            ctx.Response.OutputStream.Write(body, 0, body.Length);
-                        else ctx.Response.StatusCode = 404;
-                        ctx.Response.Close();
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public void Dispose() => listener.Close();
-        }
-
         /// <summary>Runs job in a new AppDomain configured by GarvaBex.exe.config with every server moved to url.</summary>
         static T InDomain<T>(string url, Func<Job, T> job)
         {
@@ -90,16 +54,6 @@ namespace Tests
             static object Call(object target, string name, params object[] args) =>
                 target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
 
-            static void PumpUntil(Func<bool> done)
-            {
-                var end = DateTime.Now.AddSeconds(20);
-                while (!done() && DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                }
-            }
-
             /// <summary>CheckUpdates(true) as timer1_Tick awaits it; an offered update is answered No with "don't remind" ticked.</summary>
             public string CheckUpdatesAnsweringNo()
             {
@@ -115,7 +69,7 @@ namespace Tests
                 };
                 answer.Start();
                 var task = form.CheckUpdates(true);
-                PumpUntil(() => task.IsCompleted);
+                WindowThread.PumpUntil(() => task.IsCompleted, 20);
                 answer.Stop();
                 return $"{task.Result}|{offered}|{mainForm.Config.SkipVersion.GetVersion()}";
             }
@@ -138,7 +92,7 @@ namespace Tests
                 close.Tick += (s, e) => { foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList()) { dialogs++; f.Close(); } };
                 close.Start();
                 Call(form, "timer1_Tick", null, EventArgs.Empty);
-                PumpUntil(() => WindowThread.WatcherPoll(form) != null);
+                WindowThread.PumpUntil(() => WindowThread.WatcherPoll(form) != null, 20);
                 close.Stop();
                 var started = WindowThread.WatcherPoll(form);
                 started?.Dispose();
@@ -155,7 +109,7 @@ namespace Tests
                 ["/generate_204"] = new byte[0],
                 ["/ConfiguratorUpdater/ConfiguratorVersion.txt"] = Encoding.ASCII.GetBytes("9.1.0.0"),
             };
-            using (var server = new Server(files))
+            using (var server = new HttpFiles(files))
                 Assert.Equal(new[] { "UserCancelled|Доступна новая версия конфигуратора: 9.1.0.0. Установить обновление?|9.1.0.0", "UpdateNotAvailable||9.1.0.0" },
                              InDomain(server.Url, job => new[] { job.CheckUpdatesAnsweringNo(), job.CheckUpdatesAnsweringNo() }));
         }
@@ -173,7 +127,7 @@ namespace Tests
             };
             try
             {
-                using (var server = new Server(files))
+                using (var server = new HttpFiles(files))
                     Assert.Equal("%PDF news 3|3|True", InDomain(server.Url, job => job.DownloadNews(dir)));
                 Assert.False(File.Exists(Path.Combine(dir, "version")));
             }
@@ -192,7 +146,7 @@ namespace Tests
             key.SetValue("NewsWasShowed", 1, RegistryValueKind.DWord);
             try
             {
-                Assert.Equal("True|True|0", InDomain($"http://127.0.0.1:{FreePort()}/", job => job.StartUp()));
+                Assert.Equal("True|True|0", InDomain($"http://127.0.0.1:{WindowThread.FreePort()}/", job => job.StartUp()));
             }
             finally
             {

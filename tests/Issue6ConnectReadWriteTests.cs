@@ -77,25 +77,7 @@ namespace Tests
                 dialog.DialogResult = result;
         }
 
-        static void Until(Func<bool> done, int seconds = 30)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!done())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
+        static void Until(Func<bool> done) => Assert.True(WindowThread.PumpUntil(done, 30), "timed out");
 
         // The terminal logs in (FortTerminal.Login) on a connection the test can close.
         void TerminalLogsIn(int port)
@@ -107,7 +89,7 @@ namespace Tests
         // Menu "TCP-сервер" on a free port, the terminal logs in, the offer to connect is answered Yes.
         void ConnectOverTcpServer()
         {
-            int port = FreePort();
+            int port = WindowThread.FreePort();
             Field<NumericUpDown>("nUDportTCP").Value = port;
             Click("TcpServerConnection_Click");
             answers.Enqueue(DialogResult.Yes);
@@ -185,7 +167,7 @@ namespace Tests
             Until(() => !Current.DeviceConnected);
             listener.Stop();
 
-            port = FreePort();                                  // nothing listens there
+            port = WindowThread.FreePort();                     // nothing listens there
             answers.Enqueue(DialogResult.None);
             Click("TcpClientConnection_Click");
             Assert.False(Current.DeviceConnected);

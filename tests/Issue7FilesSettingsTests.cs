@@ -84,22 +84,11 @@ namespace Tests
             };
             timer.Start();
             click();
-            for (var until = DateTime.Now.AddSeconds(20); DateTime.Now < until && mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing;)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
+            WindowThread.PumpUntil(() => mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.DoingNothing, 20);
             timer.Stop();
         }
 
-        void WaitFor(BackgroundWorker worker)
-        {
-            for (var until = DateTime.Now.AddSeconds(20); DateTime.Now < until && worker.IsBusy;)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
+        void WaitFor(BackgroundWorker worker) => WindowThread.PumpUntil(() => !worker.IsBusy, 20);
 
         static FCtabItem Item(VarId id) => mainForm.MainTabControl.GetProperTabsList().First(i => i.VarIdObject.Id == id);
 

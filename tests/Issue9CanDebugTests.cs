@@ -64,12 +64,7 @@ namespace Tests
         static FCtabItem Button(string text) => mainForm.GetTabPage(TabPages.InOuts).GetProperTabItems()
             .First(i => i.ItemPanel != null && All(i.ItemPanel).Any(b => b is Button && b.Text == text));
 
-        static void WaitFor(Func<bool> done)
-        {
-            for (DateTime until = DateTime.Now.AddSeconds(5); !done() && DateTime.Now < until; Thread.Sleep(10))
-                Application.DoEvents();
-            Assert.True(done());
-        }
+        static void WaitFor(Func<bool> done) => Assert.True(WindowThread.PumpUntil(done, 5));
 
         // mask line n: checkbox active, mask, PGN, offset, size, big endian, additional point
         static (bool, string, string, decimal, decimal, bool, bool) MaskLine(int n)

@@ -26,42 +26,6 @@ namespace Tests
 
         public void Dispose() => dirs.ForEach(d => Directory.Delete(d, true));
 
-        /// <summary>Serves the given files (name → bytes) until disposed; answers 404 for any other name.</summary>
-        sealed class FileServer : IDisposable
-        {
-            readonly HttpListener listener = new HttpListener();
-            public readonly string Url;
-
-            public FileServer(System.Collections.Generic.Dictionary<string, byte[]> files)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = $"http://127.0.0.1:{port}/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(() =>
-                {
-                    while (listener.IsListening)
-                    {
-                        HttpListenerContext ctx;
-                        try { ctx = listener.GetContext(); } catch { return; }
-                        var name = ctx.Request.Url.AbsolutePath.TrimStart('/');
-                        if (files.TryGetValue(name, out var data))
-                        {
-                            ctx.Response.ContentLength64 = data.Length;
-                            ctx.Response.OutputStream.Write(data, 0, data.Length);
-                        }
-                        else ctx.Response.StatusCode = 404;
-                        ctx.Response.Close();
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public void Dispose() => listener.Close();
-        }
-
         /// <summary>Copies a program from out/ with a .config whose UpdateServer points at url, runs it with mono, returns its exit code.</summary>
         int Run(string exe, string url, string args)
         {
@@ -93,7 +57,7 @@ namespace Tests
                 archive.CreateEntryFromFile(Path.Combine(OutDir, "Update.exe"), "GarvaBex.exe");
             }
             var app = TempDir();
-            using (var server = new FileServer(new System.Collections.Generic.Dictionary<string, byte[]> { ["LatestBuild.zip"] = zip.ToArray() }))
+            using (var server = new HttpFiles(new System.Collections.Generic.Dictionary<string, byte[]> { ["/LatestBuild.zip"] = zip.ToArray() }))
                 Run("Updater.exe", server.Url, $"\"{app}\""); // Mono may crash as the window closes after the start: the exit code says nothing
             Assert.Equal("one.txt", File.ReadAllText(Path.Combine(app, "one.txt")));
             Assert.Equal("two.txt", File.ReadAllText(Path.Combine(app, "two.txt")));
@@ -106,7 +70,7 @@ namespace Tests
         {
             var app = TempDir();
             var updater = new byte[] { 1, 2, 3 };
-            using (var server = new FileServer(new System.Collections.Generic.Dictionary<string, byte[]> { ["Updater.exe"] = updater }))
+            using (var server = new HttpFiles(new System.Collections.Generic.Dictionary<string, byte[]> { ["/Updater.exe"] = updater }))
             {
                 Assert.Equal(0, Run("Update.exe", server.Url, $"\"{app}\" Release"));
                 Assert.Equal(updater, File.ReadAllBytes(Path.Combine(app, "Updater.exe")));

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -18,6 +20,24 @@ namespace Tests
             control.CreateControl();
             typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, control);
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        }
+
+        /// <summary>Pumps the thread's window messages until done or the seconds are over; answers done().</summary>
+        public static bool PumpUntil(Func<bool> done, int seconds)
+        {
+            for (var until = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < until; Thread.Sleep(10))
+                Application.DoEvents();
+            return done();
+        }
+
+        /// <summary>A port on 127.0.0.1 that was free a moment ago (bound to 0, then let go).</summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>The window's FortWatcher USB poll (a System.Threading.Timer once FortWatcherSettings ran), for the test to stop.</summary>
