@@ -10,30 +10,19 @@ using Xunit;
 namespace Tests
 {
     // Issue 4, jobs 1-4: FortManager through TcpTedixDevice to the stand-in terminal on 127.0.0.1.
-    public class FortManagerTests : IDisposable
+    public class FortManagerTests : LoopbackTerminal
     {
-        readonly FortTerminal terminal = new FortTerminal { Log = s => { } };
-        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly FortManager manager;
 
         public FortManagerTests()
         {
-            listener.Start();
-            Task.Run(() => terminal.Listen(listener));
             manager = Connect();
         }
 
-        FortManager Connect()
-        {
-            var m = new FortTcpManager(new TcpTedixDevice("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
-            Assert.True(m.Connect());
-            return m;
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             manager.Dispose();
-            listener.Stop();
+            base.Dispose();
         }
 
         [Fact]

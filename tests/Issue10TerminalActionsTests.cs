@@ -15,26 +15,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Issue 10: the terminal actions of the tab items, against the stand-in terminal on 127.0.0.1.</summary>
-    public class Issue10TerminalActionsTests : IDisposable
+    public class Issue10TerminalActionsTests : LoopbackTerminal
     {
-        readonly FortTerminal terminal = new FortTerminal { Log = s => { } };
-        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-
-        public Issue10TerminalActionsTests()
-        {
-            listener.Start();
-            Task.Run(() => terminal.Listen(listener));
-        }
-
-        public void Dispose() => listener.Stop();
-
-        FortManager Connect()
-        {
-            var m = new FortTcpManager(new TcpTedixDevice("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
-            Assert.True(m.Connect());
-            return m;
-        }
-
         /// <summary>Connects the program's Interraction as the TCP-client dialog does, on a window built for the terminal's HW.</summary>
         mainForm ConnectedForm(string hw)
         {
@@ -43,7 +25,7 @@ namespace Tests
             var form = new mainForm(new string[0]);
             typeof(mainForm).GetMethod("FillInterface", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
             mainForm.CurrentInterraction = new Interraction();
-            mainForm.CurrentInterraction.CurrentDevice = new Device(new TcpTedixDevice("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+            mainForm.CurrentInterraction.CurrentDevice = new Device(new TcpTedixDevice("127.0.0.1", Port));
             mainForm.CurrentInterraction.ConnectDevice();
             Assert.True(mainForm.CurrentInterraction.DeviceConnected);
             mainForm.CurrentInterraction.HardWareVersion.TrackerHWFull = hw;   // as DisplayInterfaceForConnectedDevice sets them

@@ -19,22 +19,13 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Issue 9: CAN scanner, CAN masks, CAN configuration and filters, debug window, against the stand-in terminal.</summary>
-    public class Issue9CanDebugTests : IDisposable
+    public class Issue9CanDebugTests : LoopbackTerminal
     {
-        readonly FortTerminal terminal = new FortTerminal { Log = s => { } };
-        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-
-        public Issue9CanDebugTests()
-        {
-            listener.Start();
-            Task.Run(() => terminal.Listen(listener));
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             if (mainForm.CurrentInterraction?.DeviceConnected == true)
                 mainForm.CurrentInterraction.DisconnectDevice();
-            listener.Stop();
+            base.Dispose();
         }
 
         /// <summary>The window with its interface built; connected to the terminal as the TCP-client dialog does.</summary>
@@ -47,7 +38,7 @@ namespace Tests
             mainForm.CurrentInterraction = new Interraction();
             if (connect)
             {
-                mainForm.CurrentInterraction.CurrentDevice = new Device(new TcpTedixDevice("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+                mainForm.CurrentInterraction.CurrentDevice = new Device(new TcpTedixDevice("127.0.0.1", Port));
                 mainForm.CurrentInterraction.ConnectDevice();
                 Assert.True(mainForm.CurrentInterraction.DeviceConnected);
                 mainForm.CurrentInterraction.SoftWareVersion = new SWVersion("1.70b30");
