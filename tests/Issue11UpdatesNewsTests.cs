@@ -144,6 +144,7 @@ namespace Tests
             var key = Registry.CurrentUser.CreateSubKey(@"Software\TalriVo\GarvaBex");
             var before = key.GetValue("NewsWasShowed");
             key.SetValue("NewsWasShowed", 1, RegistryValueKind.DWord);
+            key.Flush();                                        // Mono: the job's AppDomain reads the registry from disk
             try
             {
                 Assert.Equal("True|True|0", InDomain($"http://127.0.0.1:{WindowThread.FreePort()}/", job => job.StartUp()));
@@ -152,6 +153,7 @@ namespace Tests
             {
                 if (before == null) key.DeleteValue("NewsWasShowed");
                 else key.SetValue("NewsWasShowed", before, RegistryValueKind.DWord);
+                key.Close();
             }
         }
     }
