@@ -1,9 +1,5 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
-using ObvaTro;
-using Terminal;
 using VelteVik;
 using Xunit;
 
