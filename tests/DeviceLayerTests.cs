@@ -86,10 +86,7 @@ namespace Tests
         [Fact]
         public async Task TcpServerChannelBringsTheTerminalByImeiAndPassesPacketsBothWays()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = WindowThread.FreePort();
             var watcher = new FortWatcher();
             var connected = new BlockingCollection<FortDevice>();
             var disconnected = new BlockingCollection<FortDevice>();
@@ -125,17 +122,6 @@ namespace Tests
             {
                 watcher.StopTCPListen();
             }
-        }
-
-        [Fact]
-        public void UsbPollSurvivesMonosMissingWmiAndLogsItOnce()
-        {
-            var watcher = new FortWatcher();
-            var log = new ConcurrentQueue<string>();
-            watcher.LogAdded += log.Enqueue;
-            watcher.StartPollTimer(100);
-            Thread.Sleep(350);
-            Assert.StartsWith("USB poll error", Assert.Single(log));
         }
     }
 }

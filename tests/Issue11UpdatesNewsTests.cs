@@ -21,42 +21,6 @@ namespace Tests
     /// </summary>
     public class Issue11UpdatesNewsTests
     {
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        /// <summary>Answers the given paths (path → body) with 200 and any other with 404, until disposed.</summary>
-        sealed class Server : IDisposable
-        {
-            readonly HttpListener listener = new HttpListener();
-            public readonly string Url = $"http://127.0.0.1:{FreePort()}/";
-
-            public Server(Dictionary<string, byte[]> files)
-            {
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(() =>
-                {
-                    while (true)
-                    {
-                        HttpListenerContext ctx;
-                        try { ctx = listener.GetContext(); } catch { return; }
-                        if (files.TryGetValue(ctx.Request.Url.AbsolutePath, out var body))
-                            ctx.Response.OutputStream.Write(body, 0, body.Length);
-                        else ctx.Response.StatusCode = 404;
-                        ctx.Response.Close();
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public void Dispose() => listener.Close();
-        }
-
         /// <summary>Runs job in a new AppDomain configured by GarvaBex.exe.config with every server moved to url.</summary>
         static T InDomain<T>(string url, Func<Job, T> job)
         {
@@ -90,16 +54,6 @@ namespace Tests
             static object Call(object target, string name, params object[] args) =>
                 target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
 
-            static void PumpUntil(Func<bool> done)
-            {
-                var end = DateTime.Now.AddSeconds(20);
-                while (!done() && DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                }
-            }
-
             /// <summary>CheckUpdates(true) as timer1_Tick awaits it; an offered update is answered No with "don't remind" ticked.</summary>
             public string CheckUpdatesAnsweringNo()
             {
@@ -115,7 +69,7 @@ namespace Tests
                 };
                 answer.Start();
                 var task = form.CheckUpdates(true);
-                PumpUntil(() => task.IsCompleted);
+                WindowThread.PumpUntil(() => task.IsCompleted, 20);
                 answer.Stop();
                 return $"{task.Result}|{offered}|{mainForm.Config.SkipVersion.GetVersion()}";
             }
@@ -133,16 +87,14 @@ namespace Tests
             /// whether it started, FormReady and how many windows other than the main one came up (each is closed).</summary>
             public string StartUp()
             {
-                var watcher = typeof(mainForm).GetField("fortWatcher", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-                var poll = watcher.GetType().GetField("pollTimer", BindingFlags.Instance | BindingFlags.NonPublic);
                 int dialogs = 0;
                 var close = new System.Windows.Forms.Timer { Interval = 50 };
                 close.Tick += (s, e) => { foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList()) { dialogs++; f.Close(); } };
                 close.Start();
                 Call(form, "timer1_Tick", null, EventArgs.Empty);
-                PumpUntil(() => poll.GetValue(watcher) != null);
+                WindowThread.PumpUntil(() => WindowThread.WatcherPoll(form) != null, 20);
                 close.Stop();
-                var started = poll.GetValue(watcher) as IDisposable;
+                var started = WindowThread.WatcherPoll(form);
                 started?.Dispose();
                 form.Dispose();
                 return $"{started != null}|{mainForm.CurrentInterraction.FormReady}|{dialogs}";
@@ -157,7 +109,7 @@ namespace Tests
                 ["/generate_204"] = new byte[0],
                 ["/ConfiguratorUpdater/ConfiguratorVersion.txt"] = Encoding.ASCII.GetBytes("9.1.0.0"),
             };
-            using (var server = new Server(files))
+            using (var server = new HttpFiles(files))
                 Assert.Equal(new[] { "UserCancelled|Доступна новая версия конфигуратора: 9.1.0.0. Установить обновление?|9.1.0.0", "UpdateNotAvailable||9.1.0.0" },
                              InDomain(server.Url, job => new[] { job.CheckUpdatesAnsweringNo(), job.CheckUpdatesAnsweringNo() }));
         }
@@ -175,7 +127,7 @@ namespace Tests
             };
             try
             {
-                using (var server = new Server(files))
+                using (var server = new HttpFiles(files))
                     Assert.Equal("%PDF news 3|3|True", InDomain(server.Url, job => job.DownloadNews(dir)));
                 Assert.False(File.Exists(Path.Combine(dir, "version")));
             }
@@ -192,15 +144,16 @@ namespace Tests
             var key = Registry.CurrentUser.CreateSubKey(@"Software\TalriVo\GarvaBex");
             var before = key.GetValue("NewsWasShowed");
             key.SetValue("NewsWasShowed", 1, RegistryValueKind.DWord);
-            key.Flush();   // the program reads it in another AppDomain: under Mono a value reaches the disk on Flush
+            key.Flush();                                        // Mono: the job's AppDomain reads the registry from disk
             try
             {
-                Assert.Equal("True|True|0", InDomain($"http://127.0.0.1:{FreePort()}/", job => job.StartUp()));
+                Assert.Equal("True|True|0", InDomain($"http://127.0.0.1:{WindowThread.FreePort()}/", job => job.StartUp()));
             }
             finally
             {
                 if (before == null) key.DeleteValue("NewsWasShowed");
                 else key.SetValue("NewsWasShowed", before, RegistryValueKind.DWord);
+                key.Close();
             }
         }
     }

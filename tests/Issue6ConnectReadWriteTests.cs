@@ -52,6 +52,7 @@ namespace Tests
             if (Field<bool>("tcpListeningActive"))
                 Call("TcpServerConnection_Click", null, EventArgs.Empty);
             mainForm.CurrentInterraction.DisconnectDevice();
+            WindowThread.WatcherPoll(form)?.Dispose();            // FortWatcherSettings' USB poll
             dialogTimer.Dispose();
             form.Dispose();
         }
@@ -76,47 +77,19 @@ namespace Tests
                 dialog.DialogResult = result;
         }
 
-        static void Until(Func<bool> done, int seconds = 30)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!done())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
+        static void Until(Func<bool> done) => Assert.True(WindowThread.PumpUntil(done, 30), "timed out");
 
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        // The terminal's side of FortTerminal.Login, on a connection the test can close.
+        // The terminal logs in (FortTerminal.Login) on a connection the test can close.
         void TerminalLogsIn(int port)
         {
-            link = new TcpClient("127.0.0.1", port);
-            var stream = link.GetStream();
-            var login = FortTerminal.LoginFrame(terminal.Imei);
-            stream.Write(login, 0, login.Length);
-            Task.Run(() =>
-            {
-                var connect = new byte[7];
-                for (int got = 0, n; got < connect.Length; got += n)
-                    if ((n = stream.Read(connect, got, connect.Length - got)) == 0)
-                        return;
-                try { terminal.Serve(stream); } catch (Exception) { }
-            });
+            var client = link = new TcpClient("127.0.0.1", port);
+            Task.Run(() => { try { terminal.Login(client); } catch (Exception) { } });
         }
 
         // Menu "TCP-сервер" on a free port, the terminal logs in, the offer to connect is answered Yes.
         void ConnectOverTcpServer()
         {
-            int port = FreePort();
+            int port = WindowThread.FreePort();
             Field<NumericUpDown>("nUDportTCP").Value = port;
             Click("TcpServerConnection_Click");
             answers.Enqueue(DialogResult.Yes);
@@ -160,13 +133,13 @@ namespace Tests
             Until(() => !list.Items.Cast<string>().Contains(terminal.Imei));
 
             answers.Enqueue(DialogResult.Yes);
-            TerminalLogsIn(FreePortOfListener());              // it logs in again and is connected again
+            TerminalLogsIn(ServerPort());                      // it logs in again and is connected again
             Until(() => Current.DeviceConnected && Current.FormReady);
             link.Close();                                      // the terminal goes off
             Until(() => !Current.DeviceConnected && !list.Items.Cast<string>().Contains(terminal.Imei));
         }
 
-        int FreePortOfListener() => (int)Field<NumericUpDown>("nUDportTCP").Value;
+        int ServerPort() => (int)Field<NumericUpDown>("nUDportTCP").Value;
 
         [Fact]
         public void TcpClientDialogConnectsShowsAndTheTerminalsCloseDisconnects_ARefusedAddressFails()
@@ -194,7 +167,7 @@ namespace Tests
             Until(() => !Current.DeviceConnected);
             listener.Stop();
 
-            port = FreePort();                                  // nothing listens there
+            port = WindowThread.FreePort();                     // nothing listens there
             answers.Enqueue(DialogResult.None);
             Click("TcpClientConnection_Click");
             Assert.False(Current.DeviceConnected);
@@ -320,7 +293,7 @@ namespace Tests
             answers.Enqueue(DialogResult.Yes);                  // connect it
             answers.Enqueue(DialogResult.Yes);                  // keep the data in the interface
             answers.Enqueue(DialogResult.Yes);                  // the read was interrupted: continue
-            TerminalLogsIn(FreePortOfListener());
+            TerminalLogsIn(ServerPort());
             Until(() => Current.DeviceConnected && !Current.ReadNotFinished && Current.ConfiguratorActivity == FCinterractionType.DoingNothing);
             Assert.Equal("Чтение было прервано. Продолжить?", dialogs.Last());
             Assert.True(Current.DeviceParametersWereReaded);

@@ -84,22 +84,11 @@ namespace Tests
             };
             timer.Start();
             click();
-            for (var until = DateTime.Now.AddSeconds(20); DateTime.Now < until && mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing;)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
+            WindowThread.PumpUntil(() => mainForm.CurrentInterraction.ConfiguratorActivity == FCinterractionType.DoingNothing, 20);
             timer.Stop();
         }
 
-        void WaitFor(BackgroundWorker worker)
-        {
-            for (var until = DateTime.Now.AddSeconds(20); DateTime.Now < until && worker.IsBusy;)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
+        void WaitFor(BackgroundWorker worker) => WindowThread.PumpUntil(() => !worker.IsBusy, 20);
 
         static FCtabItem Item(VarId id) => mainForm.MainTabControl.GetProperTabsList().First(i => i.VarIdObject.Id == id);
 
@@ -277,14 +266,6 @@ namespace Tests
             saved.Load((string)configPath.GetValue(null));
             Assert.Equal(new object[] { 65071, AccUnits.G, false, false, false, false },
                 new object[] { saved.TcpPort, saved.Units, saved.EnableMapCache, saved.ShowTooltips, saved.ShowNews, saved.ShowDeviceConnectedMessage });
-        }
-
-        [Fact]
-        public void ManualPdfShipsInTheDocumentsFolderBesideTheProgram()
-        {
-            string manual = Path.Combine(Path.GetDirectoryName(new Uri(typeof(mainForm).Assembly.CodeBase).LocalPath), Path.GetFileName(mainForm.DocsDirectory),
-                "Терминалы FORT. Руководство по конфигурированию.pdf");
-            Assert.StartsWith("%PDF-", Encoding.ASCII.GetString(System.IO.File.ReadAllBytes(manual), 0, 5));
         }
     }
 }

@@ -19,22 +19,13 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Issue 9: CAN scanner, CAN masks, CAN configuration and filters, debug window, against the stand-in terminal.</summary>
-    public class Issue9CanDebugTests : IDisposable
+    public class Issue9CanDebugTests : LoopbackTerminal
     {
-        readonly FortTerminal terminal = new FortTerminal { Log = s => { } };
-        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-
-        public Issue9CanDebugTests()
-        {
-            listener.Start();
-            Task.Run(() => terminal.Listen(listener));
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             if (mainForm.CurrentInterraction?.DeviceConnected == true)
                 mainForm.CurrentInterraction.DisconnectDevice();
-            listener.Stop();
+            base.Dispose();
         }
 
         /// <summary>The window with its interface built; connected to the terminal as the TCP-client dialog does.</summary>
@@ -47,7 +38,7 @@ namespace Tests
             mainForm.CurrentInterraction = new Interraction();
             if (connect)
             {
-                mainForm.CurrentInterraction.CurrentDevice = new Device(new TcpTedixDevice("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+                mainForm.CurrentInterraction.CurrentDevice = new Device(new TcpTedixDevice("127.0.0.1", Port));
                 mainForm.CurrentInterraction.ConnectDevice();
                 Assert.True(mainForm.CurrentInterraction.DeviceConnected);
                 mainForm.CurrentInterraction.SoftWareVersion = new SWVersion("1.70b30");
@@ -64,12 +55,7 @@ namespace Tests
         static FCtabItem Button(string text) => mainForm.GetTabPage(TabPages.InOuts).GetProperTabItems()
             .First(i => i.ItemPanel != null && All(i.ItemPanel).Any(b => b is Button && b.Text == text));
 
-        static void WaitFor(Func<bool> done)
-        {
-            for (DateTime until = DateTime.Now.AddSeconds(5); !done() && DateTime.Now < until; Thread.Sleep(10))
-                Application.DoEvents();
-            Assert.True(done());
-        }
+        static void WaitFor(Func<bool> done) => Assert.True(WindowThread.PumpUntil(done, 5));
 
         // mask line n: checkbox active, mask, PGN, offset, size, big endian, additional point
         static (bool, string, string, decimal, decimal, bool, bool) MaskLine(int n)

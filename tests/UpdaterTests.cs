@@ -11,63 +11,38 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Runs the built update programs from out/ against an HTTP server on 127.0.0.1.</summary>
-    public class UpdaterTests
+    public class UpdaterTests : IDisposable
     {
         static readonly string OutDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out"));
+        readonly System.Collections.Generic.List<string> dirs = new System.Collections.Generic.List<string>();
 
-        static string TempDir()
+        string TempDir()
         {
             var dir = Path.Combine(Path.GetTempPath(), "fort-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            dirs.Add(dir);
             return dir;
         }
 
-        /// <summary>Serves the given files (name → bytes) until disposed; answers 404 for any other name.</summary>
-        sealed class FileServer : IDisposable
-        {
-            readonly HttpListener listener = new HttpListener();
-            public readonly string Url;
-
-            public FileServer(System.Collections.Generic.Dictionary<string, byte[]> files)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = $"http://127.0.0.1:{port}/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(() =>
-                {
-                    while (listener.IsListening)
-                    {
-                        HttpListenerContext ctx;
-                        try { ctx = listener.GetContext(); } catch { return; }
-                        var name = ctx.Request.Url.AbsolutePath.TrimStart('/');
-                        if (files.TryGetValue(name, out var data))
-                        {
-                            ctx.Response.ContentLength64 = data.Length;
-                            ctx.Response.OutputStream.Write(data, 0, data.Length);
-                        }
-                        else ctx.Response.StatusCode = 404;
-                        ctx.Response.Close();
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public void Dispose() => listener.Close();
-        }
+        public void Dispose() => dirs.ForEach(d => Directory.Delete(d, true));
 
         /// <summary>Copies a program from out/ with a .config whose UpdateServer points at url, runs it with mono, returns its exit code.</summary>
-        static int Run(string exe, string url, string args)
+        int Run(string exe, string url, string args)
         {
             var bin = TempDir();
             File.Copy(Path.Combine(OutDir, exe), Path.Combine(bin, exe));
             var config = File.ReadAllText(Path.Combine(OutDir, exe + ".config")).Replace("https://updates.example/ConfiguratorUpdater/", url);
             File.WriteAllText(Path.Combine(bin, exe + ".config"), config);
-            var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(bin, exe)}\" {args}") { UseShellExecute = false });
-            Assert.True(p.WaitForExit(60000), exe + " did not exit");
-            return p.ExitCode;
+            using (var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(bin, exe)}\" {args}") { UseShellExecute = false }))
+            {
+                if (!p.WaitForExit(60000))
+                {
+                    p.Kill();
+                    p.WaitForExit(10000);
+                    Assert.Fail(exe + " did not exit");
+                }
+                return p.ExitCode;
+            }
         }
 
         [Fact]
@@ -82,7 +57,7 @@ namespace Tests
                 archive.CreateEntryFromFile(Path.Combine(OutDir, "Update.exe"), "GarvaBex.exe");
             }
             var app = TempDir();
-            using (var server = new FileServer(new System.Collections.Generic.Dictionary<string, byte[]> { ["LatestBuild.zip"] = zip.ToArray() }))
+            using (var server = new HttpFiles(new System.Collections.Generic.Dictionary<string, byte[]> { ["/LatestBuild.zip"] = zip.ToArray() }))
                 Run("Updater.exe", server.Url, $"\"{app}\""); // Mono may crash as the window closes after the start: the exit code says nothing
             Assert.Equal("one.txt", File.ReadAllText(Path.Combine(app, "one.txt")));
             Assert.Equal("two.txt", File.ReadAllText(Path.Combine(app, "two.txt")));
@@ -95,7 +70,7 @@ namespace Tests
         {
             var app = TempDir();
             var updater = new byte[] { 1, 2, 3 };
-            using (var server = new FileServer(new System.Collections.Generic.Dictionary<string, byte[]> { ["Updater.exe"] = updater }))
+            using (var server = new HttpFiles(new System.Collections.Generic.Dictionary<string, byte[]> { ["/Updater.exe"] = updater }))
             {
                 Assert.Equal(0, Run("Update.exe", server.Url, $"\"{app}\" Release"));
                 Assert.Equal(updater, File.ReadAllBytes(Path.Combine(app, "Updater.exe")));
