@@ -170,14 +170,14 @@ namespace Tests
             string first = Path.Combine(dir, "first.frtx"), second = Path.Combine(dir, "second.frtx");
             using (var form = BuiltForm())
             {
-                Run(() => Call(form, "OpenConfigFile", File("in.frtx", "05.20", "191 s 127.0.0.9", "192 w 5123", "213 w 1")));
+                Run(() => Call(form, "OpenConfigFile", File("in.frtx", "05.20", "191 s 127.0.0.9", "192 w 5123", "213 w 1", "16 l 65636")));
                 Save(form, first);
                 Run(() => Call(form, "OpenConfigFile", first));
                 Save(form, second);
             }
             var saved = Params(first);
             Assert.Equal(mainForm.MainTabControl.CreateUniqueParamsDic(false).Count, saved.Count);
-            Assert.Equal(new[] { "127.0.0.9", "5123", "1", "05.20" }, new[] { "191", "192", "213", "11169" }.Select(id => saved[id]));
+            Assert.Equal(new[] { "127.0.0.9", "5123", "1", "05.20", "65636" }, new[] { "191", "192", "213", "11169", "16" }.Select(id => saved[id]));
             Assert.DoesNotContain(saved, p => p.Value == "" && Item((VarId)int.Parse(p.Key)).TvarDataType != "string");
             Assert.Equal(saved, Params(second));
         }

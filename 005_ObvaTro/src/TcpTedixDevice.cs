@@ -165,7 +165,7 @@ namespace ObvaTro
             }
             finally
             {
-                var client = tcpClient; // Disconnect on another thread may clear it meanwhile
+                var client = tcpClient?.Client; // Disconnect on another thread may close and clear it meanwhile
                 if (client != null && client.Connected)
                 {
                     tcpClientTimer.Change(tcpClientTimerIntervalMs, tcpClientTimerIntervalMs);
