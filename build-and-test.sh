@@ -7,7 +7,7 @@ runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tool
 # A run that hangs is stopped after 15 minutes and the test it stopped in is named (the full log is tests/bin/run.log).
 rc=0
 rm -f tests/bin/results.xml
-timeout 900 xvfb-run -a mono "$runner" tests/bin/Tests.dll -parallel none -verbose -xml tests/bin/results.xml > tests/bin/run.log 2>&1 || rc=$?
+timeout 900 xvfb-run -a mono "$runner" tests/bin/Tests.dll -parallel none -noshadow -verbose -xml tests/bin/results.xml > tests/bin/run.log 2>&1 || rc=$?
 grep -v "\[STARTING\]\|\[FINISHED\]" tests/bin/run.log || true
 [ "$rc" -ne 124 ] || echo "the test run stopped after 15 minutes in: $(grep '\[STARTING\]' tests/bin/run.log | tail -1)"
 [ -f tests/bin/results.xml ] && python3 - <<'PY'

@@ -244,6 +244,20 @@ namespace Tests
         }
 
         [Fact]
+        public void DeviceMessagesFollowTheWindowsLanguageThroughTheShippedLocales()
+        {
+            using (var form = new mainForm())
+            {
+                mainForm.Config.Language = CurrentLanguage.Ru;
+                form.SetLanguageForInterface();
+                Assert.Equal("Устройство инициализировано", LanviTor.Translator.GetTranslate("Device has initialized"));
+                mainForm.Config.Language = CurrentLanguage.En;
+                form.SetLanguageForInterface();
+                Assert.Equal("Device has initialized", LanviTor.Translator.GetTranslate("Device has initialized"));
+            }
+        }
+
+        [Fact]
         public void SettingsDialogChangesTakeEffectAndPersistInConfigCfg()
         {
             using (var form = BuiltForm())

@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using LanviTor;
 using Xunit;
 
 namespace Tests
@@ -77,25 +76,6 @@ namespace Tests
                 // without Release it asks for UpdaterDebug.exe, which the server lacks: nothing is left and the exit code stays 0
                 Assert.Equal(0, Run("Update.exe", server.Url, $"\"{app}\""));
                 Assert.False(File.Exists(Path.Combine(app, "UpdaterDebug.exe")));
-            }
-        }
-
-        [Fact]
-        public void TranslatorAnswersTheKeyWithoutLocalesAndTheRussianTextAfterSetLocale()
-        {
-            Assert.Equal("Device has initialized", Translator.GetTranslate("Device has initialized"));
-            var dir = Path.Combine(Path.GetDirectoryName(typeof(Translator).Assembly.Location), "Locales");
-            Directory.CreateDirectory(dir);
-            try
-            {
-                File.WriteAllLines(Path.Combine(dir, "locale.ru.txt"), new[] { "Device has initialized=Устройство готово" });
-                Translator.SetLocale(Locale.Russian);
-                Assert.Equal("Устройство готово", Translator.GetTranslate("Device has initialized"));
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-                Translator.SetLocale(Locale.English);
             }
         }
     }

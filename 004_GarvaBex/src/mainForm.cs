@@ -711,6 +711,7 @@ namespace GarvaBex
         /// </summary>
         public void SetLanguageForInterface()
         {
+            LanviTor.Translator.SetLocale(Config.Language == CurrentLanguage.Ru ? LanviTor.Locale.Russian : LanviTor.Locale.English);
             switch (Config.Language)
             {
                 case CurrentLanguage.Ru:
