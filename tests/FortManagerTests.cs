@@ -35,7 +35,7 @@ namespace Tests
             Assert.True(manager.SetParamValue(VarId.NT_MAIN_TIMEOUT, 90u));
             Assert.Equal(new byte[] { 90, 0 }, terminal.Values[(int)VarId.NT_MAIN_TIMEOUT]);
             Assert.Equal(90u, manager.GetParamInt(VarId.NT_MAIN_TIMEOUT));
-            Assert.False(manager.SetParamValue(VarId.PARAM_PORT, 5000u)); // a parameter the terminal does not hold
+            Assert.False(manager.SetParamValue(VarId.PARAM_PORT_BACKUP, 5000u)); // a parameter the terminal does not hold
         }
 
         [Fact]
@@ -44,7 +44,7 @@ namespace Tests
             Assert.Equal("127.0.0.1", (await manager.GetParamValueAsync(VarId.PARAM_IP)).GetStringData());
             Assert.True(await manager.SetParamValueAsync(VarId.PARAM_IP, "10.0.0.1"));
             Assert.Equal("10.0.0.1", await manager.GetParamTextAsync(VarId.PARAM_IP));
-            Assert.False(await manager.SetParamValueAsync(VarId.PARAM_PORT, 5000u));
+            Assert.False(await manager.SetParamValueAsync(VarId.PARAM_PORT_BACKUP, 5000u));
         }
 
         [Fact]

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using System.Xml;
 using GarvaBex;
 using Terminal;
 using VelteVik;
@@ -97,26 +96,6 @@ namespace Tests
             Until(() => Current.DeviceConnected && Current.FormReady);
         }
 
-        // The terminal holds a value for every real item of the interface (its default or first choice, as the XML gives).
-        void TerminalHoldsTheInterface()
-        {
-            var doc = new XmlDocument();
-            doc.Load(typeof(mainForm).Assembly.GetManifestResourceStream("GarvaBex.Resources.new_user_vars.xml"));
-            var kinds = new Dictionary<string, string> { { "string", "s" }, { "word", "w" }, { "long", "l" }, { "float", "f" }, { "byte_array", "h" } };
-            foreach (XmlElement v in doc.SelectNodes("//var[@tvar_id]"))
-            {
-                int id = int.Parse(v.GetAttribute("tvar_id"));
-                if (id >= 70000 || terminal.Values.ContainsKey(id) || !kinds.TryGetValue(v.GetAttribute("tvar_type"), out string kind))
-                    continue;
-                string value = v.HasAttribute("defval") ? v.GetAttribute("defval") : (v.SelectSingleNode("item/@val")?.Value ?? (kind == "s" ? "x" : "0"));
-                if (kind == "w" || kind == "l")
-                    value = uint.TryParse(value, out _) ? value : "0";
-                if (kind == "h")
-                    value = "0000";
-                terminal.Set(id.ToString(), kind, value);
-            }
-        }
-
         [Fact]
         public void TcpServerTerminalIsOfferedShownDisconnectedAndGoesWhenItCloses()
         {
@@ -183,7 +162,6 @@ namespace Tests
         [Fact]
         public void ReadAllShowsTheTerminalsValuesIncludingSplitPeriodsServerApnAndPassAuth()
         {
-            TerminalHoldsTheInterface();
             terminal.Set("NT_MAIN_TIMEOUT", "w", "100");
             terminal.Set("NT_MAIN_TIMEOUT_SEC", "w", "1");      // ASN period = 1 * 65536 + 100
             terminal.Set("ADDRESS_SERVER_1", "s", "fmr.monitoring.example");
@@ -217,11 +195,6 @@ namespace Tests
         {
             Click("BtnWriteToDevice_Click");
             Assert.Equal("Соединение с терминалом не установлено.", dialogs.Single());
-            TerminalHoldsTheInterface();
-            foreach (var sec in new[] { "NT_MAIN_TIMEOUT_SEC", "SPEED_MAX_SAMPLING_SEC", "ACCEL_SAMPLING_SEC", "ACCEL_TRANSMIT_SEC" })
-                terminal.Set(sec, "w", "0");
-            terminal.Set("RDS_MASK_PASS1", "w", "0");
-            terminal.Set("RDS_MASK_PASS2", "w", "0");
             ConnectOverTcpServer();
             served.Clear();
             form.ChangePacketSizeValue(mainForm.FullPacketSize);    // over the maximum packet size
@@ -250,7 +223,6 @@ namespace Tests
         [Fact]
         public void EachItemTypesReadAndWriteButtonsReadAndWriteTheTerminalsValue()
         {
-            TerminalHoldsTheInterface();
             ConnectOverTcpServer();
             var read = typeof(FCtabItem).GetMethod("ReadButtonClick", Any);
             var write = typeof(FCtabItem).GetMethod("PreWrite", Any);
@@ -274,7 +246,6 @@ namespace Tests
         [Fact]
         public void CancelStopsAReadAndAfterAReconnectTheResumeOfferReadsTheRest()
         {
-            TerminalHoldsTheInterface();
             ConnectOverTcpServer();
             served.Clear();
             terminal.Log = s =>

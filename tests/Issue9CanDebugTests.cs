@@ -169,6 +169,9 @@ namespace Tests
                 mainForm.CurrentInterraction.RequestParamValue(VarId.VAR_IMEI);
                 var list = All(debug).OfType<ListBox>().Single();
                 WaitFor(() => list.Items.Cast<string>().Any(s => s.Contains("USER") && s.Contains("read") && s.Contains("VAR_IMEI")));
+                Click(debug, "BUILDTIME");
+                string built = File.GetLastWriteTime(typeof(FortTerminal).Assembly.Location).ToString("dd.MM.yyyy HH:mm:ss");
+                Assert.Contains(list.Items.Cast<string>(), s => s.EndsWith("BUILDTIME: " + built));
                 debug.Close();
                 Assert.False(mainForm.CurrentInterraction.DebugWindowOpened);
             }

@@ -1,5 +1,6 @@
 // Stand-in for a Fort terminal (the device itself), so that the configurator's jobs that talk to a terminal can run
-// here. It keeps parameter values in memory (from a file or defaults), answers USER reads with the stored value,
+// here. It keeps parameter values in memory (every parameter of the interface at its default, what a file gives over
+// them), answers USER reads with the stored value,
 // stores writes of the parameters it holds and acknowledges them (0 = done, 1 = rejected: a parameter it does not
 // hold), and closes the connection after a RESET write. Frames are the USER frames of 006 UserPacket / 005 framing.
 // It tells its firmware, HW and device info (IMEI) and keeps access control (password, lock, "RW"/"R-"/"--" status).
@@ -18,6 +19,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Xml;
 using VelteVik;
 using VelteVik.FortPacket;
 
@@ -31,18 +33,48 @@ namespace Terminal
 
         public FortTerminal()
         {
+            SetInterface();
             Set("VAR_IMEI", "s", "861230040000017");
-            Set("PARAM_IP", "s", "127.0.0.1");
-            Set("NT_MAIN_TIMEOUT", "w", "60");
             Set("POINT_BACKLOG_SIZE", "l", "100000");
             SetIdentity();
         }
 
+        // Every parameter the interface names (the tvar_id items of GarvaBex's embedded new_user_vars.xml but its own 70000+
+        // ones) at the item's default: defval, else its first choice, else zero / empty of its tvar_type (a byte array's defval
+        // is the view's: two zero bytes); and the parts items are read and written through (ASN period seconds, server
+        // authorization masks).
+        void SetInterface()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(typeof(GarvaBex.mainForm).Assembly.GetManifestResourceStream("GarvaBex.Resources.new_user_vars.xml"));
+            foreach (XmlElement item in doc.SelectNodes("//var[@tvar_id < 70000][@tvar_type]"))
+            {
+                string kind = item.GetAttribute("tvar_type") == "byte_array" ? "h" : item.GetAttribute("tvar_type").Substring(0, 1);
+                string value = kind == "h" ? "0000" : item.HasAttribute("defval") ? item.GetAttribute("defval") : item.SelectSingleNode("item/@val")?.Value ?? (kind == "s" ? "" : "0");
+                Set(item.GetAttribute("tvar_id"), kind, value);
+            }
+            foreach (string part in new[] { "NT_MAIN_TIMEOUT_SEC", "SPEED_MAX_SAMPLING_SEC", "ACCEL_SAMPLING_SEC", "ACCEL_TRANSMIT_SEC", "RDS_MASK_PASS1", "RDS_MASK_PASS2" })
+            {
+                Set(part, "w", "0");
+            }
+        }
+
         // What the configurator asks on connect: firmware version, HW version, device info (the IMEI), GNSS module;
-        // access control (FORT-114M/114+): on when VAR_AUTH_ON is 11235, password in VID_ASN_PASSWORD.
+        // access control (FORT-114M/114+): on when VAR_AUTH_ON is 11235, password in VID_ASN_PASSWORD; firmware type (UVEOS),
+        // eCall state (FORT-112 EG(M)-MT: 0, ASN), version table (EG-MT: one with CAN filters) and filter control mask
+        // (its byte 18 the most filters), Wi-Fi module version (FORT-114 Wi-Fi); FIRMWARE_VER when the last terminal comes back.
         void SetIdentity()
         {
             Set("F_DEVICE_VERSION", "s", "1.70b30");
+            Set("FIRMWARE_VER", "s", "1.70b30");
+            Set("VAR_FIRMWARE_TYPE", "w", "0");
+            Set("VAR_ECALL_STATE", "w", "0");
+            Set("VAR_VER_TABLE_MAIN_1", "w", "92");
+            Set("VAR_VER_TABLE_MAIN_2", "w", "180");
+            Set("VAR_VER_TABLE_MAIN_3", "w", "130");
+            Set("VAR_VER_TABLE_MAIN_4", "w", "115");
+            Set("VAR_CAN_FILTERS_CONTROL_MASK", "h", "00000000000000000000000000000000000010");
+            Set("VAR_WIFI_VER", "s", "");
             Set("F_CURRENT_HW_VERSION", "s", "05.20");
             Set("VAR_GNSS_MODULE_TYPE", "w", "1");
             Set("VAR_AUTH_ON", "w", "0");
@@ -139,6 +171,7 @@ namespace Terminal
             BeforeAnswer(request);
             if (Act(request, stream))
             {
+                AfterAnswer(request, stream);
                 return true;
             }
             int id = request.Parameter.IdNum;
