@@ -14,6 +14,8 @@ namespace Tests
     {
         // 0x02 frame: IMEI 356789012345678, date 15.06.2024 12:34:56, extpwr 12.34, packet number 1
         internal const string Login = "DA020B001F5D03567890123456781F07161506241234561F03621234AA5501";
+        // the same with a position section (2F, format 2: lat/lon floats 0, speed 605 = 60.5 km/h, angle, alt)
+        const string WithPosition = "DA020B00305D03567890123456781F07161506241234561F036212342F0F4200000000000000005D0200000000AA5501";
         // the same record as a 0x04 frame (CRC-16 + packet number 0), as getMessage writes it
         const string Record04 = "DA040B00285D03567890123456781F0A161506241234566212342F092116150624123456E052BA00";
 
@@ -35,8 +37,9 @@ namespace Tests
             Assert.True(new Protocol().checkProtocol(login, login.Length, out string imei));
             Assert.Equal("356789012345678", imei);
 
-            var (records, answers) = Feed(new Protocol(), Login.Substring(0, 20), Login.Substring(20));
+            var (records, answers) = Feed(new Protocol(), WithPosition.Substring(0, 20), WithPosition.Substring(20));
             var record = Assert.Single(records);
+            Assert.Equal(60.5, record.getSensorValue("speed"), 6);
             Assert.Equal(new DateTime(2024, 6, 15, 12, 34, 56), record.MTDate);
             Assert.Equal("356789012345678", record.IMEI);
             Assert.Equal(12.34, record.getSensorValue("extpwr"), 6);

@@ -754,7 +754,7 @@ namespace Protocols
                                                             f = BitConverter.ToSingle(tmp, 0);
                                                             result.addSensor("lon", ConvertFromFortLatLon(f));
 
-                                                            result.addSensor("speed", BitConverter.ToUInt16(new byte[2] { data[i + j++], data[i + j++] }, 0) / 10);
+                                                            result.addSensor("speed", BitConverter.ToUInt16(new byte[2] { data[i + j++], data[i + j++] }, 0) / 10.0);
 
                                                             result.addSensor("angle", BitConverter.ToUInt16(new byte[2] { data[i + j++], data[i + j++] }, 0));
 

@@ -185,10 +185,10 @@ namespace GarvaBex
                     return;
                 case VarId.WriteCanCfg:
                     WriteCANCFG();
-                    break;
+                    return;
                 case VarId.ReadCanCfg:
                     ReadCANCFG();
-                    break;
+                    return;
                 case VarId.OpenVinEditor:
                     if (mainForm.CurrentInterraction.ConfiguratorActivity != FCinterractionType.DoingNothing)
                     {

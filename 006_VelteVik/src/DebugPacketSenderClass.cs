@@ -113,6 +113,7 @@ namespace VelteVik
                     Thread.Sleep(fortManager.RequestResendTimeOut);
                     continue;
                 }
+                break;
             }
         }
     }
