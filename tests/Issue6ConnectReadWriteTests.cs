@@ -169,8 +169,7 @@ namespace Tests
             terminal.Set("ADDRESS_GPRS", "s", "internet.mts.ru");
             terminal.Set("GPRS_APN_LOGIN", "s", "mts");
             terminal.Set("GRPS_APN_PASSW", "s", "mts");         // APN 1: operator 3
-            terminal.Set("RDS_MASK_PASS1", "w", "11235");
-            terminal.Set("RDS_MASK_PASS2", "w", "0");           // PASS_AUTH 2: login only
+            terminal.Set("RDS_MASK_PASS1", "w", "11235");       // RDS_MASK_PASS2 stays 0: PASS_AUTH 2, login only
             terminal.Set("h_telemetry_url", "s", "telemetry.example");
             ConnectOverTcpServer();
             served.Clear();

@@ -1,8 +1,8 @@
 // Stand-in for a Fort terminal (the device itself), so that the configurator's jobs that talk to a terminal can run
 // here. It keeps parameter values in memory (every parameter of the interface at its default, what a file gives over
-// them), answers USER reads with the stored value,
-// stores writes of the parameters it holds and acknowledges them (0 = done, 1 = rejected: a parameter it does not
-// hold), and closes the connection after a RESET write. Frames are the USER frames of 006 UserPacket / 005 framing.
+// them), answers USER reads with the stored value, stores writes of the parameters it holds and acknowledges them
+// (0 = done, 1 = rejected: a parameter it does not hold), and closes the connection after a RESET write. Frames are
+// the USER frames of 006 UserPacket / 005 framing.
 // It tells its firmware, HW and device info (IMEI) and keeps access control (password, lock, "RW"/"R-"/"--" status).
 // Listen mode serves the configurator's TCP client (TcpTedixDevice); client mode logs in to the configurator's
 // TCP server (FortWatcher) with a FORT-111 login frame carrying its IMEI, waits for "CONNECT" and then serves.
