@@ -88,7 +88,9 @@ namespace Updater
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error - {ex}");
+                AddToLog($"Error - {ex}");
+                MessageBox.Show(ex.Message, "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                Application.Exit();
             }
         }
 
@@ -128,6 +130,12 @@ namespace Updater
                     CurrentTask.Text = "Распаковка...";
                 }
             }));
+            if (e.Error != null || e.Cancelled)
+            {
+                if (e.Error != null) AddToLog($"Error - {e.Error}");
+                RunNewVersion();
+                return;
+            }
             ExtractZIP();
             this.BeginInvoke(new MethodInvoker(() => CurrentTask.Text = "Готово."));
             RunNewVersion();
