@@ -42,7 +42,11 @@ namespace Protocols
 					SendTransferConfigurationCapability();
 					//Ждать 5 мин и посылать запрос еще 5 раз.
 					System.Threading.Thread.Sleep(5 * 60 * 1000);
-					sendCapabilityCounter--;
+					lock (this)
+					{
+						if (sendCapabilityCounter > 0)
+							sendCapabilityCounter--;
+					}
 				}
 			});
 		}
@@ -136,7 +140,9 @@ namespace Protocols
 			switch (dataTransferCapabilityResultCode)
 			{
 				case DataTransferCapabilityResultCode.Ready:
-					_configurationFile.BlockSize = blockSize;
+					var configurationFile = _configurationFile;
+					if (configurationFile == null) break;
+					configurationFile.BlockSize = blockSize;
 					SendConfigurationBlock(1);
 					break;
 				case DataTransferCapabilityResultCode.NotReady:
