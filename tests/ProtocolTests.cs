@@ -63,6 +63,12 @@ namespace Tests
             Assert.Equal(12.34, again.getSensorValue("extpwr"), 6);
             Assert.True(worker.checkMessageAnswer(new byte[] { 0x23, 0x00 }, 2));
             Assert.False(worker.checkMessageAnswer(new byte[] { 0x23, 0x01 }, 2));
+
+            // the inputs and outputs section: bit 0 is input/output 1, as the parser reads it
+            var io = new MTInfo { MTDate = again.MTDate, IMEI = again.IMEI };
+            foreach (string sensor in new[] { "di", "di16", "do1" }) io.addSensor(sensor, 1);
+            var ioAgain = Feed(new Protocol(), ByteConverter.GetHexString(worker.getMessage(new List<MTInfo> { io }))).records.Single();
+            Assert.Equal(new[] { 0.0, 1, 1, 0 }, new[] { "di1", "di16", "do1", "do7" }.Select(ioAgain.getSensorValue));
         }
 
         [Theory]

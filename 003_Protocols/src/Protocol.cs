@@ -2518,7 +2518,7 @@ namespace Protocols
                         byte di1 = 0, di2 = 0;
                         paket.Add(0x12);      // 1/12 - 8byte
                         go7len += 3;
-                        for (int k = 1; k < di; k++)
+                        for (int k = 1; k <= di; k++)
                         {
                             if (k <= 8)
                             {
@@ -2549,21 +2549,21 @@ namespace Protocols
                         byte do1 = 0, do2 = 0;
                         paket.Add(0x22);      // 2/2 - 8byte
                         go7len += 3;
-                        for (int k = 0; k <= di; k++)
+                        for (int k = 1; k <= di; k++)
                         {
-                            if (k <= 7)
+                            if (k <= 8)
                             {
                                 byte tmp = 0x00;
                                 if (mtInfo.getSensorValue("do" + k.ToString()) == 1)
-                                    tmp = (byte)((0x01) << (7 - k));
+                                    tmp = (byte)((0x01) << (k - 1));
                                 do1 |= tmp;
                             }
 
-                            if ((k > 7) && (k <= 15))
+                            if ((k > 8) && (k <= 16))
                             {
                                 byte tmp = 0x00;
                                 if (mtInfo.getSensorValue("do" + k.ToString()) == 1)
-                                    tmp = (byte)((0x01) << (15 - k));
+                                    tmp = (byte)((0x01) << (k - 9));
                                 do2 |= tmp;
                             }
 
