@@ -106,6 +106,16 @@ namespace GarvaBex
         /// </summary>
         public static bool operator ==(ApplicationVersion v1, ApplicationVersion v2)
         {
+            if (ReferenceEquals(v1, v2))
+            {
+                return true;
+            }
+
+            if (ReferenceEquals(v1, null) || ReferenceEquals(v2, null))
+            {
+                return false;
+            }
+
             return v1.Major == v2.Major && v1.Minor == v2.Minor && v1.Patch == v2.Patch && v1.Build == v2.Build;
         }
 
@@ -114,7 +124,7 @@ namespace GarvaBex
         /// </summary>
         public static bool operator !=(ApplicationVersion v1, ApplicationVersion v2)
         {
-            return v1.Major != v2.Major || v1.Minor != v2.Minor || v1.Patch != v2.Patch || v1.Build != v2.Build;
+            return !(v1 == v2);
         }
 
         /// <summary>
