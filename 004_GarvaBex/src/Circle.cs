@@ -117,6 +117,7 @@ namespace GarvaBex
 			FindAndReplace(p, newPoly);
 			Lat = fields.CenterLat;
 			Lon = fields.CenterLon;
+			Radius = fields.Radius;
 		}
 		public void FindAndReplace(GMapMarkerCircle p, GMapMarkerCircle newPoly)
 		{
@@ -141,7 +142,7 @@ namespace GarvaBex
 			var newPoly = new GMapMarkerCircle(new PointLatLng(newLat, newLon), Radius)
 			{
 				ToolTipText = p.ToolTipText,
-				Tag = new GeofenceFields(Id, newLat, newLon, Speed)
+				Tag = new GeofenceFields(Id, newLat, newLon, Radius, Speed)
 			};
 			FindAndReplace(p, newPoly);
 		}
