@@ -59,10 +59,19 @@ namespace Tests
             using (var form = BuiltForm())
             {
                 int step = 0;
+                bool saveOffWithoutComma = false;
                 var dialogs = Answer(f =>                                       // a second timer: the first one waits in the editor
                 {
                     if (!(f is CreateGeofence create))
                         return false;
+                    create.rad.Text = "500";                                    // coordinates typed without their comma keep Save off, also after a switch
+                    create.radioButton2.Checked = true;
+                    create.CoordFromGoogle.ForeColor = System.Drawing.SystemColors.WindowText;
+                    create.CoordFromGoogle.Text = "58.123456 56.654321";
+                    create.radioButton1.Checked = true;
+                    create.radioButton2.Checked = true;
+                    saveOffWithoutComma = !create.SaveButton.Enabled;
+                    create.radioButton1.Checked = true;
                     create.lat.ForeColor = create.lon.ForeColor = System.Drawing.SystemColors.WindowText;
                     create.lat.Text = "58.123456"; create.lon.Text = "56.654321"; create.rad.Text = "500";
                     create.SaveButton.PerformClick();
@@ -87,6 +96,7 @@ namespace Tests
                 timer.Dispose();
                 dialogs.Dispose();
 
+                Assert.True(saveOffWithoutComma);
                 Assert.Equal(new[] { "Home", "Field", "Field", "Field", "Field", "" }, Enumerable.Range(1, 6).Select(n => Text($"GEO{n}_NAME")));
                 Assert.Equal(new[] { "1", "2", "2", "2", "2" }, Enumerable.Range(1, 5).Select(n => Text($"GEO{n}_ID")));
                 Assert.Equal(new[] { "500", "4" }, new[] { Text("GEO1_OPT1"), Text("GEO2_OPT1") });
