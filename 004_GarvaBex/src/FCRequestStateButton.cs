@@ -255,6 +255,11 @@ namespace GarvaBex
 
         private void TickTimer(object state)
         {
+            if (requestButton.InvokeRequired)
+            {
+                requestButton.BeginInvoke(new Action<object>(TickTimer), state);
+                return;
+            }
             if (mainForm.CurrentInterraction.DeviceConnected)
             {
                 RequestStateButton();
