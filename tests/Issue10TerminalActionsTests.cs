@@ -109,6 +109,7 @@ namespace Tests
         [InlineData(VarId.ResetMAcc, null, 11108, "07-00")]                 // DrStyleResetAcc
         [InlineData(VarId.ApplyAccParams, null, 11107, "08-00")]            // DrStyleApplyAcc
         [InlineData(VarId.Calibrate, "driving_style", 11043, "00-00")]      // CALIBRATE_GYRO, through the Calibration dialog
+        [InlineData(VarId.Calibrate, "road_accident", 11249, "00-00")]      // RoadAccidentCalibration: the button keeps its own id for the second click
         public void TabButtonsSendTheirCommandsToTheTerminal(VarId id, string marker, int written, string value)
         {
             var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
@@ -117,8 +118,10 @@ namespace Tests
             using (mainForm form = ConnectedForm("05.20"))
             using (AnswerMessageBoxes(boxes))
             {
+                _ = form.Handle;                                               // the calibration steps its progress bar through the window
                 Click(id, marker);
-                Assert.Contains(log, line => line.StartsWith($"write {written} ") && line.Contains($": {value}, "));
+                Click(id, marker);
+                Assert.Equal(2, log.Count(line => line.StartsWith($"write {written} ") && line.Contains($": {value}, ")));
                 Assert.DoesNotContain(boxes, text => text.Contains("ошибка"));
                 mainForm.CurrentInterraction.DisconnectDevice();
             }

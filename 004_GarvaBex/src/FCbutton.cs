@@ -554,11 +554,11 @@ namespace GarvaBex
 
 						mainForm.MainProgressBar.Increment();
 
-						VarIdObject = new VarIdClass(VarId.RoadAccidentCalibration);
-						VarIdObject.SetUShortData(0);
-						if (!mainForm.CurrentInterraction.SetParamValue(VarIdObject))
+						var calibrVarId = new VarIdClass(VarId.RoadAccidentCalibration);
+						calibrVarId.SetUShortData(0);
+						if (!mainForm.CurrentInterraction.SetParamValue(calibrVarId))
 						{
-							mainForm.AddToLog("Ошибка при калибровке: не удалось задать " + VarIdObject.Id + " команду.");
+							mainForm.AddToLog("Ошибка при калибровке: не удалось задать " + calibrVarId.Id + " команду.");
 							mainForm.MainProgressBar.Clear();
                             return;
 						}
@@ -1098,14 +1098,20 @@ namespace GarvaBex
 			byte[] arr;
 			if (readedBytes == null)
             {
-                result = mainForm.CurrentInterraction.RequestParamValue(varId).GetBytes();
-				arr = result.ToArray();
+                result = mainForm.CurrentInterraction.RequestParamValue(varId)?.GetBytes();
+				arr = result?.ToArray();
             }
             else
             {
 				result = readedBytes;
 				arr = readedBytes.ToArray();
             }
+
+			if (result == null || result.Count < 30)
+			{
+				mainForm.AddToLog("Не удалось прочитать конфигурацию CAN: ответ терминала пуст или неполон.");
+				return;
+			}
 
 			var i = 0;
 			var listAtrId = result.GetRange(i, 4);
