@@ -280,7 +280,7 @@ namespace GarvaBex
                     }
                     else
                     {
-                        value = (byte)((value & 1) << TrackerVarOffset);
+                        value = ((value & 1) << TrackerVarOffset);
                     }
                 }
                 else if (FullByte)
@@ -449,7 +449,7 @@ namespace GarvaBex
                                     return;
                                 }
 
-                                terValue = terValue - (terValue & 65280) + formValue;
+                                terValue = terValue - (terValue & (255u << TrackerVarOffset)) + formValue;
                             }
                             else
                             {
@@ -460,13 +460,13 @@ namespace GarvaBex
                                 switch (TvarDataType)
                                 {
                                     case "word":
-                                        formBoxValue = ApplyWordBitMask((ushort)formValue);
-                                        terBoxValue = ApplyWordBitMask((ushort)terValue);
+                                        formBoxValue = ApplyWordBitMask((ushort)formBoxValue);
+                                        terBoxValue = ApplyWordBitMask((ushort)terBoxValue);
                                         break;
 
                                     case "long":
-                                        formBoxValue = ApplyLongBitMask(formValue);
-                                        terBoxValue = ApplyLongBitMask(terValue);
+                                        formBoxValue = ApplyLongBitMask(formBoxValue);
+                                        terBoxValue = ApplyLongBitMask(terBoxValue);
                                         break;
 
                                     case "byte_array":
@@ -605,7 +605,7 @@ namespace GarvaBex
 
                             case "byte_array":
 
-                                terminalVarValue.SetByteArrayData(terBytes.ToList());
+                                varValue.SetByteArrayData(terBytes.ToList());
                                 break;
                         }
 
