@@ -51,8 +51,9 @@ namespace GarvaBex {
                         if (TrackerVarLabel != null)
                             item.Controls.Add(TrackerVarLabel);
                         item.Controls.Add(lamp);
-                        TrackerVarLabel.Font = new Font(TrackerVarLabel.Font.Name, TrackerVarLabel.Font.Size + 1, FontStyle.Bold,
-                                                        TrackerVarLabel.Font.Unit);
+                        if (TrackerVarLabel != null)
+                            TrackerVarLabel.Font = new Font(TrackerVarLabel.Font.Name, TrackerVarLabel.Font.Size + 1, FontStyle.Bold,
+                                                            TrackerVarLabel.Font.Unit);
                     }
                     
                     labelToolTip = new ToolTip();
