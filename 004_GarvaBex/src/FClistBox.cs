@@ -27,6 +27,7 @@ namespace GarvaBex {
             try {
                 var str = GetASCIIStringFromBytes(val);
                 mainForm.AddToLog(str);
+                listBox.Items.Clear();
                 for (int i = 0; i < str.Trim().Length; i += 6) {
                     var smsNumber = str.Substring(i, 6);
                     Regex rgx = new Regex("\\d{6}");
