@@ -116,17 +116,19 @@ namespace GarvaBex
                         return;
                     }
 
-                    string clip_text = clipTextOriginal.Replace("\r\n", "\n").Substring(0, richTextBox.MaxLength - richTextBox.Text.Length);
-                    string val = "";
+                    string clipNormalized = clipTextOriginal.Replace("\r\n", "\n");
+                    string clip_text = clipNormalized.Substring(0, Math.Min(clipNormalized.Length, richTextBox.MaxLength - richTextBox.Text.Length + richTextBox.SelectionLength));
+                    string val = richTextBox.Text;
                     if (richTextBox.ReadOnly == false)
                     {
                         if (richTextBox.SelectionLength != 0)
                         {// вызываем в случае, когда  substring очищать нужно не с нуля
                             val = (richTextBox).Text.Substring(0, richTextBox.SelectionStart)
-                                + (richTextBox).Text.Substring(richTextBox.SelectionStart + richTextBox.SelectionLength, richTextBox.Text.Length);
+                                + (richTextBox).Text.Substring(richTextBox.SelectionStart + richTextBox.SelectionLength);
                         }
-                        richTextBox.Text += val + clip_text;
-                        richTextBox.SelectionStart = richTextBox.Text.Length;
+                        int selStart = richTextBox.SelectionStart;
+                        richTextBox.Text = val.Insert(selStart, clip_text);
+                        richTextBox.SelectionStart = selStart + clip_text.Length;
                     }
                     e.Handled = true;
                     return;
@@ -179,10 +181,13 @@ namespace GarvaBex
                     {
                         Clipboard.SetText(selectedText);
                     }
-                    richTextBox.Text = richTextBox.Text.Substring(0, selectionStart)
-                                          + richTextBox.Text.Substring(selectionStart + selectedText.Length,
-                                            richTextBox.Text.Length - (selectionStart + selectedText.Length));
-                    richTextBox.SelectionStart = selectionStart;
+                    if (richTextBox.ReadOnly == false)
+                    {
+                        richTextBox.Text = richTextBox.Text.Substring(0, selectionStart)
+                                              + richTextBox.Text.Substring(selectionStart + selectedText.Length,
+                                                richTextBox.Text.Length - (selectionStart + selectedText.Length));
+                        richTextBox.SelectionStart = selectionStart;
+                    }
                     e.Handled = true;
                 }
             }

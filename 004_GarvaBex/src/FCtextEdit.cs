@@ -444,9 +444,12 @@ namespace GarvaBex
 					int firstSel = ((TextBox)sender).SelectionStart;
 					if (!string.IsNullOrEmpty(text))
 						Clipboard.SetText(text);
-					((TextBox)sender).Text = ((TextBox)sender).Text.Substring(0, firstSel) +
-						((TextBox)sender).Text.Substring(firstSel + text.Length, (((TextBox)sender).Text.Length) - (firstSel + text.Length));
-					((TextBox)sender).SelectionStart = firstSel;
+					if (!textBox.ReadOnly)
+					{
+						((TextBox)sender).Text = ((TextBox)sender).Text.Substring(0, firstSel) +
+							((TextBox)sender).Text.Substring(firstSel + text.Length, (((TextBox)sender).Text.Length) - (firstSel + text.Length));
+						((TextBox)sender).SelectionStart = firstSel;
+					}
 					e.Handled = true;
 				}
 			}
