@@ -1003,7 +1003,7 @@ namespace GarvaBex
                 #endregion
 
                 #region Подсказка при наведении
-                if (ToolTipText != string.Empty)
+                if (ToolTipText != string.Empty && this.TrackerVarLabel != null)
                 {
                     warningTT = new System.Windows.Forms.ToolTip()
                     {
