@@ -465,12 +465,24 @@ namespace GarvaBex
             return groupBoxes;
         }
 
+        private bool IsSubTabItem(FCtabItem item)
+        {
+            if (!this.SubTabControlExist)
+                return false;
+            foreach (FCtabPage subTabControlTabPage in this.subTabControl.TabPages)
+            {
+                if (subTabControlTabPage.GetProperTabItems(false).Contains(item))
+                    return true;
+            }
+            return false;
+        }
+
         public List<FCtabItem> GetItemsForGroupBoxes(TypeEnums.GroupBoxType grbType, bool changeable)
         {
             List<FCtabItem> groupBoxes = new List<FCtabItem>();
             foreach (FCtabItem properTabItem in this.GetProperTabItems(false))
             {
-                if (properTabItem.Type == TypeEnums.ItemType.TimeAndState && grbType == TypeEnums.GroupBoxType.State)
+                if (properTabItem.Type == TypeEnums.ItemType.TimeAndState && grbType == TypeEnums.GroupBoxType.State && !this.IsSubTabItem(properTabItem))
                 {
                     groupBoxes.Add(properTabItem);
                     break;
