@@ -16,6 +16,10 @@ namespace GarvaBex
                 return false;
             }
             var serverVersion = await GetVersionOnServer(mainForm.CurrentInterraction.GetHW());
+            if (!serverVersion.Item1)
+            {
+                return false;
+            }
             string[] notes = serverVersion.Item2.Split(';');
             Encoding utf8 = Encoding.UTF8;
             Encoding win1251 = Encoding.GetEncoding(1251);
