@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using GMap.NET;
@@ -92,7 +93,7 @@ namespace GarvaBex
             }
             shapeName.Text = shape.Name;
             speed.Value = shape.Speed;
-            vertices.Text = shape is Polygon p ? string.Join(Environment.NewLine, p.Points.Select(x => x.Lat + ", " + x.Lng)) : "";
+            vertices.Text = shape is Polygon p ? string.Join(Environment.NewLine, p.Points.Select(x => x.Lat.ToString(CultureInfo.InvariantCulture) + ", " + x.Lng.ToString(CultureInfo.InvariantCulture))) : "";
         }
 
         /// <summary>
