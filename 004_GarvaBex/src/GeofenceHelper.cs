@@ -174,7 +174,7 @@ namespace GarvaBex
                 }
             }
             
-            return combos;
+            return combos.FindAll(x => x != null);
         }
 
         public static void AddGeofencesToMap()
@@ -632,6 +632,8 @@ namespace GarvaBex
             if (coordinates.Count(x => x == '-') > 1) return false;
 
             if (!(char.IsDigit(coordinates[0]) || (coordinates[0] == '-' && coordinates.Length >= 2))) return false;
+
+            if (!double.TryParse(CulturalTransform.ReplaceSeparator(coordinates), out _)) return false;
 
             return true;
         }
