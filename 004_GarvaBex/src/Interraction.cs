@@ -133,22 +133,22 @@ namespace GarvaBex
 
         public bool IsFort114sTerminal()
         {
-            return DeviceConnected && HardWareVersion.TrackerHWNumber == FCconstants.FORT_114S_HW || HardWareVersion.FileHWNumber == FCconstants.FORT_114S_HW;
+            return DeviceConnected ? HardWareVersion.TrackerHWNumber == FCconstants.FORT_114S_HW : HardWareVersion.FileHWNumber == FCconstants.FORT_114S_HW;
         }
 
         public bool IsFort114mTerminal()
         {
-            return DeviceConnected && HardWareVersion.TrackerHWNumber == FCconstants.FORT_114M_HW || HardWareVersion.FileHWNumber == FCconstants.FORT_114M_HW;
+            return DeviceConnected ? HardWareVersion.TrackerHWNumber == FCconstants.FORT_114M_HW : HardWareVersion.FileHWNumber == FCconstants.FORT_114M_HW;
         }
 
         public bool IsFort114plusTerminal()
         {
-            return DeviceConnected && HardWareVersion.TrackerHWNumber == FCconstants.FORT_114_PLUS_HW || HardWareVersion.FileHWNumber == FCconstants.FORT_114_PLUS_HW;
+            return DeviceConnected ? HardWareVersion.TrackerHWNumber == FCconstants.FORT_114_PLUS_HW : HardWareVersion.FileHWNumber == FCconstants.FORT_114_PLUS_HW;
         }
 
         public bool IsFort114wifiTerminal()
         {
-            return DeviceConnected && HardWareVersion.TrackerHWNumber == FCconstants.FORT_114WIFI_HW || HardWareVersion.FileHWNumber == FCconstants.FORT_114WIFI_HW;
+            return DeviceConnected ? HardWareVersion.TrackerHWNumber == FCconstants.FORT_114WIFI_HW : HardWareVersion.FileHWNumber == FCconstants.FORT_114WIFI_HW;
         }
 
         public bool IsFort114Terminal()
@@ -1521,6 +1521,11 @@ namespace GarvaBex
             if (l0 || l1)
             {
                 VarIdClass gnss = await RequestParamValueAsync(VarId.VAR_GNSS_MODULE_TYPE, true);
+                if (gnss == null)
+                {
+                    mainForm.AddToLog("Терминал не отвечает на запрос типа GNSS модуля");
+                    return;
+                }
                 GNSSModule = (GNSSModules)gnss.GetIntData();
             }
             else
