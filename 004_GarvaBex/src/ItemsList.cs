@@ -178,8 +178,7 @@ namespace GarvaBex
                 default:
                     if (mainForm.CurrentInterraction.DeviceConnected)
                     {
-                        CheckHWversion(mainForm.CurrentInterraction.HardWareVersion.TrackerHWNumber);
-                        CheckVersion(mainForm.CurrentInterraction.SoftWareVersion);
+                        CheckHWandSWVersion(mainForm.CurrentInterraction.SoftWareVersion, mainForm.CurrentInterraction.HardWareVersion.TrackerHWNumber);
                     }
                     else
                     {
