@@ -164,6 +164,15 @@ namespace Tests
                 var polygon = (Polygon)back[1];
                 Assert.Equal(("Field", GeofenceType.POLYGON, 58.25, 56.25), (polygon.Name, polygon.GeofenceType, polygon.Lat, polygon.Lon));
                 Assert.Equal(square, polygon.Points);
+
+                // as other programs write KML: the default namespace, placemarks back to back, vertices on indented lines, no altitude
+                File.WriteAllText(path, "<kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><Placemark><name>Home</name><description width=\"500\"/>"
+                    + "<Point><coordinates>56.654321,58.123456</coordinates></Point></Placemark><Placemark><name>Field</name><Polygon><outerBoundaryIs><LinearRing>"
+                    + "<coordinates>\n      56,58\n      56.5,58\n      56.5,58.5\n      56,58.5\n    </coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark></Document></kml>");
+                back = (List<Shape>)Internal("KMLFile", "FillListFromKML", Activator.CreateInstance(Internal("KMLFile"), path));
+                Assert.Equal(new[] { "Home", "Field" }, back.Select(x => x.Name));
+                Assert.Equal((58.123456, 56.654321, 500), (back[0].Lat, back[0].Lon, ((Circle)back[0]).Radius));
+                Assert.Equal(square, ((Polygon)back[1]).Points);
             }
             finally
             {

@@ -37,7 +37,8 @@ namespace GarvaBex
             {
                 try
                 {
-                    while (xml.Read() && !err && count <= GeofenceHelper.MaxGeofencesCount)
+                    while (((xml.NodeType == XmlNodeType.Element && xml.Name == "Placemark") || xml.Read())
+                        && !err && count <= GeofenceHelper.MaxGeofencesCount)
                     {
                         if (xml.NodeType == XmlNodeType.Element)
                         {
@@ -77,12 +78,12 @@ namespace GarvaBex
         {
             var document = new XmlDocument();
             document.LoadXml(xml.ReadOuterXml());
-            var placemark = document.SelectSingleNode("Placemark");
-            if(placemark.SelectSingleNode("Point") != null)
+            var placemark = document.SelectSingleNode(Tag("Placemark"));
+            if(placemark.SelectSingleNode(Tag("Point")) != null)
             {
                 ParsePoint(placemark, ref Shapes, ref areaNum, ref count, ref err);
             }
-            else if (placemark.SelectSingleNode("Polygon") != null)
+            else if (placemark.SelectSingleNode(Tag("Polygon")) != null)
             {
                 ParsePolygon(placemark, ref Shapes, ref areaNum, ref count, ref err);
             }
@@ -104,16 +105,16 @@ namespace GarvaBex
             int GeofenceRad = -99999;
             double Lon = -99999; 
             double Lat = -99999;
-            GeofenceName = CyrrilicConverter.ConvertToLatin(n.SelectSingleNode("name").InnerText);
-            if(!Int32.TryParse(n.SelectSingleNode("description").Attributes["width"].Value, 
+            GeofenceName = CyrrilicConverter.ConvertToLatin(n.SelectSingleNode(Tag("name")).InnerText);
+            if(!Int32.TryParse(n.SelectSingleNode(Tag("description"))?.Attributes?["width"]?.Value, 
                 out GeofenceRad))
             {    // преобразуем строку в int, при неудаче, выкидываем пользоателя
                 err = true;
                 return;
             }
-            GeofenceCoord = n.SelectSingleNode("Point").SelectSingleNode("coordinates").InnerText;
+            GeofenceCoord = n.SelectSingleNode(Tag("Point")).SelectSingleNode(Tag("coordinates")).InnerText;
             int lastPt = GeofenceCoord.LastIndexOf(',');
-            if (lastPt != -1)   // если в строке присутствует высота
+            if (lastPt != GeofenceCoord.IndexOf(','))   // если в строке присутствует высота
                 GeofenceCoord = GeofenceCoord.Substring(0, lastPt); // убираем ее
 
             if (!GetCoordinates(GeofenceCoord, out Lon, out Lat))  // преобразуем координаты
@@ -148,12 +149,12 @@ namespace GarvaBex
         {
             string GeofenceName = "";
             string[] Points;
-            GeofenceName = CyrrilicConverter.ConvertToLatin(n.SelectSingleNode("name").InnerText);
-            Points = n.SelectSingleNode("Polygon").
-                SelectSingleNode("outerBoundaryIs").
-                SelectSingleNode("LinearRing").
-                SelectSingleNode("coordinates").
-                InnerText.Split(' ');   // Разбиваем многострочный текст на отдельные строки
+            GeofenceName = CyrrilicConverter.ConvertToLatin(n.SelectSingleNode(Tag("name")).InnerText);
+            Points = n.SelectSingleNode(Tag("Polygon")).
+                SelectSingleNode(Tag("outerBoundaryIs")).
+                SelectSingleNode(Tag("LinearRing")).
+                SelectSingleNode(Tag("coordinates")).
+                InnerText.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);   // Разбиваем многострочный текст на отдельные строки
             var pnts = ParsePolygonPoints(Points, ref err);
             if (err)
             {
@@ -183,7 +184,9 @@ namespace GarvaBex
             double Lat = -99999;
             for (int i = 0; i < coordinates.Length; i++)    // разбираем построчно пары координат
             {
-                coordinates[i] = coordinates[i].Substring(0, coordinates[i].Length - 2);
+                int lastPt = coordinates[i].LastIndexOf(',');
+                if (lastPt != coordinates[i].IndexOf(','))  // если в строке присутствует высота
+                    coordinates[i] = coordinates[i].Substring(0, lastPt); // убираем ее
 
                 if (!GetCoordinates(coordinates[i], out Lon, out Lat))
                 {   // если не удалось преобразовать, выкидываем
@@ -366,6 +369,14 @@ namespace GarvaBex
         private string DoubleToStringWithDot(double val)
         {
             return val.ToString(USculture);
+        }
+
+        /// <summary>
+        /// Выражение XPath для тэга без учета пространства имен
+        /// </summary>
+        private static string Tag(string name)
+        {
+            return "*[local-name()='" + name + "']";
         }
     }
 }
