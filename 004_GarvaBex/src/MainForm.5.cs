@@ -33,7 +33,8 @@ namespace GarvaBex
             CancelRWButton.BackColor = Color.FromKnownColor(KnownColor.Control);
             CancelRWButton.Enabled = false;
             CurrentInterraction.ConfiguratorActivity = FCinterractionType.DoingNothing;
-            CurrentInterraction.UnsavedChangesExists = false;
+            if (!(CurrentInterraction.WritingWasCanceled) && !(CurrentInterraction.WriteNotFinished))
+                CurrentInterraction.UnsavedChangesExists = false;
             SkipReadWarnings = false;
         }
 
