@@ -32,6 +32,7 @@ namespace GarvaBex
     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
     "TalriVo",
     "Debug Logs");
+            Directory.CreateDirectory(logdirectory);
             string pathToLogFile = Path.Combine(logdirectory, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss") + ".txt");
             VarId[] VarIdsGSM = { VarId.CODE_BASE1_NUM, VarId.AuthForAccessWriting, VarId.VERSION_HW, VarId.USB_PCB_VER, VarId.USB_CASE1, VarId.GMT, VarId.GsmMaxNoRegisterTime, VarId.GsmOperatorsPing, VarId.ListOfOperators, VarId.GsmIDandPass,
             VarId.GsmIMSI,VarId.GsmTowerLac,VarId.GsmTowerArfcn,VarId.GsmTowerConnected,VarId.GsmTowerCi,VarId.GsmTowerPlmn,VarId.GsmTowerBcc,VarId.GsmTowerNcc,
@@ -247,6 +248,12 @@ namespace GarvaBex
             catch (Exception ex)
             {
                 AddToLog($"Произошла ошибка при запуске или закрытии TCP-слушалки: {ex}");
+                if (!tcpListeningActive)
+                {
+                    nUDportTCP.Enabled = true;
+                    TcpClientConnection.Enabled = true;
+                    System.Windows.Forms.MessageBox.Show("Не удалось запустить TCP-сервер: " + ex.Message, "Ошибка!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                }
             }
         }
 
