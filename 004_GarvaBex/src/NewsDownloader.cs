@@ -179,7 +179,13 @@ namespace GarvaBex
                 File.Delete(ApplicationDirectory + "/images/" + LastFileName);
             else
                 DownloadComplete?.Invoke();
-            DownloadImage();
+            try
+            {
+                DownloadImage();
+            }
+            catch
+            {
+            }
         }
     }
 }
