@@ -1,6 +1,7 @@
 using GMap.NET.WindowsForms;
 using System;
 using System.Drawing;
+using System.Linq;
 using GMap.NET.WindowsForms.Markers;
 
 namespace GarvaBex
@@ -76,7 +77,7 @@ namespace GarvaBex
                 retVal = retVal && ((Circle)this).Radius.Equals(((Circle)s2).Radius);
 
             if (this.GeofenceType == GeofenceType.POLYGON)
-                retVal = retVal && ((Polygon)this).Points.Equals(((Polygon)s2).Points);
+                retVal = retVal && ((Polygon)this).Points.SequenceEqual(((Polygon)s2).Points);
 
             return retVal;
         }
