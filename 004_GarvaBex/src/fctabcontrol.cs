@@ -1198,7 +1198,14 @@ namespace GarvaBex
                     }
 
                     VarId tmpVarId = (VarId)Convert.ToInt32(item.TrackerVarId);
-                    mainForm.CurrentInterraction.RequestParamValue(tmpVarId, true, true);
+                    VarIdClass temp = mainForm.CurrentInterraction.RequestParamValue(tmpVarId, true, true);
+                    if (temp != null)
+                    {
+                        if (item.ShowPanel)
+                        {
+                            item.SetValue(temp.GetBytes(), temp.IdNum.ToString());
+                        }
+                    }
                 }
                 catch (Exception ex)
                 {
