@@ -477,6 +477,7 @@ namespace GarvaBex
 
 						if (pair.Value.SumValue.Id == (VarId)70019 || pair.Value.SumValue.Id == (VarId)70020 || pair.Value.SumValue.Id == (VarId)70049)
 						{
+							index++;
 							continue;
 						}
 	
@@ -520,7 +521,8 @@ namespace GarvaBex
 							}
 						}
 						
-						if (progress != null) progress.Report(percent + index++);
+						index++;
+						if (progress != null) progress.Report(percent + index - position);
 					}
 					catch (Exception ex)
 					{
@@ -606,6 +608,7 @@ namespace GarvaBex
 							pair.Value.SumValue.Id == (VarId)70020 ||
 							pair.Value.SumValue.Id == (VarId)70049)
 						{
+							index++;
 							continue;
 						}
 
@@ -614,6 +617,7 @@ namespace GarvaBex
 							if (pair.Value.SumValue.Id == VarId.adjMsd_DriverKey || 
 								pair.Value.SumValue.Id == VarId.adjMsd_DriverKeyExpired)
 							{
+								index++;
 								continue;
 							}
 						}
@@ -661,9 +665,9 @@ namespace GarvaBex
 									break;
 							}
 						}
+						index++;
 						if (WriteBackgroundWorker.WorkerReportsProgress)
 						{
-							index++;
 							WriteBackgroundWorker.ReportProgress(index);
 						}
 					}
