@@ -787,6 +787,7 @@ namespace GarvaBex
             {
                 AddToLog(string.Format(
                     "При записи файла с конфигурацией произошла ошибка: {0}", error));
+                e.Cancel = true;
             }
         }
 
