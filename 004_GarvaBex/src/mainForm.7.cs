@@ -156,29 +156,32 @@ namespace GarvaBex
                 FCtabPage commonPage = GetTabPage(TabPages.Common);
                 FCcomboBox authTypeComboBox = commonPage?.GetProperTabItems().Find(x => x.VarIdObject.Id == VarId.VID_SERVER_AUTH_TYPE) as FCcomboBox;
                 FCtextEdit passwordComboBox = commonPage?.GetProperTabItems().Find(x => x.VarIdObject.Id == VarId.VID_ASN_PASSWORD) as FCtextEdit;
-                string password = passwordComboBox.GetText();
+                if (authTypeComboBox != null && passwordComboBox != null)
+                {
+                    string password = passwordComboBox.GetText();
 
-                if (string.IsNullOrEmpty(password))
-                {
-                    RequestAndShowParam(passwordComboBox.VarIdObject.Id);
-                    password = passwordComboBox.GetText();
-                }
+                    if (string.IsNullOrEmpty(password))
+                    {
+                        RequestAndShowParam(passwordComboBox.VarIdObject.Id);
+                        password = passwordComboBox.GetText();
+                    }
 
-                if (authTypeComboBox.GetSelectedValue() != 0 && password.Length < 4)
-                {
-                    MessageBox.Show("В конфигурации установлена авторизация по паролю, но длина пароля меньше 4 символов. Запись отменена.",
-                                "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
-                    BtnWriteToDevice.Enabled = true;
-                    BtnWriteToDevice.Focus();
-                    return;
-                }
-                else if (authTypeComboBox.GetSelectedValue() != 0 && CurrentInterraction.CurrentDevice.GetIMEI() == "000000000000000")
-                {
-                    MessageBox.Show("В конфигурации установлена авторизация по паролю, но IMEI устройства некорректный. Обратитесь в поддержку. Запись отменена.",
-                                "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
-                    BtnWriteToDevice.Enabled = true;
-                    BtnWriteToDevice.Focus();
-                    return;
+                    if (authTypeComboBox.GetSelectedValue() != 0 && password.Length < 4)
+                    {
+                        MessageBox.Show("В конфигурации установлена авторизация по паролю, но длина пароля меньше 4 символов. Запись отменена.",
+                                    "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                        BtnWriteToDevice.Enabled = true;
+                        BtnWriteToDevice.Focus();
+                        return;
+                    }
+                    else if (authTypeComboBox.GetSelectedValue() != 0 && CurrentInterraction.CurrentDevice.GetIMEI() == "000000000000000")
+                    {
+                        MessageBox.Show("В конфигурации установлена авторизация по паролю, но IMEI устройства некорректный. Обратитесь в поддержку. Запись отменена.",
+                                    "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                        BtnWriteToDevice.Enabled = true;
+                        BtnWriteToDevice.Focus();
+                        return;
+                    }
                 }
             }
 
@@ -221,6 +224,7 @@ namespace GarvaBex
             }
             else
             {
+                CurrentInterraction.UnsavedChangesExists = false;
                 if (MessageBox.Show("Запись конфигурации в терминал завершена успешно. Для применения новых настроек терминал необходимо перезапустить. Перезапустить сейчас?",
                                     "Важно!", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
@@ -236,7 +240,6 @@ namespace GarvaBex
             writeCancelationToken = null;
 
             CurrentInterraction.ConfiguratorActivity = FCinterractionType.DoingNothing;
-            CurrentInterraction.UnsavedChangesExists = false;
             SkipReadWarnings = false;
 
             BtnWriteToDevice.Enabled = true;
