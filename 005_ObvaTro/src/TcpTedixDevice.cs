@@ -38,6 +38,10 @@ namespace ObvaTro
                 }
 
                 //Активируем соединение с контроллером
+                if (tcpClient == null)
+                {
+                    tcpClient = new TcpClient();
+                }
                 tcpClient.Connect(ipAddress, tcpPort);
 
                 //Если не удалось, то ошибку вывести и возвращаемся
@@ -74,6 +78,10 @@ namespace ObvaTro
                 }
 
                 //Активируем соединение с контроллером
+                if (tcpClient == null)
+                {
+                    tcpClient = new TcpClient();
+                }
                 await tcpClient.ConnectAsync(ipAddress, tcpPort).ConfigureAwait(false);
 
                 //Если не удалось, то ошибку вывести и возвращаемся
