@@ -149,6 +149,7 @@ namespace VelteVik
             recording = false;
 
             WriteToFile();
+            cansShmans.Clear();
         }
 
         internal void StopCanEmulator()
