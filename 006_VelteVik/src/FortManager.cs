@@ -782,7 +782,7 @@ namespace VelteVik
 
                 bool eraFwInFile = terminalType.EraByteExistsInFile(fwDataBytes);
 
-                if (terminalType.HW.Contains("09.30") || terminalType.HW.Contains("09.50"))
+                if (terminalType.HW.Contains("09.30") || terminalType.HW.Contains("09.50") || terminalType.HW.Contains("09.70"))
                 {
                     if ((!swStrFromTerminal.Contains("ERA") & eraFwInFile) || (swStrFromTerminal.Contains("ERA") && !eraFwInFile))
                     {
