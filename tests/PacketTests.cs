@@ -63,11 +63,13 @@ namespace Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => new VarIdClass(VarId.NT_MAIN_TIMEOUT).SetUIntValue(70000));
         }
 
-        [Fact]
-        public void DebugPacketDecodesATextFrame()
+        [Theory]
+        [InlineData("7E 02 11 00 18 01 13 43 46 47 20 55 50 44 41 54 45 20 43 4F 4D 50 4C 45 54 45 30 75", false, "CFG UPDATE COMPLETE", "0")]
+        [InlineData("7E 02 23 00 0D 01 00 05 00 00 00 40 00 00 40 C0", true, "", "2;-3;")]   // ID_FLOAT_ARR: floats from byte 8
+        public void DebugPacketDecodesTextAndFloatArrayFrames(string frame, bool addCrc, string comment, string message)
         {
-            var p = new DebugPacket(Frame("7E 02 11 00 18 01 13 43 46 47 20 55 50 44 41 54 45 20 43 4F 4D 50 4C 45 54 45 30 75"));
-            Assert.Equal((DebugTaskId.MASTER, "CFG UPDATE COMPLETE", "0"), (p.TaskId, p.Comment, p.Message));
+            var p = new DebugPacket(Frame(frame, addCrc));
+            Assert.Equal((DebugTaskId.MASTER, comment, message), (p.TaskId, p.Comment, p.Message));
         }
     }
 }

@@ -375,11 +375,11 @@ namespace VelteVik.FortPacket
                     {
                         this.message = SigIdToString(ByteConverter.getUshortFromLI(data, 8));
                     }
-                    else
+                    else if (data.Length > 11)
                     {
                         this.message = data[11].ToString("x2") + data[10].ToString("x2") + data[9].ToString("x2") + data[8].ToString("x2");
                     }
-                    if (data.Length > 7)
+                    if (data.Length > 15)
                     {
                         message += " : " + data[12].ToString("x2") + data[13].ToString("x2") + data[14].ToString("x2") + data[15].ToString("x2");
                     }
@@ -548,7 +548,7 @@ namespace VelteVik.FortPacket
                     else
                     {
                         StringBuilder sb = new StringBuilder();
-                        for (int i = 8 + commentLenght; i < data.Length - 1; i += 4)
+                        for (int i = 7 + commentLenght; i < data.Length - 1; i += 4)
                         {
                             sb.Append(ByteConverter.getFloatFromLI(data, i).ToString() + ";");
                         }
@@ -564,7 +564,7 @@ namespace VelteVik.FortPacket
                     else
                     {
                         StringBuilder sb = new StringBuilder();
-                        for (int i = 8 + commentLenght; i < data.Length - 1; i += 8)
+                        for (int i = 7 + commentLenght; i < data.Length - 1; i += 8)
                         {
                             sb.Append(ByteConverter.getDoubleFromLI(data, i).ToString() + ";");
                         }
@@ -573,7 +573,7 @@ namespace VelteVik.FortPacket
                     break;
                 case DebugTypeId.ID_FLOAT_ARR:
                     this.msgId = (DebugMsgId)_msgId;
-                    if ((data.Length - 1) != 0)
+                    if ((data.Length - 9) % 4 != 0)
                     {
                         this.comment = "Wrong packet lenght";
                     }
@@ -588,7 +588,7 @@ namespace VelteVik.FortPacket
                     }
                     break;
                 case DebugTypeId.ID_DOUBLE_ARR:
-                    if ((data.Length - 1) != 0)
+                    if ((data.Length - 9) % 8 != 0)
                     {
                         this.comment = "Wrong packet lenght";
                     }
