@@ -439,6 +439,12 @@ namespace VelteVik
                         return BitConverter.ToSingle(this.data.ToArray(), 0).ToString();
                     }
                     throw new Exception($"not enough data for {this.type}");
+                case VarIdType.DOUBLE:
+                    if (this.data.Count >= sizeof(double))
+                    {
+                        return BitConverter.ToDouble(this.data.ToArray(), 0).ToString();
+                    }
+                    throw new Exception($"not enough data for {this.type}");
                 case VarIdType.BYTE_ARRAY:
                     StringBuilder result = new StringBuilder();
                     for (int i = 0; i < this.data.Count; i++)
