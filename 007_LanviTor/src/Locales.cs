@@ -296,7 +296,7 @@ namespace LanviTor
             if (box == null) return false;
 
             var tr = GetTranslateStatic(componentName + "." + box.Name);
-            if (!string.IsNullOrEmpty(tr))
+            if (!string.IsNullOrEmpty(tr) && tr != componentName + "." + box.Name)
             {
                 box.Text = tr;
             }
@@ -315,7 +315,7 @@ namespace LanviTor
             if (lab == null) return false;
 
             var tr = GetTranslateStatic(componentName + "." + lab.Name);
-            if (!string.IsNullOrEmpty(tr))
+            if (!string.IsNullOrEmpty(tr) && tr != componentName + "." + lab.Name)
             {
                 lab.Text = tr;
             }
@@ -329,7 +329,7 @@ namespace LanviTor
             if (but == null) return false;
 
             var tr = GetTranslateStatic(componentName + "." + but.Name);
-            if (!string.IsNullOrEmpty(tr))
+            if (!string.IsNullOrEmpty(tr) && tr != componentName + "." + but.Name)
             {
                 but.Text = tr;
             }
@@ -343,7 +343,7 @@ namespace LanviTor
             if (chb == null) return false;
 
             var tr = GetTranslateStatic(componentName + "." + chb.Name);
-            if (!string.IsNullOrEmpty(tr))
+            if (!string.IsNullOrEmpty(tr) && tr != componentName + "." + chb.Name)
             {
                 chb.Text = tr;
             }
