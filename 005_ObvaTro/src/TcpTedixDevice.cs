@@ -54,7 +54,7 @@ namespace ObvaTro
                 {
                     tcpStream = tcpClient.GetStream();
                     isConnect = true;
-                    tcpClientTimer = new System.Threading.Timer(DataReceived, null, 0, tcpClientTimerIntervalMs);
+                    tcpClientTimer = new System.Threading.Timer(DataReceived, null, tcpClientTimerIntervalMs, tcpClientTimerIntervalMs);
                     return true;
                 }
             }
@@ -94,7 +94,7 @@ namespace ObvaTro
                 {
                     tcpStream = tcpClient.GetStream();
                     isConnect = true;
-                    tcpClientTimer = new System.Threading.Timer(DataReceived, null, 0, tcpClientTimerIntervalMs);
+                    tcpClientTimer = new System.Threading.Timer(DataReceived, null, tcpClientTimerIntervalMs, tcpClientTimerIntervalMs);
                     return true;
                 }
             }
