@@ -59,10 +59,19 @@ namespace Tests
             using (var form = BuiltForm())
             {
                 int step = 0;
+                bool saveOffWithoutComma = false;
                 var dialogs = Answer(f =>                                       // a second timer: the first one waits in the editor
                 {
                     if (!(f is CreateGeofence create))
                         return false;
+                    create.rad.Text = "500";                                    // coordinates typed without their comma keep Save off, also after a switch
+                    create.radioButton2.Checked = true;
+                    create.CoordFromGoogle.ForeColor = System.Drawing.SystemColors.WindowText;
+                    create.CoordFromGoogle.Text = "58.123456 56.654321";
+                    create.radioButton1.Checked = true;
+                    create.radioButton2.Checked = true;
+                    saveOffWithoutComma = !create.SaveButton.Enabled;
+                    create.radioButton1.Checked = true;
                     create.lat.ForeColor = create.lon.ForeColor = System.Drawing.SystemColors.WindowText;
                     create.lat.Text = "58.123456"; create.lon.Text = "56.654321"; create.rad.Text = "500";
                     create.SaveButton.PerformClick();
@@ -87,6 +96,7 @@ namespace Tests
                 timer.Dispose();
                 dialogs.Dispose();
 
+                Assert.True(saveOffWithoutComma);
                 Assert.Equal(new[] { "Home", "Field", "Field", "Field", "Field", "" }, Enumerable.Range(1, 6).Select(n => Text($"GEO{n}_NAME")));
                 Assert.Equal(new[] { "1", "2", "2", "2", "2" }, Enumerable.Range(1, 5).Select(n => Text($"GEO{n}_ID")));
                 Assert.Equal(new[] { "500", "4" }, new[] { Text("GEO1_OPT1"), Text("GEO2_OPT1") });
@@ -154,6 +164,15 @@ namespace Tests
                 var polygon = (Polygon)back[1];
                 Assert.Equal(("Field", GeofenceType.POLYGON, 58.25, 56.25), (polygon.Name, polygon.GeofenceType, polygon.Lat, polygon.Lon));
                 Assert.Equal(square, polygon.Points);
+
+                // as other programs write KML: the default namespace, placemarks back to back, vertices on indented lines, no altitude
+                File.WriteAllText(path, "<kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><Placemark><name>Home</name><description width=\"500\"/>"
+                    + "<Point><coordinates>56.654321,58.123456</coordinates></Point></Placemark><Placemark><name>Field</name><Polygon><outerBoundaryIs><LinearRing>"
+                    + "<coordinates>\n      56,58\n      56.5,58\n      56.5,58.5\n      56,58.5\n    </coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark></Document></kml>");
+                back = (List<Shape>)Internal("KMLFile", "FillListFromKML", Activator.CreateInstance(Internal("KMLFile"), path));
+                Assert.Equal(new[] { "Home", "Field" }, back.Select(x => x.Name));
+                Assert.Equal((58.123456, 56.654321, 500), (back[0].Lat, back[0].Lon, ((Circle)back[0]).Radius));
+                Assert.Equal(square, ((Polygon)back[1]).Points);
             }
             finally
             {

@@ -38,6 +38,10 @@ namespace ObvaTro
                 }
 
                 //Активируем соединение с контроллером
+                if (tcpClient == null)
+                {
+                    tcpClient = new TcpClient();
+                }
                 tcpClient.Connect(ipAddress, tcpPort);
 
                 //Если не удалось, то ошибку вывести и возвращаемся
@@ -50,7 +54,7 @@ namespace ObvaTro
                 {
                     tcpStream = tcpClient.GetStream();
                     isConnect = true;
-                    tcpClientTimer = new System.Threading.Timer(DataReceived, null, 0, tcpClientTimerIntervalMs);
+                    tcpClientTimer = new System.Threading.Timer(DataReceived, null, tcpClientTimerIntervalMs, tcpClientTimerIntervalMs);
                     return true;
                 }
             }
@@ -74,6 +78,10 @@ namespace ObvaTro
                 }
 
                 //Активируем соединение с контроллером
+                if (tcpClient == null)
+                {
+                    tcpClient = new TcpClient();
+                }
                 await tcpClient.ConnectAsync(ipAddress, tcpPort).ConfigureAwait(false);
 
                 //Если не удалось, то ошибку вывести и возвращаемся
@@ -86,7 +94,7 @@ namespace ObvaTro
                 {
                     tcpStream = tcpClient.GetStream();
                     isConnect = true;
-                    tcpClientTimer = new System.Threading.Timer(DataReceived, null, 0, tcpClientTimerIntervalMs);
+                    tcpClientTimer = new System.Threading.Timer(DataReceived, null, tcpClientTimerIntervalMs, tcpClientTimerIntervalMs);
                     return true;
                 }
             }
