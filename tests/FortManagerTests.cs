@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Issue 4, jobs 1-4: FortManager through TcpTedixDevice to the stand-in terminal on 127.0.0.1.
+    // FortManager through TcpTedixDevice to the stand-in terminal on 127.0.0.1.
     public class FortManagerTests : LoopbackTerminal
     {
         readonly FortManager manager;

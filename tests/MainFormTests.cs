@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The main window (issue 5): interface built from the embedded XML, dependences between items.</summary>
+    /// <summary>The main window: interface built from the embedded XML, dependences between items.</summary>
     public class MainFormTests
     {
         static XmlDocument EmbeddedInterface()

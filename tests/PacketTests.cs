@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Issue 4, job 5: the rules the parameter jobs rest on.
+    // The rules the parameter jobs rest on.
     public class PacketTests
     {
         static byte[] Hex(string s) => ByteConverter.ConvertToByteArray(s.Replace(" ", ""));

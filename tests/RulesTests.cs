@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Rules of the main program (issue 5, job 3): text masks, version parsing, byte readers, settings file.</summary>
+    /// <summary>Rules of the main program: text masks, version parsing, byte readers, settings file.</summary>
     public class RulesTests
     {
         public RulesTests()

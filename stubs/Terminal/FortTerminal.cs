@@ -202,7 +202,7 @@ namespace Terminal
             return !reset;
         }
 
-        // Issue 10, the terminal actions of the tab items: firmware frames, the clock, the state record.
+        // The terminal actions of the tab items: firmware frames, the clock, the state record.
         public TimeSpan ClockOffset;                          // terminal clock = UTC + offset; AT "csettime=HH:mm:ss dd.MM.yy" sets it
         public readonly List<byte> Firmware = new List<byte>(); // CRC32 + length header and image, as FWARE_WRITE frames bring it
         public bool? FirmwareOk;                              // the received image matches its header's length and CRC32

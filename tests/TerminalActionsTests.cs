@@ -14,8 +14,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 10: the terminal actions of the tab items, against the stand-in terminal on 127.0.0.1.</summary>
-    public class Issue10TerminalActionsTests : LoopbackTerminal
+    /// <summary>The terminal actions of the tab items, against the stand-in terminal on 127.0.0.1.</summary>
+    public class TerminalActionsTests : LoopbackTerminal
     {
         /// <summary>Connects the program's Interraction as the TCP-client dialog does, on a window built for the terminal's HW.</summary>
         mainForm ConnectedForm(string hw)

@@ -16,10 +16,10 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 11: update check, news and the start-up chain against an HTTP server on 127.0.0.1. Each job runs in its own
+    /// Update check, news and the start-up chain against an HTTP server on 127.0.0.1. Each job runs in its own
     /// AppDomain whose config is GarvaBex.exe.config with the servers pointed at the local one (the program reads them from appSettings).
     /// </summary>
-    public class Issue11UpdatesNewsTests
+    public class UpdatesNewsTests
     {
         /// <summary>Runs job in a new AppDomain configured by GarvaBex.exe.config with every server moved to url.</summary>
         static T InDomain<T>(string url, Func<Job, T> job)
@@ -28,7 +28,7 @@ namespace Tests
             var config = Path.GetTempFileName();
             File.WriteAllText(config, File.ReadAllText(Path.Combine(bin, "GarvaBex.exe.config"))
                 .Replace("https://updates.example/", url).Replace("https://news.example/", url).Replace("http://www.gstatic.com/", url));
-            var domain = AppDomain.CreateDomain("issue11", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = config });
+            var domain = AppDomain.CreateDomain("updates-news", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = config });
             try
             {
                 return job((Job)domain.CreateInstanceAndUnwrap(typeof(Job).Assembly.FullName, typeof(Job).FullName));

@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Geofences (issue 8): the editor, the table read from a file, KML, the geometry and packing rules.</summary>
-    public class Issue8GeofenceTests
+    /// <summary>Geofences: the editor, the table read from a file, KML, the geometry and packing rules.</summary>
+    public class GeofenceTests
     {
         static mainForm BuiltForm()
         {
@@ -148,7 +148,7 @@ namespace Tests
         [Fact]
         public void KmlExportAndImportKeepNamesTypesCentresRadiiAndVertices()
         {
-            string path = Path.Combine(Path.GetTempPath(), "issue8-" + Guid.NewGuid() + ".kml");
+            string path = Path.Combine(Path.GetTempPath(), "geofences-" + Guid.NewGuid() + ".kml");
             var square = new List<PointLatLng> { new PointLatLng(58, 56), new PointLatLng(58, 56.5), new PointLatLng(58.5, 56.5), new PointLatLng(58.5, 56) };
             var shapes = new List<Shape> { new Circle(1, 58.123456, 56.654321, "Home", 500, System.Drawing.Color.Red, 0),
                 new Polygon(2, "Field", square, System.Drawing.Color.Black, 0), new DemoPoint(3, 58, 56, "Point", 0) };

@@ -18,8 +18,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 9: CAN scanner, CAN masks, CAN configuration and filters, debug window, against the stand-in terminal.</summary>
-    public class Issue9CanDebugTests : LoopbackTerminal
+    /// <summary>CAN scanner, CAN masks, CAN configuration and filters, debug window, against the stand-in terminal.</summary>
+    public class CanDebugTests : LoopbackTerminal
     {
         public override void Dispose()
         {

@@ -16,8 +16,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 6: the main window's core jobs against the stand-in terminal, through mainForm's own handlers.</summary>
-    public class Issue6ConnectReadWriteTests : IDisposable
+    /// <summary>The main window's core jobs against the stand-in terminal, through mainForm's own handlers.</summary>
+    public class ConnectReadWriteTests : IDisposable
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         readonly FortTerminal terminal = new FortTerminal();
@@ -30,7 +30,7 @@ namespace Tests
         Action<Form> fillDialog = f => { };
         TcpClient link;                                              // the terminal's connection to the TCP server
 
-        public Issue6ConnectReadWriteTests()
+        public ConnectReadWriteTests()
         {
             terminal.Log = s => { lock (served) served.Add(s); };
             Directory.CreateDirectory(mainForm.LogsDirectory);

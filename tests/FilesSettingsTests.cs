@@ -15,16 +15,16 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Configuration files, settings and language (issue 7), each job through the main window's own handlers.</summary>
-    public class Issue7FilesSettingsTests : IDisposable
+    /// <summary>Configuration files, settings and language, each job through the main window's own handlers.</summary>
+    public class FilesSettingsTests : IDisposable
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-        readonly string dir = Path.Combine(Path.GetTempPath(), "issue7-" + Guid.NewGuid().ToString("N"));
+        readonly string dir = Path.Combine(Path.GetTempPath(), "files-settings-" + Guid.NewGuid().ToString("N"));
         readonly List<string> messages = new List<string>();
         readonly FieldInfo configPath = typeof(mainForm).GetField("ConfigFilePath", Any);
         readonly object savedConfigPath;
 
-        public Issue7FilesSettingsTests()
+        public FilesSettingsTests()
         {
             Directory.CreateDirectory(dir);
             Directory.CreateDirectory(mainForm.LogsDirectory);
