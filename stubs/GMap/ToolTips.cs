@@ -1,5 +1,5 @@
 // Stand-in for GMap.NET (GMap.NET.WindowsForms.ToolTips namespace). The project only names this namespace in a using
-// (mainForm.6.cs); a namespace reaches a referenced assembly only with a type in it, hence this one small type.
+// (mainForm.Actions.cs); a namespace reaches a referenced assembly only with a type in it, hence this one small type.
 namespace GMap.NET.WindowsForms.ToolTips
 {
     public class GMapToolTip
