@@ -358,7 +358,7 @@ namespace GarvaBex
 					}
 					//отфильтровываем то, что скопировано
 					string filteredText = mask.FilterText(text);
-					int costilValue = filteredText.Length;
+					int maxLength = filteredText.Length;
 					switch (State)
 					{
 						case "can_mask":
@@ -376,13 +376,13 @@ namespace GarvaBex
 							switch (CANMaskHelper.CurrentCANType)
 							{								
 								case CANType.CanMask29bit:
-									costilValue = 8;
+									maxLength = 8;
 									break;
 								case CANType.CanMask11bit:
-									costilValue = 4;
+									maxLength = 4;
 									break;
 							}							
-							int canLength = costilValue - currentStringLength;
+							int canLength = maxLength - currentStringLength;
 							if (canLength < filteredText.Length)
 								filteredText = filteredText.Substring(0, Math.Max(canLength, 0));
 							break;

@@ -347,22 +347,22 @@ namespace GarvaBex
 		private void FindConflict()
 		{
 			bool rs232IsMatrix = FCcomboBox.GetRs232Mode() == RS232Mode.Matrix;
-			bool rs485IsSomething;
+			bool rs485IsReader;
 			switch (FCcomboBox.GetRs485Mode())
 			{
                 case RS485Mode.BioSmart:
                 case RS485Mode.Matrix:
                 case RS485Mode.CardReader:
-                    rs485IsSomething = true;
+                    rs485IsReader = true;
                     break;
 
                 default:
-                    rs485IsSomething = false;
+                    rs485IsReader = false;
                     break;
             }
 			bool OneWireIsMATRUM = FCcomboBox.Get1WireMode() == OneWireMode.RFIDmatrix;
 
-			Conflict = rs232IsMatrix && rs485IsSomething || rs232IsMatrix && OneWireIsMATRUM || rs485IsSomething && OneWireIsMATRUM;
+			Conflict = rs232IsMatrix && rs485IsReader || rs232IsMatrix && OneWireIsMATRUM || rs485IsReader && OneWireIsMATRUM;
 		}
 
 		private void FindCanConflict()

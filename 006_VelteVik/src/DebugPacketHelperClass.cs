@@ -11,7 +11,7 @@ namespace VelteVik
     public class DebugPacketHelperClass
     {
         private FortManager fortManager;
-        private List<CanMsgClass> cansShmans = new List<CanMsgClass>();
+        private List<CanMsgClass> canMessages = new List<CanMsgClass>();
         private bool recording = false;
         string emulateCanFile = string.Empty;
 
@@ -35,7 +35,7 @@ namespace VelteVik
         {
             if (File.Exists(file))
             {
-                cansShmans.Clear();
+                canMessages.Clear();
                 var fileLines = File.ReadAllLines(file);
 
                 foreach (var line in fileLines)
@@ -50,7 +50,7 @@ namespace VelteVik
                         if (canMsg != null)
                         {
                             canMsg.FakeInterval = int.Parse(blocks[0]);
-                            cansShmans.Add(canMsg);
+                            canMessages.Add(canMsg);
                         }
                     }
                 }
@@ -65,11 +65,11 @@ namespace VelteVik
         private async void StartFakeCan()
         {
 
-            while (fakeCan && cansShmans.Count > 0)
+            while (fakeCan && canMessages.Count > 0)
             {
-                var currentCan = cansShmans[currentId++];
+                var currentCan = canMessages[currentId++];
 
-                if (currentId > cansShmans.Count - 1)
+                if (currentId > canMessages.Count - 1)
                 {
                     currentId = 0;
                 }
@@ -99,7 +99,7 @@ namespace VelteVik
 
                     if (recording)
                     {
-                        cansShmans.Add(can);
+                        canMessages.Add(can);
                     }
                 }
             }
@@ -115,18 +115,18 @@ namespace VelteVik
                 recording = false;
             }
 
-            cansShmans.Clear();
+            canMessages.Clear();
         }
 
         internal void WriteToFile()
         {
             var strList = new List<string>();
 
-            for (int i = 1; i < cansShmans.Count; i++)
+            for (int i = 1; i < canMessages.Count; i++)
             {
-                var interval = (int)(cansShmans[i].RcvTime - cansShmans[i-1].RcvTime).TotalMilliseconds;
+                var interval = (int)(canMessages[i].RcvTime - canMessages[i-1].RcvTime).TotalMilliseconds;
 
-                strList.Add(string.Format("{0};{1}", interval, FM.Digy.ByteConverter.GetHexString(cansShmans[i].Bin, 0, cansShmans[i].Bin.Length)));
+                strList.Add(string.Format("{0};{1}", interval, FM.Digy.ByteConverter.GetHexString(canMessages[i].Bin, 0, canMessages[i].Bin.Length)));
             }
 
             File.AppendAllLines(emulateCanFile, strList);
@@ -149,14 +149,14 @@ namespace VelteVik
             recording = false;
 
             WriteToFile();
-            cansShmans.Clear();
+            canMessages.Clear();
         }
 
         internal void StopCanEmulator()
         {
             fortManager.DebugPacketReceived -= FortManager_DebugPacketReceived;
             fakeCan = false;
-            cansShmans.Clear();
+            canMessages.Clear();
         }
 
         internal bool StartCanSaveToFile(string file)
