@@ -404,7 +404,7 @@ namespace GarvaBex
                 return false;
             }
 
-            VarIdClass deviceVarIdObject = mainForm.CurrentInterraction.RequestParamValue((VarId)635, true, true); //635 - id BLE_MAC
+            VarIdClass deviceVarIdObject = mainForm.CurrentInterraction.RequestParamValue(VarId.BluetoothMAC, true, true);
             if (deviceVarIdObject == null)
             {
                 mainForm.AddToLog("Не удалось записать параметр BLE_MAC. Значение, пришедшее из терминала, было нулевым");
@@ -434,7 +434,7 @@ namespace GarvaBex
         /// <returns></returns>
         public static bool RestoreSecondByteOfBLEMAC()
         {
-            VarIdClass deviceVarIdObject = mainForm.CurrentInterraction.RequestParamValue((VarId)635, true, true); //635 - id BLE_MAC
+            VarIdClass deviceVarIdObject = mainForm.CurrentInterraction.RequestParamValue(VarId.BluetoothMAC, true, true);
             if (deviceVarIdObject == null)
             {
                 mainForm.AddToLog("Не удалось записать параметр BLE_MAC. Значение, пришедшее из терминала, было нулевым");

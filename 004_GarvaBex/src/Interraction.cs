@@ -600,7 +600,7 @@ namespace GarvaBex
                             ShowNotConnected();
                             return null;
                         }
-                        dialogRes = id == VarId.VAR_STATE_RST || id == VarId.VAR_TERMINAL_STATUSWORD || id == VarId.VAR_SW_BUILD_DATE || id == VarId.VAR_HW_VER || id == (VarId)70034 || id == VarId.VAR_IMEI || id == VarId.VAR_GNSS_MODULE_TYPE ? DialogResult.Retry : ShowParamError(id);
+                        dialogRes = id == VarId.VAR_STATE_RST || id == VarId.VAR_TERMINAL_STATUSWORD || id == VarId.VAR_SW_BUILD_DATE || id == VarId.VAR_HW_VER || id == VarId.PASS_AUTH || id == VarId.VAR_IMEI || id == VarId.VAR_GNSS_MODULE_TYPE ? DialogResult.Retry : ShowParamError(id);
 
                         if (dialogRes == DialogResult.Retry)
                         {
@@ -734,7 +734,7 @@ namespace GarvaBex
                             ShowNotConnected();
                             return null;
                         }
-                        dialogRes = id == VarId.VAR_STATE_RST || id == VarId.VAR_TERMINAL_STATUSWORD || id == VarId.VAR_SW_BUILD_DATE || id == VarId.VAR_HW_VER || id == (VarId)70034 || id == VarId.VAR_IMEI || id == VarId.VAR_GNSS_MODULE_TYPE ? DialogResult.Retry : (!showError ? DialogResult.Cancel : ShowParamError(id));
+                        dialogRes = id == VarId.VAR_STATE_RST || id == VarId.VAR_TERMINAL_STATUSWORD || id == VarId.VAR_SW_BUILD_DATE || id == VarId.VAR_HW_VER || id == VarId.PASS_AUTH || id == VarId.VAR_IMEI || id == VarId.VAR_GNSS_MODULE_TYPE ? DialogResult.Retry : (!showError ? DialogResult.Cancel : ShowParamError(id));
 
                         if (dialogRes == DialogResult.Retry)
                         {

@@ -82,12 +82,12 @@ namespace GarvaBex
 								MainTabControl.SetValue(val, true);
 							break;
 						case 70019:
-							FCcomboBox TempComboBox = (FCcomboBox)MonitoringTranportServersTabPage?.GetProperTabItems(false).Find(x => x.VarIdObject.Id == (VarId)70019 && x.ShowPanel);
-							TempComboBox.SetServer((VarId)70019);
+							FCcomboBox TempComboBox = (FCcomboBox)MonitoringTranportServersTabPage?.GetProperTabItems(false).Find(x => x.VarIdObject.Id == VarId.HOST_NAME_SERVER_1 && x.ShowPanel);
+							TempComboBox.SetServer(VarId.HOST_NAME_SERVER_1);
 							break;
 		               	case 70020:
-							FCcomboBox TempComboBox2 = (FCcomboBox)MonitoringTranportServersTabPage?.GetProperTabItems(false).Find(x => x.VarIdObject.Id == (VarId)70020 && x.ShowPanel);
-							TempComboBox2.SetServer((VarId)70020);
+							FCcomboBox TempComboBox2 = (FCcomboBox)MonitoringTranportServersTabPage?.GetProperTabItems(false).Find(x => x.VarIdObject.Id == VarId.HOST_NAME_SERVER_2 && x.ShowPanel);
+							TempComboBox2.SetServer(VarId.HOST_NAME_SERVER_2);
 							break;
 						case 70034:
 							VarIdClass avarDefUsr = await CurrentInterraction.RequestParamValueAsync(VarId.adjPassDefUsr, true);
@@ -475,7 +475,7 @@ namespace GarvaBex
 							}
 						}
 
-						if (pair.Value.SumValue.Id == (VarId)70019 || pair.Value.SumValue.Id == (VarId)70020 || pair.Value.SumValue.Id == (VarId)70049)
+						if (pair.Value.SumValue.Id == VarId.HOST_NAME_SERVER_1 || pair.Value.SumValue.Id == VarId.HOST_NAME_SERVER_2 || pair.Value.SumValue.Id == VarId.PROTOCOL_VERSION_EXT)
 						{
 							index++;
 							continue;
@@ -604,9 +604,9 @@ namespace GarvaBex
 							}
 						}
 
-						if (pair.Value.SumValue.Id == (VarId)70019 ||
-							pair.Value.SumValue.Id == (VarId)70020 ||
-							pair.Value.SumValue.Id == (VarId)70049)
+						if (pair.Value.SumValue.Id == VarId.HOST_NAME_SERVER_1 ||
+							pair.Value.SumValue.Id == VarId.HOST_NAME_SERVER_2 ||
+							pair.Value.SumValue.Id == VarId.PROTOCOL_VERSION_EXT)
 						{
 							index++;
 							continue;

@@ -162,7 +162,7 @@ namespace GarvaBex
         {
             var styleTab = GetTabPage(TabPages.DrivingStyle);
             var styleControls = styleTab?.GetProperTabItems(false);
-            ((styleControls?.Find(x => x.VarIdObject.Id == (VarId)70031)) as FCcomboBox)?.FillDrivingStyleProfiles();
+            ((styleControls?.Find(x => x.VarIdObject.Id == VarId.FORT_PARAM_DRIVING_STYLE_PROFILE)) as FCcomboBox)?.FillDrivingStyleProfiles();
         }
 
         public static double StringToDouble(string s)
