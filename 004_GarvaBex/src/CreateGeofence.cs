@@ -102,10 +102,10 @@ namespace GarvaBex
         {
           this.errorProvider1.SetError((Control) this.CoordFromGoogle, string.Empty);
           double result1;
-          bool parsed1 = double.TryParse(CulturalTransform.ReplaceSeparator(strArray[0]), out result1);
+          double.TryParse(CulturalTransform.ReplaceSeparator(strArray[0]), out result1);
           double result2;
-          bool parsed2 = double.TryParse(CulturalTransform.ReplaceSeparator(strArray[1]), out result2);
-          if (parsed1 && parsed2 && GeofenceHelper.IsLatValid(result1) && GeofenceHelper.IsLonValid(result2))
+          double.TryParse(CulturalTransform.ReplaceSeparator(strArray[1]), out result2);
+          if (GeofenceHelper.IsLatValid(result1) && GeofenceHelper.IsLonValid(result2))
           {
             this.errorProvider1.SetError((Control) this.CoordFromGoogle, string.Empty);
             this.SaveButton.Enabled = true;
