@@ -85,10 +85,11 @@ namespace Tests
         }
 
         /// <summary>Answers the topmost modal window as a user would: a message box with OK, a dialog with its first
-        /// button that is not Cancel (a UI-thread timer runs inside the modal loops).</summary>
+        /// button that is not Cancel, once (a UI-thread timer runs inside the modal loops, also while that button's work runs).</summary>
         static Timer AnswerMessageBoxes(System.Collections.Generic.List<string> texts = null)
         {
             var timer = new Timer { Interval = 100 };
+            var clicked = new System.Collections.Generic.HashSet<Form>();
             timer.Tick += (s, e) =>
             {
                 Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
@@ -98,7 +99,7 @@ namespace Tests
                     texts?.Add(top.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(top) as string);
                     top.DialogResult = DialogResult.OK;
                 }
-                else top.BeginInvoke((Action)top.Controls.OfType<Button>().First(b => b != top.CancelButton).PerformClick);
+                else if (clicked.Add(top)) top.BeginInvoke((Action)top.Controls.OfType<Button>().First(b => b != top.CancelButton).PerformClick);
             };
             timer.Start();
             return timer;
