@@ -13,12 +13,12 @@ namespace GarvaBex
 {
 	public partial class mainForm : Form
 	{
-		private async void ReadBackgroundWorker_DoWorkAsync(object sender, DoWorkEventArgs e)
+		private async System.Threading.Tasks.Task ReadBackgroundWorker_DoWorkAsync(object sender, DoWorkEventArgs e)
 		{
 			if (this.InvokeRequired) 
 			{
-				MethodInvoker currentMethod = delegate { ReadBackgroundWorker_DoWorkAsync(sender, e); };
-				this.Invoke(currentMethod);
+				Func<System.Threading.Tasks.Task> currentMethod = () => ReadBackgroundWorker_DoWorkAsync(sender, e);
+				((System.Threading.Tasks.Task)this.Invoke(currentMethod)).Wait();
 				return;
 			}
 
